@@ -1,0 +1,11 @@
+namespace SelbeVio.Upgrade
+{
+  public enum DFUFileError
+  {
+    NoError,
+    OpenFailed,
+    ReadFailed,
+    WriteFailed,
+    InvalidFile
+  }
+}
