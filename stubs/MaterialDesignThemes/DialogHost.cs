@@ -28,6 +28,8 @@ namespace MaterialDesignThemes.Wpf
         private DialogSession session;
         private TaskCompletionSource<object> completion;
         private DialogClosingEventHandler closingHandler;
+        private bool ownsContent;
+        private object previousContent;
 
         static DialogHost()
         {
@@ -64,12 +66,7 @@ namespace MaterialDesignThemes.Wpf
                 throw new InvalidOperationException("DialogHost is already open.");
             }
 
-            session = new DialogSession(this, content);
-            completion = new TaskCompletionSource<object>(TaskCreationOptions.RunContinuationsAsynchronously);
-            closingHandler = closingEventHandler;
-            var task = completion.Task;
-
-            DialogContent = content;
+            var task = OpenSession(content, true, closingEventHandler);
             SetCurrentValue(IsOpenProperty, true);
             openedEventHandler?.Invoke(this, new DialogOpenedEventArgs(session));
 
@@ -93,6 +90,21 @@ namespace MaterialDesignThemes.Wpf
             EndSession(parameter);
         }
 
+        private Task<object> OpenSession(object content, bool setsContent, DialogClosingEventHandler closingEventHandler)
+        {
+            session = new DialogSession(this, content);
+            completion = new TaskCompletionSource<object>(TaskCreationOptions.RunContinuationsAsynchronously);
+            closingHandler = closingEventHandler;
+            ownsContent = setsContent;
+            if (setsContent)
+            {
+                previousContent = DialogContent;
+                SetCurrentValue(DialogContentProperty, content);
+            }
+
+            return completion.Task;
+        }
+
         private void EndSession(object parameter)
         {
             var ended = session;
@@ -102,15 +114,26 @@ namespace MaterialDesignThemes.Wpf
             closingHandler = null;
             ended.IsEnded = true;
 
-            DialogContent = null;
+            if (ownsContent)
+            {
+                SetCurrentValue(DialogContentProperty, previousContent);
+                previousContent = null;
+            }
+
             SetCurrentValue(IsOpenProperty, false);
             done.TrySetResult(parameter);
         }
 
+        // Opening through IsOpen (for example bound, with DialogContent set in XAML) also starts
+        // a session, so CloseDialogCommand inside that content closes it.
         private static void OnIsOpenChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             var host = (DialogHost)d;
-            if (!(bool)e.NewValue && host.session != null)
+            if ((bool)e.NewValue && host.session == null)
+            {
+                host.OpenSession(host.DialogContent, false, null);
+            }
+            else if (!(bool)e.NewValue && host.session != null)
             {
                 host.EndSession(null);
             }

@@ -1,9 +1,7 @@
 // Stand-in for ReactiveUI.WPF's view activation (ReactiveUI.WPF is not served here).
 using System;
 using System.Reactive.Linq;
-using System.Runtime.CompilerServices;
 using System.Windows;
-using Splat;
 
 namespace ReactiveUI
 {
@@ -35,20 +33,6 @@ namespace ReactiveUI
             return Observable.Defer(() => Observable.Return(element.IsLoaded))
                 .Concat(loaded.Merge(unloaded))
                 .DistinctUntilChanged();
-        }
-    }
-
-    internal static class ActivationForViewFetcherRegistration
-    {
-        /// <summary>
-        /// Runs when this assembly is first used (the view models use its ReactiveList and
-        /// ISupportsActivation), so ReactiveUI finds the fetcher among its
-        /// IActivationForViewFetcher services. It loads no WPF type.
-        /// </summary>
-        [ModuleInitializer]
-        internal static void Register()
-        {
-            Locator.CurrentMutable.Register(() => new ActivationForViewFetcher(), typeof(IActivationForViewFetcher));
         }
     }
 }

@@ -6,8 +6,9 @@ using System.Windows.Controls;
 namespace ReactiveUI
 {
     /// <summary>
-    /// Shows the view that ReactiveUI's view locator finds for ViewModel (and ViewContract),
-    /// with the view's ViewModel set; DefaultContent while ViewModel is null.
+    /// Shows the view that ReactiveUI's view locator finds for ViewModel and ViewContract, with
+    /// the view's ViewModel set, or DefaultContent while ViewModel is null. The view is looked up
+    /// once the host is loaded, and again when ViewModel or ViewContract change.
     /// </summary>
     public class ViewModelViewHost : ContentControl, IViewFor
     {
@@ -19,6 +20,15 @@ namespace ReactiveUI
 
         public static readonly DependencyProperty DefaultContentProperty = DependencyProperty.Register(
             nameof(DefaultContent), typeof(object), typeof(ViewModelViewHost), new PropertyMetadata(null, OnViewChanged));
+
+        private bool resolved;
+        private object resolvedViewModel;
+        private string resolvedContract;
+
+        public ViewModelViewHost()
+        {
+            Loaded += (sender, e) => ResolveView();
+        }
 
         public object ViewModel
         {
@@ -40,23 +50,43 @@ namespace ReactiveUI
 
         private static void OnViewChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            ((ViewModelViewHost)d).ResolveView();
+            var host = (ViewModelViewHost)d;
+            if (e.Property == DefaultContentProperty)
+            {
+                host.resolved = false;
+            }
+
+            if (host.IsLoaded)
+            {
+                host.ResolveView();
+            }
         }
 
         private void ResolveView()
         {
             var viewModel = ViewModel;
-            if (viewModel == null)
+            var contract = ViewContract;
+            if (resolved && ReferenceEquals(viewModel, resolvedViewModel) && contract == resolvedContract)
             {
-                Content = DefaultContent;
                 return;
             }
 
-            var view = ViewLocator.Current.ResolveView(viewModel, ViewContract)
-                       ?? throw new InvalidOperationException($"Couldn't find a view for '{viewModel.GetType().FullName}'.");
+            if (viewModel == null)
+            {
+                Content = DefaultContent;
+            }
+            else
+            {
+                var view = ViewLocator.Current.ResolveView(viewModel, contract)
+                           ?? throw new InvalidOperationException($"Couldn't find a view for '{viewModel.GetType().FullName}'.");
 
-            view.ViewModel = viewModel;
-            Content = view;
+                view.ViewModel = viewModel;
+                Content = view;
+            }
+
+            resolved = true;
+            resolvedViewModel = viewModel;
+            resolvedContract = contract;
         }
     }
 }
