@@ -53,7 +53,7 @@ namespace MahApps.Metro.Controls
 
         public bool UseNoneWindowStyle { get => (bool)GetValue(UseNoneWindowStyleProperty); set => SetValue(UseNoneWindowStyleProperty, value); }
 
-        /// <summary>Kept for the bindings; a plain maximized window always leaves the taskbar free.</summary>
+        /// <summary>Kept for the bindings; the system decides how a maximized plain window meets the taskbar.</summary>
         public bool IgnoreTaskbarOnMaximize { get => (bool)GetValue(IgnoreTaskbarOnMaximizeProperty); set => SetValue(IgnoreTaskbarOnMaximizeProperty, value); }
 
         public bool IsWindowDraggable { get => (bool)GetValue(IsWindowDraggableProperty); set => SetValue(IsWindowDraggableProperty, value); }
