@@ -7,6 +7,7 @@ using System.Windows.Forms;
 using System.Windows.Interop;
 using WindowsFormsApp8;
 using Application = System.Windows.Application;
+using FolderBrowserDialog = WindowsFormsApp8.FolderBrowserDialog;
 
 namespace SelbeVio.Dashboard.Resources.Services
 {

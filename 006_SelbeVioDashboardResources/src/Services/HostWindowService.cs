@@ -3,6 +3,7 @@ using System.Reflection;
 using System.Threading.Tasks;
 using System.Windows;
 using SelbeVio.Dashboard.Resources.Helpers;
+using SelbeVio.Dashboard.Resources.ViewModels;
 using SelbeVio.Dashboard.Resources.Views;
 using Splat;
 using ReactiveUI;

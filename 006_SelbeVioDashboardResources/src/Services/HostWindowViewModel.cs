@@ -6,6 +6,7 @@ namespace SelbeVio.Dashboard.Resources.Services
     using System.Reactive;
     using System.Windows.Controls;
     using SelbeVio.Dashboard.Resources.Helpers;
+    using SelbeVio.Dashboard.Resources.ViewModels;
 
     /// <summary>
     /// Window ViewModel

@@ -1,6 +1,8 @@
 using ReactiveUI;
 using System;
 using System.Reactive.Linq;
+using SelbeVio.Dashboard.Resources.Helpers;
+using SelbeVio.Dashboard.Resources.Services;
 
 namespace SelbeVio.Dashboard.Resources.ViewModels
 {
