@@ -1,0 +1,15 @@
+using System.Windows.Controls;
+
+namespace SelbeVio.Dashboard.Resources.Views
+{
+    /// <summary>
+    /// Message box shown inside the dialog host; its DataContext is the message box view model.
+    /// </summary>
+    public partial class MessageBoxView : UserControl
+    {
+        public MessageBoxView()
+        {
+            InitializeComponent();
+        }
+    }
+}
