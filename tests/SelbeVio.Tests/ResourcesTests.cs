@@ -111,6 +111,7 @@ namespace SelbeVio.Tests
       finally
       {
         HttpClient.DefaultProxy = defaultProxy;
+        Locator.CurrentMutable.UnregisterCurrent(typeof(IStandardMessageBoxService));
         File.Delete(logFile);
       }
 
