@@ -38,7 +38,7 @@ namespace SelbeVio
         {
             var reader = new DataBufferReader(data);
             var reportTypeBuf = reader.ReadEnum<InputReport>();
-            var headerType = reader.ReadEnum<HeaderType>(rewindStreamToInitialPosition: false); // don't rewind - used in GetConfiguration()
+            var headerType = reader.ReadEnum<HeaderType>(); // don't rewind - used in GetConfiguration()
 
             if (reportTypeBuf == InputReport.SetupData && headerType == HeaderType.Setup) {
                 value = GetConfiguration();

@@ -143,8 +143,6 @@ namespace SelbeVio
 
         public SelbeVioSupports Supports { get; private set; }
 
-        public int DefaultTimeout { get; set; }
-
         public ConnectionType ConnectionType { get; protected set; }
 
         public DeviceConfiguration GetConfiguration()
@@ -227,7 +225,7 @@ namespace SelbeVio
             }
         }
 
-        protected static AcknowledgeState GetSynchronousValue<TData>(Func<Task<AcknowledgeEvent<TData>>> action, out TData data)
+        protected AcknowledgeState GetSynchronousValue<TData>(Func<Task<AcknowledgeEvent<TData>>> action, out TData data)
         {
             // Task.Run keeps the awaited work off the caller's synchronization context, so
             // blocking here cannot wait on a context that the continuation needs.
@@ -245,7 +243,7 @@ namespace SelbeVio
             return AcknowledgeState.Fail;
         }
 
-        protected static AcknowledgeState SetSynchronousValue(Func<Task<AcknowledgeEvent>> action)
+        protected AcknowledgeState SetSynchronousValue(Func<Task<AcknowledgeEvent>> action)
         {
             // A null event is reported as Fail.
             return Task.Run(action).GetAwaiter().GetResult()?.State ?? AcknowledgeState.Fail;

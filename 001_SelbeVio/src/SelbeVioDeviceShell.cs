@@ -40,17 +40,10 @@ namespace SelbeVio
         protected int frameCount;
         protected long tick;
 
-        private enum LedDataPacketState
-        {
-            Head,
-            Body,
-            Tail,
-        }
-
         /// <summary>
-        /// This starts at Head, the first of the three states.
+        /// This starts at Waiting, the first of the three states.
         /// </summary>
-        private LedDataPacketState ledPacketState = LedDataPacketState.Head;
+        private LedDataPacketState ledPacketState = LedDataPacketState.Waiting;
 
         private int numLed, currentLedId, continueCount;
 
@@ -69,7 +62,7 @@ namespace SelbeVio
         private int packetIndex;
         private int totalPackets;
  
-        DataBufferReader ledDataReader = new DataBufferReader(false, false);
+        DataBufferReader ledDataReader = new DataBufferReader();
 
         /// <summary>
         /// Together these give 4 × 2 = 8 bytes per blob, and 8 × 6 = 48 bytes of angle data per
@@ -705,14 +698,6 @@ namespace SelbeVio
         public abstract Task<AcknowledgeEvent> WriteScreenMaskDataAsync(ScreenMaskData data, int milliSecondsTimeout, CancellationToken token);
         public abstract Task<AcknowledgeEvent<StylusData>> ReadStylusDataAsync(int milliSecondsTimeout, CancellationToken token);
         public abstract Task<AcknowledgeEvent> WriteStylusDataAsync(StylusData data, int milliSecondsTimeout, CancellationToken token);
-        public abstract Task<AcknowledgeEvent<StylusShadowsData>> ReadStylusShadowsDataAsync(int milliSecondsTimeout, CancellationToken token);
-        public abstract Task<AcknowledgeEvent> WriteStylusShadowsDataAsync(StylusShadowsData data, int milliSecondsTimeout, CancellationToken token);
-        public abstract Task<AcknowledgeEvent<TouchModesData>> ReadTouchModesDataAsync(int milliSecondsTimeout, CancellationToken token);
-        public abstract Task<AcknowledgeEvent> WriteTouchModesDataAsync(TouchModesData data, int milliSecondsTimeout, CancellationToken token);
-        public abstract Task<AcknowledgeEvent<TouchTransformData>> ReadTouchTransformDataAsync(int milliSecondsTimeout, CancellationToken token);
-        public abstract Task<AcknowledgeEvent> WriteTouchTransformDataAsync(TouchTransformData data, int milliSecondsTimeout, CancellationToken token);
-        public abstract Task<AcknowledgeEvent<WaterReportData>> ReadWaterReportDataAsync(int milliSecondsTimeout, CancellationToken token);
-        public abstract Task<AcknowledgeEvent> WriteWaterReportDataAsync(WaterReportData data, int milliSecondsTimeout, CancellationToken token);
         public abstract Task<AcknowledgeEvent> WriteOutputAngleDataAsync(OutputAngleData data, int milliSecondsTimeout, CancellationToken token);
         public abstract Task<AcknowledgeEvent> WriteOutputAngleDataExAsync(OutputAngleDataEx data, int milliSecondsTimeout, CancellationToken token);
         public abstract Task<AcknowledgeEvent> WriteOutputClearDataAsync(OutputClearData data, int milliSecondsTimeout, CancellationToken token);

@@ -4,6 +4,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 
@@ -211,6 +212,40 @@ namespace HidLibrary
             {
                 s.WriteTimeout = timeout > 0 ? timeout : Timeout.Infinite;
                 s.Write(Pad(data, Capabilities.OutputReportByteLength));
+                return true;
+            }
+            catch (Exception)
+            {
+                return false;
+            }
+        }
+
+        /// <summary>
+        /// The product string as the device's string descriptor carries it (UTF-16LE bytes).
+        /// </summary>
+        public virtual bool ReadProduct(out byte[] data)
+        {
+            return ReadString(() => device.GetProductName(), out data);
+        }
+
+        /// <summary>
+        /// The serial number string (UTF-16LE bytes).
+        /// </summary>
+        public virtual bool ReadSerialNumber(out byte[] data)
+        {
+            return ReadString(() => device.GetSerialNumber(), out data);
+        }
+
+        private bool ReadString(Func<string> read, out byte[] data)
+        {
+            data = new byte[0];
+            if (device == null)
+            {
+                return false;
+            }
+            try
+            {
+                data = Encoding.Unicode.GetBytes(read() ?? string.Empty);
                 return true;
             }
             catch (Exception)

@@ -64,6 +64,24 @@ namespace HidLibrary
             get { return StandInHidDevices.Contains(this); }
         }
 
+        /// <summary>The product string the device reports (empty unless a test sets it).</summary>
+        public string ProductName { get; set; } = string.Empty;
+
+        /// <summary>The serial number string the device reports (empty unless a test sets it).</summary>
+        public string SerialNumber { get; set; } = string.Empty;
+
+        public override bool ReadProduct(out byte[] data)
+        {
+            data = System.Text.Encoding.Unicode.GetBytes(ProductName ?? string.Empty);
+            return true;
+        }
+
+        public override bool ReadSerialNumber(out byte[] data)
+        {
+            data = System.Text.Encoding.Unicode.GetBytes(SerialNumber ?? string.Empty);
+            return true;
+        }
+
         /// <summary>Copies of the feature reports written so far, oldest first.</summary>
         public IReadOnlyList<byte[]> FeatureReportsWritten
         {

@@ -1,0 +1,233 @@
+namespace SelbeVio
+{
+    /// <summary>
+    /// How the application talks to a device: USB HID, a serial port, or plain USB (DFU).
+    /// </summary>
+    public enum ConnectionType
+    {
+        HID,
+        UART,
+        USB,
+    }
+
+    /// <summary>
+    /// What a detected device is running. None is the default and counts as neither normal nor
+    /// DFU mode; every value after Normal is a DFU (bootloader) mode.
+    /// </summary>
+    public enum DeviceMode
+    {
+        None = 0,
+        Normal,
+        HID,
+        Firmware,
+        NotFound,
+        DFU_USB,
+        DFU_BULK,
+        DFU_SERIAL,
+        Unnamed_Dfu,
+    }
+
+    public enum SelbeVioRefreshType
+    {
+        StopAndStart,
+        UninstallAndRescan,
+    }
+
+    public enum DevicePowerMode : byte
+    {
+        Active = 0,
+        Idle = 1,
+        Sleep = 2,
+        Standby = 3,
+        Balanced = 4,
+        Disabled = 5,
+    }
+
+    /// <summary>
+    /// The status byte the device reports for each sensor bar.
+    /// </summary>
+    public enum SensorBarStatus : byte
+    {
+        Off = 0,
+        NoPower = 1,
+        NoCommunication = 2,
+        Connected = 3,
+        CalibrationInit = 4,
+        CalibrationStart = 5,
+        TanCalculate = 6,
+        CalibrationPost = 7,
+        CalibrationDone = 8,
+        CalibrationTimeout = 9,
+        DFUMode = 10,
+        Faulted = 11,
+    }
+
+    public enum MouseMode : byte
+    {
+        Off = 0,
+        Absolute = 1,
+        Relative = 2,
+    }
+
+    public enum WaterRejectMode : byte
+    {
+        Off = 0,
+        Water = 1,
+        ShadowOrWater = 2,
+    }
+
+    public enum ScreenOrientation : byte
+    {
+        Landscape = 0,
+        Portrait = 1,
+        LandscapeFlipped = 2,
+        PortraitFlipped = 3,
+    }
+
+    public enum CompilerState : byte
+    {
+        None = 0,
+        DebugMode = 1,
+        HidDebug = 2,
+    }
+
+    /// <summary>
+    /// What the sensors report as LED data: nothing, all LEDs on, all off, or the LED values as
+    /// raw readings, deltas or percent deltas.
+    /// </summary>
+    public enum DebugLedMode : byte
+    {
+        Disabled = 0,
+        Enabled = 1,
+        LedsOff = 2,
+        Raw = 3,
+        Delta = 4,
+        Percent = 5,
+    }
+
+    public enum TouchState
+    {
+        TouchDown,
+        TouchMove,
+        TouchUp,
+    }
+
+    /// <summary>
+    /// The type bit of a touch report: 0 when either of the two top size bits is set (stylus),
+    /// else 1 (finger).
+    /// </summary>
+    public enum TouchType
+    {
+        Stylus = 0,
+        Finger = 1,
+    }
+
+    public enum StylusMode
+    {
+        Fine = 0,
+        Broad = 1,
+    }
+
+    public enum ShapeType : byte
+    {
+        None = 0,
+        Rectangle = 1,
+        Ellipse = 2,
+        Polygon = 3,
+    }
+
+    public enum ShapeState
+    {
+        ShapeMove,
+        ShapeUp,
+    }
+
+    public enum VirtualButtonType : byte
+    {
+        NoAssignment = 0,
+        Keyboard = 1,
+        RS232 = 2,
+        TTL = 3,
+    }
+
+    public enum ComPassThroughPacketType : byte
+    {
+        None = 0,
+        Keyboard = 1,
+        PortRS232 = 2,
+        PortTTL = 3,
+        DeviceState = 4,
+    }
+
+    public enum ComPassThroughKeyboardModifier : byte
+    {
+        None = 0,
+        LeftControl = 0x01,
+        LeftShift = 0x02,
+        LeftAlt = 0x04,
+        LeftGui = 0x08,
+        RightControl = 0x10,
+        RightShift = 0x20,
+        RightAlt = 0x40,
+        RightGui = 0x80,
+    }
+
+    public enum AuxPortFunction : byte
+    {
+        None = 0,
+        Trigger = 1,
+        MirrorMode = 2,
+    }
+
+    public enum GpioDirection : byte
+    {
+        Input = 0,
+        Output = 1,
+    }
+
+    public enum GpioFunction : byte
+    {
+        None = 0,
+        WakeOnSensorLow = 1,
+    }
+
+    /// <summary>
+    /// Serial port settings offered for a UART device; the value is the baud rate itself.
+    /// </summary>
+    public enum BaudRates
+    {
+        Baud2400 = 2400,
+        Baud4800 = 4800,
+        Baud9600 = 9600,
+        Baud14400 = 14400,
+        Baud19200 = 19200,
+        Baud38400 = 38400,
+        Baud57600 = 57600,
+        Baud115200 = 115200,
+        Baud128000 = 128000,
+        Baud256000 = 256000,
+    }
+
+    /// <summary>
+    /// Serial frame settings as the auxiliary port parameter word packs them (one bit for data
+    /// bits and stop bits, two for parity).
+    /// </summary>
+    public enum DataBits : byte
+    {
+        Seven = 0,
+        Eight = 1,
+    }
+
+    public enum Parity : byte
+    {
+        None = 0,
+        Odd = 1,
+        Even = 2,
+    }
+
+    public enum StopBits : byte
+    {
+        One = 0,
+        Two = 1,
+    }
+}
