@@ -3,7 +3,7 @@ using System.IO;
 using System.Threading.Tasks;
 using System.Xml.Serialization;
 
-namespace SelbeVio
+namespace SelbeVio.Helpers
 {
     public struct XmlHelperResult<TData>
     {

@@ -2,6 +2,21 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
+namespace SelbeVio
+{
+    /// <summary>
+    /// The two top bits of a summary data word (NoErrors, DataInvalid when the test could not
+    /// judge its data, TestNotRun), or None while no summary has reported.
+    /// </summary>
+    public enum BITSummaryErrorBits
+    {
+        NoErrors = 0,
+        DataInvalid = 1,
+        TestNotRun = 2,
+        None = 0x100,
+    }
+}
+
 namespace SelbeVio.Models
 {
     public enum BITSummaryFaultEnum
@@ -10,16 +25,6 @@ namespace SelbeVio.Models
         Fault = 1,
     }
 
-    /// <summary>
-    /// The two top bits of a summary data word: set when the test could not judge its data.
-    /// </summary>
-    [Flags]
-    public enum BITSummaryErrorBits
-    {
-        None = 0,
-        DataInvalid = 1,
-        TestNotRun = 2,
-    }
 
     /// <summary>
     /// The indicator byte of a summary report, one fault bit per test.

@@ -33,6 +33,9 @@ namespace SelbeVio.Upgrade
     [DllImport("STDFU.dll", EntryPoint = "STDFU_GetStringDescriptor", CharSet = CharSet.Ansi)]
     public static extern uint STDFU_GetStringDescriptor(ref IntPtr hDevice, uint nIndex, StringBuilder szString, uint nStringLength);
 
+    [DllImport("STDFU.dll", EntryPoint = "STDFU_SelectCurrentConfiguration")]
+    public static extern uint STDFU_SelectCurrentConfiguration(ref IntPtr hDevice, uint configIndex, uint interfaceIndex, uint altSetIndex);
+
     [DllImport("STDFU.dll", EntryPoint = "STDFU_Dnload")]
     public static extern uint STDFU_Dnload(ref IntPtr hDevice, byte[] pBuffer, uint nBytes, ushort nBlock);
 

@@ -262,6 +262,32 @@ namespace SelbeVio.Upgrade
             return new UpdateDeviceDataAsyncResult(result == STDFU_NOERROR, buffer, result);
         }
 
+        /// <summary>
+        /// Selects the memory (alternate setting) the following transfers go to.
+        /// </summary>
+        public Task<UpdateDeviceAsyncResult> SelectAlternateSettingAsync(byte alternateSetting)
+        {
+            return Run(() =>
+            {
+                uint result = STDFU_SelectCurrentConfiguration(ref handle, 0, 0, alternateSetting);
+                return new UpdateDeviceAsyncResult(result == STDFU_NOERROR, result);
+            });
+        }
+
+        /// <summary>
+        /// The interface string of an alternate setting (string descriptor 4 + alternate setting),
+        /// which describes its memory in the DfuSe layout, e.g. "@Internal Flash /0x08000000/64*002Kg".
+        /// </summary>
+        public Task<UpdateDeviceDataAsyncResult> GetMemoryLayoutAsync(byte alternateSetting)
+        {
+            return Run(() =>
+            {
+                var text = new StringBuilder(256);
+                uint result = STDFU_GetStringDescriptor(ref handle, 4u + alternateSetting, text, (uint)text.Capacity);
+                return new UpdateDeviceDataAsyncResult(result == STDFU_NOERROR, Encoding.ASCII.GetBytes(text.ToString()), result);
+            });
+        }
+
         #endregion
 
         #region Flash commands
