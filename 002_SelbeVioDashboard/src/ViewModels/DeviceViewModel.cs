@@ -30,7 +30,7 @@ namespace SelbeVio.Dashboard.ViewModels
             // The starting value is computed directly, so IsOldModel is correct before any change
             // arrives. Adding the helper to disposables lets Dispose end the subscription.
             this.WhenAnyValue(i => i.DeviceName, name => GetOldModel(name))
-                .ToProperty(this, v => v.IsOldModel, out this.isOldModel, GetOldModel(this.DeviceName))
+                .ToProperty(this, v => v.IsOldModel, out this.isOldModel, initialValue: GetOldModel(this.DeviceName))
                 .DisposeWith(this.disposables);
             // DeviceGroup is recomputed when either the mode or the connection type changes.
             this.WhenAnyValue(i => i.DeviceMode, i => i.DeviceConnectionType, (mode, connection) => GetDeviceGroup(mode, connection))

@@ -30,7 +30,7 @@ namespace SelbeVio.Dashboard.ViewModels
     /// Can either be attached to the windows data-context, or used
     /// as a pages data-context for some page.
     /// </summary>
-    public class HomeViewModel : ReactiveObject, ISelbeVioSelection, IEnableLogger, IDisposable
+    public partial class HomeViewModel : ReactiveObject, ISelbeVioSelection, IEnableLogger, IDisposable
     {
         private readonly ISelbeVioService selbeVioService;
         private readonly DashboardSettings settings;
@@ -104,7 +104,7 @@ namespace SelbeVio.Dashboard.ViewModels
         }
 
         // Constructor
-        public HomeViewModel(INlqdService nlqdService, ISelbeVioService selbeVioService, DashboardSettings settings)
+        public HomeViewModel(ISelbeVioService selbeVioService, DashboardSettings settings)
         {
             DisplayName = "Device List";
             Icon = new PackIcon { Kind = PackIconKind.Lightning };
@@ -120,9 +120,13 @@ namespace SelbeVio.Dashboard.ViewModels
             BindingOperations.EnableCollectionSynchronization(Devices, devicesGuard);
 
             Devices.Clear();
-            foreach (var information in selbeVioService.Information)
+            foreach (var information in selbeVioService.AllDevices)
             {
                 Devices.Add(new DeviceViewModel(information));
+            }
+            foreach (var port in selbeVioService.AllSerialPorts)
+            {
+                SerialDevices.Add(new SerialDeviceViewModel(port));
             }
             
             // Order matters: a locked selection hides every message, then an empty list shows
@@ -151,13 +155,13 @@ namespace SelbeVio.Dashboard.ViewModels
 
             #region Common device
 
-            var devicesObservable = selbeVioService.InfoObservable
+            var devicesObservable = selbeVioService.DeviceInsertedObservable
                 .ObserveOn(RxApp.MainThreadScheduler);
 
             // Not moved to the main thread, so this runs on the thread that raises the event and
             // can run before the queued insert below has updated Devices. Only Normal-mode infos
             // can change the selection.
-            selbeVioService.InfoObservable
+            selbeVioService.DeviceInsertedObservable
                 .Where(e => e.DeviceMode == DeviceMode.Normal)
                 .Subscribe(args =>
                 {
@@ -170,6 +174,9 @@ namespace SelbeVio.Dashboard.ViewModels
                              .WhereNotNull()
                              .Subscribe(e => OnDeviceInserted(e))
                                  .DisposeWith(disposables);
+            selbeVioService.DeviceRemovedObservable.ObserveOn(RxApp.MainThreadScheduler).Subscribe(OnDeviceRemoved).DisposeWith(disposables);
+            selbeVioService.SerialPortInsertedObservable.ObserveOn(RxApp.MainThreadScheduler).Subscribe(OnSerialDeviceInserted).DisposeWith(disposables);
+            selbeVioService.SerialPortRemovedObservable.ObserveOn(RxApp.MainThreadScheduler).Subscribe(OnSerialDeviceRemoved).DisposeWith(disposables);
 
 
             // DistinctUntilChanged keeps a reassignment of the same view-model from republishing
@@ -216,10 +223,10 @@ namespace SelbeVio.Dashboard.ViewModels
             await RescanDeviceAsync(null, null);
         }
 
-        private async Task<SelbeVio.Services.UninstallAndRescanAsyncResult> RescanDeviceAsync(string devicePath, ConnectionType connectionType)
+        private async Task<SelbeVio.Services.UninstallAndRescanAsyncResult> RescanDeviceAsync(string devicePath, ConnectionType? connectionType)
         {
             // A connection type without a path is rejected with null. Both arguments null means
-            // every firmware-mode device is uninstalled, with a 20-second timeout.
+            // every firmware-mode device is uninstalled.
             if (devicePath == null && connectionType != null)
             {
                 return null;
@@ -227,20 +234,21 @@ namespace SelbeVio.Dashboard.ViewModels
             SelbeVio.Services.UninstallAndRescanAsyncResult rescanAsyncResult;
             if (devicePath == null)
             {
-                rescanAsyncResult = await selbeVioService.UninstallAndRescanAllFirmwareDevicesAsync(TimeSpan.FromSeconds(20));
+                rescanAsyncResult = await selbeVioService.UninstallAndRescanAsync(false);
             }
             else
             {
-                rescanAsyncResult = await selbeVioService.UninstallAndRescanFirmwareDeviceAsync(devicePath, connectionType);
+                rescanAsyncResult = await selbeVioService.UninstallAndRescanAsync(devicePath, false);
             }
-            this.Log().Info($"Devices uninstalled: {rescanAsyncResult.DevicesUninstalled}");
+            this.Log().Info($"Devices uninstalled: {rescanAsyncResult.Successful}");
 
             /* The following can take a while and they can't run on the background thread, so please wait. */
             Mouse.OverrideCursor = System.Windows.Input.Cursors.Wait;
             // The finally block restores the cursor even if Rescan throws.
             try
             {
-                selbeVioService.Rescan();
+                selbeVioService.Stop();
+                selbeVioService.Start();
             }
             finally
             {
@@ -308,7 +316,8 @@ namespace SelbeVio.Dashboard.ViewModels
         {
             if (LockSelection == false)
             {
-                selbeVioService.Rescan();
+                selbeVioService.Stop();
+                selbeVioService.Start();
             }
         }
 

@@ -56,26 +56,26 @@ namespace SelbeVio.Dashboard.ViewModels
                 switch (Parity)
                 {
                     case Parity.None:
-                        Configuration.Parity = System.IO.Ports.Parity.None;
+                        Configuration.Parity = Parity.None;
                         break;
 
                     case Parity.Odd:
-                        Configuration.Parity = System.IO.Ports.Parity.Odd;
+                        Configuration.Parity = Parity.Odd;
                         break;
 
                     case Parity.Even:
-                        Configuration.Parity = System.IO.Ports.Parity.Even;
+                        Configuration.Parity = Parity.Even;
                         break;
                 }
 
                 switch (StopBits)
                 {
                     case StopBits.One:
-                        Configuration.StopBits = System.IO.Ports.StopBits.One;
+                        Configuration.StopBits = StopBits.One;
                         break;
 
                     case StopBits.Two:
-                        Configuration.StopBits = System.IO.Ports.StopBits.Two;
+                        Configuration.StopBits = StopBits.Two;
                         break;
                 }
 
