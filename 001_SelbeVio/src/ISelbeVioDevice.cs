@@ -393,6 +393,12 @@ namespace SelbeVio
         Task<AcknowledgeEvent<ushort>> GetStylusPalmRejectionRadiusAsync(int milliSecondsTimeout,CancellationToken token);
         AcknowledgeState SetStylusPalmRejectionRadius(ushort data);
         Task<AcknowledgeEvent> SetStylusPalmRejectionRadiusAsync(ushort data);
+        Task<AcknowledgeEvent<DeviceConfiguration>> RequestSetupDataAsync();
+        Task<AcknowledgeEvent> ResetCalibrationAsync();
+        Task<AcknowledgeEvent> WriteToggleDebugLEDAsync(DebugLedData data);
+        AcknowledgeState GetCompilerOptions(out CompilerState data);
+        Task<AcknowledgeEvent<CompilerState>> GetCompilerOptionsAsync();
+        Task<AcknowledgeEvent<CompilerState>> GetCompilerOptionsAsync(int milliSecondsTimeout, CancellationToken token);
         bool IsDisposed { get; }
         bool IsOpen { get; }
         bool IsConnected { get; }

@@ -667,8 +667,8 @@ namespace SelbeVio
         public abstract Task<AcknowledgeEvent> RequestPBITTestAsync(int milliSecondsTimeout, CancellationToken token);
 
         /// <summary>
-        /// These requests offer only the form taking both a timeout and a token. To match the other
-        /// requests, callers pass DefaultTimeout and CancellationToken.None themselves.
+        /// These requests offer only the form taking both a timeout and a token (setup, calibration
+        /// reset and debug LED writes also have a default form in SelbeVioDeviceShell.Requests.cs).
         /// </summary>
         public abstract Task<AcknowledgeEvent> WriteComPassThroughDataAsync(ComPassThroughData data, int milliSecondsTimeout, CancellationToken token);
         public abstract Task<AcknowledgeEvent<ComPassThroughData>> ReadComPassThroughDataAsync(int milliSecondsTimeout, CancellationToken token);

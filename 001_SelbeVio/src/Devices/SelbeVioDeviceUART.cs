@@ -76,13 +76,13 @@ namespace SelbeVio
 
             if (!IsOpen)
             {
-                var settings = configuration.PortConfiguration ?? new PortConfiguration() { BaudRate = BaudRates.Baud115200, Parity = Parity.None, DataBits = 8, StopBits = StopBits.One };
+                var settings = configuration.PortConfiguration ?? new PortConfiguration() { BaudRate = BaudRates.Baud115200, Parity = System.IO.Ports.Parity.None, DataBits = 8, StopBits = System.IO.Ports.StopBits.One };
                 port = new SerialPort(configuration.Name)
                 {
                     BaudRate = (int)settings.BaudRate,
-                    Parity = (System.IO.Ports.Parity)settings.Parity,
+                    Parity = settings.Parity,
                     DataBits = settings.DataBits,
-                    StopBits = settings.StopBits == StopBits.Two ? System.IO.Ports.StopBits.Two : System.IO.Ports.StopBits.One,
+                    StopBits = settings.StopBits,
                     Handshake = settings.Handshake,
                     ReadTimeout = settings.ReadTimeout,
                     WriteTimeout = settings.WriteTimeout,

@@ -25,9 +25,13 @@ namespace SelbeVio.Models
     public enum BITExceptionTypes : ushort
     {
         HardFault = 0x0001,
+        hardFault = HardFault,
         MemManageFault = 0x0002,
+        memFault = MemManageFault,
         BusFault = 0x0004,
+        busFault = BusFault,
         UsageFault = 0x0008,
+        usageFault = UsageFault,
     }
 
     /// <summary>
@@ -42,6 +46,26 @@ namespace SelbeVio.Models
 
     public class BITOpticalRangeData
     {
+        public BITOpticalRangeData()
+        {
+            BITOpticalRangeList = new List<List<BITOpticalRangeType>>();
+        }
+
+        /// <summary>
+        /// A deep copy: the lists are new, the values the same.
+        /// </summary>
+        public BITOpticalRangeData(BITOpticalRangeData src)
+        {
+            SyncId = src.SyncId;
+            Tick = src.Tick;
+            BITOpticalRangeList = src.BITOpticalRangeList.Select(l => new List<BITOpticalRangeType>(l)).ToList();
+        }
+
+        public BITOpticalRangeData Clone()
+        {
+            return new BITOpticalRangeData(this);
+        }
+
         /// <summary>
         /// One list per sensor, each with one entry per LED, all LED_OK to start with.
         /// </summary>
@@ -55,29 +79,68 @@ namespace SelbeVio.Models
         public List<List<BITOpticalRangeType>> BITOpticalRangeList { get; set; }
     }
 
-    public class BITLEDScore
+    public class LEDScoreType
     {
-        public UInt16 RawLEDScore { get; set; }
-        public UInt16 LEDScore { get; set; }
+        public int RawLEDScore { get; set; }
+        public int LEDScore { get; set; }
         public bool IsLEDDead { get; set; }
         public bool DataExpected { get; set; }
         public bool DataReceived { get; set; }
+
+        public LEDScoreType Clone()
+        {
+            return (LEDScoreType)MemberwiseClone();
+        }
     }
 
     public class BITLEDScoreData
     {
+        public BITLEDScoreData()
+        {
+            LEDScoreList = new List<LEDScoreType>();
+        }
+
         public BITLEDScoreData(int numLEDs)
         {
-            LEDScoreList = Enumerable.Range(0, numLEDs).Select(l => new BITLEDScore()).ToList();
+            LEDScoreList = Enumerable.Range(0, numLEDs).Select(l => new LEDScoreType()).ToList();
+        }
+
+        public BITLEDScoreData(BITLEDScoreData src)
+        {
+            SyncId = src.SyncId;
+            Tick = src.Tick;
+            LEDScoreList = src.LEDScoreList.Select(l => l.Clone()).ToList();
+        }
+
+        public BITLEDScoreData Clone()
+        {
+            return new BITLEDScoreData(this);
         }
 
         public int SyncId { get; set; }
         public long Tick { get; set; }
-        public List<BITLEDScore> LEDScoreList { get; set; }
+        public List<LEDScoreType> LEDScoreList { get; set; }
     }
 
     public class BITSensorScoreData
     {
+        public BITSensorScoreData()
+        {
+            SensorScoreList = new List<Int32>();
+        }
+
+        public BITSensorScoreData(BITSensorScoreData src)
+        {
+            SyncId = src.SyncId;
+            Tick = src.Tick;
+            SensorScoreList = new List<Int32>(src.SensorScoreList);
+        }
+
+        public BITSensorScoreData Clone()
+        {
+            return new BITSensorScoreData(this);
+        }
+
         public BITSensorScoreData(int numSensors)
         {
             SensorScoreList = Enumerable.Repeat(0, numSensors).ToList();
@@ -90,6 +153,23 @@ namespace SelbeVio.Models
 
     public class BITSensorLinearityData
     {
+        public BITSensorLinearityData()
+        {
+            SensorLinearityList = new List<bool>();
+        }
+
+        public BITSensorLinearityData(BITSensorLinearityData src)
+        {
+            SyncId = src.SyncId;
+            Tick = src.Tick;
+            SensorLinearityList = new List<bool>(src.SensorLinearityList);
+        }
+
+        public BITSensorLinearityData Clone()
+        {
+            return new BITSensorLinearityData(this);
+        }
+
         public BITSensorLinearityData(int numSensors)
         {
             SensorLinearityList = Enumerable.Repeat(false, numSensors).ToList();
@@ -102,6 +182,24 @@ namespace SelbeVio.Models
 
     public class BITLEDStuckOnData
     {
+        public BITLEDStuckOnData()
+        {
+            SensorLEDStuckOnReadingsList = new List<Int32>();
+        }
+
+        public BITLEDStuckOnData(BITLEDStuckOnData src)
+        {
+            SyncId = src.SyncId;
+            Tick = src.Tick;
+            SensorLEDStuckOnTotal = src.SensorLEDStuckOnTotal;
+            SensorLEDStuckOnReadingsList = new List<Int32>(src.SensorLEDStuckOnReadingsList);
+        }
+
+        public BITLEDStuckOnData Clone()
+        {
+            return new BITLEDStuckOnData(this);
+        }
+
         public BITLEDStuckOnData(int numSensors)
         {
             SensorLEDStuckOnReadingsList = Enumerable.Repeat(0, numSensors).ToList();
@@ -113,38 +211,91 @@ namespace SelbeVio.Models
         public List<Int32> SensorLEDStuckOnReadingsList { get; set; }
     }
 
-    public class BITSensorNoise
+    public class SensorNoiseType
     {
-        public UInt16 RawNoiseValue { get; set; }
-        public UInt16 NoiseValue { get; set; }
+        public int RawNoiseValue { get; set; }
+        public int NoiseValue { get; set; }
         public bool AbsoluteNoiseValueFlag { get; set; }
         public bool DataExpected { get; set; }
         public bool GotData { get; set; }
+
+        public SensorNoiseType Clone()
+        {
+            return (SensorNoiseType)MemberwiseClone();
+        }
     }
 
     public class BITSensorNoiseData
     {
+        public BITSensorNoiseData()
+        {
+            SensorNoiseList = new List<List<SensorNoiseType>>();
+        }
+
+        public BITSensorNoiseData(BITSensorNoiseData src)
+        {
+            SyncId = src.SyncId;
+            Tick = src.Tick;
+            SensorNoiseList = src.SensorNoiseList.Select(l => l.Select(n => n.Clone()).ToList()).ToList();
+        }
+
+        public BITSensorNoiseData Clone()
+        {
+            return new BITSensorNoiseData(this);
+        }
+
         /// <summary>
         /// One list per sensor, each with one entry per LED.
         /// </summary>
         public BITSensorNoiseData(int numSensors, int numLEDs)
         {
-            SensorNoiseList = Enumerable.Range(0, numSensors).Select(s => Enumerable.Range(0, numLEDs).Select(l => new BITSensorNoise()).ToList()).ToList();
+            SensorNoiseList = Enumerable.Range(0, numSensors).Select(s => Enumerable.Range(0, numLEDs).Select(l => new SensorNoiseType()).ToList()).ToList();
         }
 
         public int SyncId { get; set; }
         public long Tick { get; set; }
-        public List<List<BITSensorNoise>> SensorNoiseList { get; set; }
+        public List<List<SensorNoiseType>> SensorNoiseList { get; set; }
     }
 
     public class BITExceptionData
     {
+        public BITExceptionData()
+        {
+        }
+
+        public BITExceptionData(BITExceptionData src)
+        {
+            Tick = src.Tick;
+            ExceptionList = new List<BITExceptionTypes>(src.ExceptionList);
+        }
+
+        public BITExceptionData Clone()
+        {
+            return new BITExceptionData(this);
+        }
+
         public long Tick { get; set; }
         public List<BITExceptionTypes> ExceptionList { get; set; } = new List<BITExceptionTypes>();
     }
 
     public class BITCRCData
     {
+        public BITCRCData()
+        {
+        }
+
+        public BITCRCData(BITCRCData src)
+        {
+            Tick = src.Tick;
+            CRCSaved = src.CRCSaved;
+            CRCCalculated = src.CRCCalculated;
+        }
+
+        public BITCRCData Clone()
+        {
+            return new BITCRCData(this);
+        }
+
         public long Tick { get; set; }
         public UInt32 CRCSaved { get; set; }
         public UInt32 CRCCalculated { get; set; }

@@ -110,6 +110,21 @@ namespace SelbeVio.Models
         public BITOutOfRangeSummary OutOfRangeData { get; set; } = new BITOutOfRangeSummary();
         public BITLEDStuckOnSummary LEDStuckOnData { get; set; } = new BITLEDStuckOnSummary();
         public BITSensorNoiseSummary SensorNoiseData { get; set; } = new BITSensorNoiseSummary();
+
+        /// <summary>
+        /// A copy with its own data words and lists.
+        /// </summary>
+        public CBITSummaryReport Clone()
+        {
+            return new CBITSummaryReport()
+            {
+                Tick = Tick,
+                BitIndicators = new BITSummaryIndicators() { Indicators = BitIndicators.Indicators },
+                OutOfRangeData = new BITOutOfRangeSummary() { Data = OutOfRangeData.Data },
+                LEDStuckOnData = new BITLEDStuckOnSummary() { Data = LEDStuckOnData.Data },
+                SensorNoiseData = new BITSensorNoiseSummary() { Data = SensorNoiseData.Data },
+            };
+        }
     }
 
     /// <summary>
@@ -124,6 +139,23 @@ namespace SelbeVio.Models
         public BITLEDStuckOnSummary LEDStuckOnData { get; set; } = new BITLEDStuckOnSummary();
         public BITSensorNoiseSummary SensorNoiseData { get; set; } = new BITSensorNoiseSummary();
         public List<BITExceptionTypes> BitExceptionsList { get; set; } = new List<BITExceptionTypes>();
+
+        /// <summary>
+        /// A copy with its own data words and lists.
+        /// </summary>
+        public PBITSummaryReport Clone()
+        {
+            return new PBITSummaryReport()
+            {
+                Tick = Tick,
+                BitIndicators = new BITSummaryIndicators() { Indicators = BitIndicators.Indicators },
+                SensorLinearityData = new BITLinearitySummary() { Data = SensorLinearityData.Data },
+                OutOfRangeData = new BITOutOfRangeSummary() { Data = OutOfRangeData.Data },
+                LEDStuckOnData = new BITLEDStuckOnSummary() { Data = LEDStuckOnData.Data },
+                SensorNoiseData = new BITSensorNoiseSummary() { Data = SensorNoiseData.Data },
+                BitExceptionsList = new List<BITExceptionTypes>(BitExceptionsList),
+            };
+        }
     }
 
     /// <summary>
@@ -137,5 +169,21 @@ namespace SelbeVio.Models
         public BITOutOfRangeSummary OutOfRangeData { get; set; } = new BITOutOfRangeSummary();
         public BITLEDStuckOnSummary LEDStuckOnData { get; set; } = new BITLEDStuckOnSummary();
         public BITSensorNoiseSummary SensorNoiseData { get; set; } = new BITSensorNoiseSummary();
+
+        /// <summary>
+        /// A copy with its own data words and lists.
+        /// </summary>
+        public IBITSummaryReport Clone()
+        {
+            return new IBITSummaryReport()
+            {
+                Tick = Tick,
+                BitIndicators = new BITSummaryIndicators() { Indicators = BitIndicators.Indicators },
+                SensorLinearityData = new BITLinearitySummary() { Data = SensorLinearityData.Data },
+                OutOfRangeData = new BITOutOfRangeSummary() { Data = OutOfRangeData.Data },
+                LEDStuckOnData = new BITLEDStuckOnSummary() { Data = LEDStuckOnData.Data },
+                SensorNoiseData = new BITSensorNoiseSummary() { Data = SensorNoiseData.Data },
+            };
+        }
     }
 }

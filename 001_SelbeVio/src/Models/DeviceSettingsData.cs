@@ -4,7 +4,7 @@ using System.Collections.Generic;
 namespace SelbeVio.Models
 {
     /// <summary>
-    /// A rectangle of the screen given by its edges as fractions of the screen (0 to 1).
+    /// A rectangle of the screen given by its edges in percent of the screen (0 to 100).
     /// </summary>
     public class ScreenMask
     {
@@ -12,6 +12,27 @@ namespace SelbeVio.Models
         public double Top { get; set; }
         public double Right { get; set; }
         public double Bottom { get; set; }
+
+        public ScreenMask Clone()
+        {
+            return (ScreenMask)MemberwiseClone();
+        }
+    }
+
+    /// <summary>
+    /// The 3x3 touch transform matrix as a settings file stores it.
+    /// </summary>
+    public class TransformMatrix
+    {
+        public double M11 { get; set; } = 1.0;
+        public double M12 { get; set; }
+        public double M13 { get; set; }
+        public double M21 { get; set; }
+        public double M22 { get; set; } = 1.0;
+        public double M23 { get; set; }
+        public double M31 { get; set; }
+        public double M32 { get; set; }
+        public double M33 { get; set; } = 1.0;
     }
 
     /// <summary>

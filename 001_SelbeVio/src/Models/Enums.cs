@@ -60,6 +60,12 @@ namespace SelbeVio
         CalibrationTimeout = 9,
         DFUMode = 10,
         Faulted = 11,
+        Inactive = 12,
+        Start = 13,
+        Valid = 14,
+        Uncalibrated = 15,
+        Calibrated = 16,
+        SleepCalibrated = 17,
     }
 
     public enum MouseMode : byte
@@ -98,34 +104,64 @@ namespace SelbeVio
     public enum DebugLedMode : byte
     {
         Disabled = 0,
+        None = Disabled,
+        NONE = Disabled,
+        off = Disabled,
         Enabled = 1,
         LedsOff = 2,
         Raw = 3,
         Delta = 4,
         Percent = 5,
-    }
-
-    public enum TouchState
-    {
-        TouchDown,
-        TouchMove,
-        TouchUp,
+        Advanced = 6,
+        COMPRESSED = 7,
+        Num = 8,
     }
 
     /// <summary>
-    /// The type bit of a touch report: 0 when either of the two top size bits is set (stylus),
-    /// else 1 (finger).
+    /// Where a touch is in its life: down, moving, up. The other names are the same three states
+    /// as other views call them.
+    /// </summary>
+    public enum TouchState
+    {
+        TouchDown = 0,
+        TouchMove = 1,
+        TouchUp = 2,
+        Down = TouchDown,
+        Begin = TouchDown,
+        Enter = TouchDown,
+        Move = TouchMove,
+        Report = TouchMove,
+        Update = TouchMove,
+        Up = TouchUp,
+        UP = TouchUp,
+        End = TouchUp,
+        Leave = TouchUp,
+        Release = TouchUp,
+    }
+
+    /// <summary>
+    /// The type of a touch report: 0 (finger) when either of the two top size bits is set, else
+    /// 1 (a passive object: puck or passive stylus). Pen is an active pen.
     /// </summary>
     public enum TouchType
     {
-        Stylus = 0,
-        Finger = 1,
+        Finger = 0,
+        Puck = 1,
+        Passive = Puck,
+        Stylus = Puck,
+        Pen = 2,
     }
 
+    /// <summary>
+    /// The tip of a passive stylus: size bit 14 set means the fine tip (the stylus), clear the
+    /// broad one (the eraser).
+    /// </summary>
     public enum StylusMode
     {
-        Fine = 0,
-        Broad = 1,
+        Broad = 0,
+        Eraser = Broad,
+        Fine = 1,
+        Stylus = Fine,
     }
 
     public enum ShapeType : byte
@@ -136,18 +172,16 @@ namespace SelbeVio
         Polygon = 3,
     }
 
-    public enum ShapeState
-    {
-        ShapeMove,
-        ShapeUp,
-    }
-
     public enum VirtualButtonType : byte
     {
         NoAssignment = 0,
+        Off = NoAssignment,
         Keyboard = 1,
         RS232 = 2,
         TTL = 3,
+        Norm_Direct = 4,
+        Cross_Point = 5,
+        Split = 6,
     }
 
     public enum ComPassThroughPacketType : byte
@@ -179,17 +213,6 @@ namespace SelbeVio
         MirrorMode = 2,
     }
 
-    public enum GpioDirection : byte
-    {
-        Input = 0,
-        Output = 1,
-    }
-
-    public enum GpioFunction : byte
-    {
-        None = 0,
-        WakeOnSensorLow = 1,
-    }
 
     /// <summary>
     /// Serial port settings offered for a UART device; the value is the baud rate itself.
@@ -206,6 +229,22 @@ namespace SelbeVio
         Baud115200 = 115200,
         Baud128000 = 128000,
         Baud256000 = 256000,
+    }
+
+}
+
+namespace SelbeVio.Parsers
+{
+    public enum GpioDirection : byte
+    {
+        Input = 0,
+        Output = 1,
+    }
+
+    public enum GpioFunction : byte
+    {
+        None = 0,
+        WakeOnSensorLow = 1,
     }
 
     /// <summary>

@@ -4,6 +4,21 @@ using System.Windows;
 namespace SelbeVio.Models
 {
     /// <summary>
+    /// A shape moves while its touch is down and ends when it lifts; the other names are the same
+    /// two states as other views call them.
+    /// </summary>
+    public enum ShapeState
+    {
+        ShapeMove = 0,
+        Detected = ShapeMove,
+        ShapeUp = 1,
+        UP = ShapeUp,
+        LiftOff = ShapeUp,
+        Cease = ShapeUp,
+        Release = ShapeUp,
+    }
+
+    /// <summary>
     /// The outline the device reports for a touch: its type, size, vertices (normalized 0 to 1),
     /// rotation and transparency. The touch point is kept as two doubles, so the type itself holds
     /// no WPF value type and can be loaded where WPF cannot.
@@ -49,5 +64,12 @@ namespace SelbeVio.Models
         public int Transparency { get; set; }
         public int SyncId { get; set; }
         public long Tick { get; set; }
+
+        public SelbeVioShape Clone()
+        {
+            var clone = (SelbeVioShape)MemberwiseClone();
+            clone.Vertices = new List<Point>(Vertices);
+            return clone;
+        }
     }
 }

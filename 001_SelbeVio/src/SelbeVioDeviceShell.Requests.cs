@@ -1,0 +1,60 @@
+using System;
+using System.Threading;
+using System.Threading.Tasks;
+using SelbeVio.Events;
+
+namespace SelbeVio
+{
+    internal abstract partial class SelbeVioDeviceShell : ISelbeVioDevice, IDisposable
+    {
+        /// <summary>
+        /// The setup request with DefaultTimeout and no cancellation.
+        /// </summary>
+        public Task<AcknowledgeEvent<DeviceConfiguration>> RequestSetupDataAsync()
+        {
+            return RequestSetupDataAsync(DefaultTimeout, CancellationToken.None);
+        }
+
+        /// <summary>
+        /// The calibration reset with DefaultTimeout and no cancellation.
+        /// </summary>
+        public Task<AcknowledgeEvent> ResetCalibrationAsync()
+        {
+            return ResetCalibrationAsync(DefaultTimeout, CancellationToken.None);
+        }
+
+        /// <summary>
+        /// The debug LED write with DefaultTimeout and no cancellation.
+        /// </summary>
+        public Task<AcknowledgeEvent> WriteToggleDebugLEDAsync(DebugLedData data)
+        {
+            return WriteToggleDebugLEDAsync(data, DefaultTimeout, CancellationToken.None);
+        }
+
+        /// <summary>
+        /// Blocking form of the compiler options read, with DefaultTimeout and no cancellation.
+        /// </summary>
+        public AcknowledgeState GetCompilerOptions(out CompilerState data)
+        {
+            return GetSynchronousValue(async () => await GetCompilerOptionsAsync(), out data);
+        }
+
+        public Task<AcknowledgeEvent<CompilerState>> GetCompilerOptionsAsync()
+        {
+            return GetCompilerOptionsAsync(DefaultTimeout, CancellationToken.None);
+        }
+
+        /// <summary>
+        /// The firmware build options the device reports with its calibration data. A value is
+        /// attached only on success.
+        /// </summary>
+        public virtual async Task<AcknowledgeEvent<CompilerState>> GetCompilerOptionsAsync(int milliSecondsTimeout, CancellationToken token)
+        {
+            var readEvent = await ReadCalibrationDataAsync(milliSecondsTimeout, token);
+            if (readEvent.Successful)
+                return new AcknowledgeEvent<CompilerState>(readEvent.Id, readEvent.State, readEvent.Retries, readEvent.Data.CompilerOptions);
+            else
+                return new AcknowledgeEvent<CompilerState>(readEvent.Id, readEvent.State, readEvent.Retries);
+        }
+    }
+}
