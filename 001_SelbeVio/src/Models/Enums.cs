@@ -231,6 +231,15 @@ namespace SelbeVio
         Baud256000 = 256000,
     }
 
+
+    /// <summary>
+    /// The data bits setting of a serial port as the auxiliary port parameter word packs it.
+    /// </summary>
+    public enum DataBits : byte
+    {
+        Seven = 0,
+        Eight = 1,
+    }
 }
 
 namespace SelbeVio.Parsers
@@ -248,15 +257,9 @@ namespace SelbeVio.Parsers
     }
 
     /// <summary>
-    /// Serial frame settings as the auxiliary port parameter word packs them (one bit for data
-    /// bits and stop bits, two for parity).
+    /// Serial frame settings as the auxiliary port parameter word packs them (one bit for stop
+    /// bits, two for parity).
     /// </summary>
-    public enum DataBits : byte
-    {
-        Seven = 0,
-        Eight = 1,
-    }
-
     public enum Parity : byte
     {
         None = 0,
