@@ -89,6 +89,7 @@ namespace SelbeVio
         public ushort StylusMaximumArea { get; set; }
         public ushort EraserMinimumArea { get; set; }
         public ushort EraserMaximumArea { get; set; }
+        public bool EraserEnable { get; set; }
     }
 
     public class StylusShadowsData

@@ -144,6 +144,7 @@ namespace SelbeVio
 
     public enum VirtualButtonType : byte
     {
+        Off = 0,
         NoAssignment = 0,
         Keyboard = 1,
         RS232 = 2,

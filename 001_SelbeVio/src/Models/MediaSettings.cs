@@ -74,7 +74,7 @@ namespace SelbeVio.Models
     /// </summary>
     [Serializable]
     [XmlRoot("DeviceSettings")]
-    public class DeviceSettings
+    public partial class DeviceSettings
     {
         public string VersionNumber { get; set; }
         public int ScreenWidth { get; set; }

@@ -238,6 +238,7 @@ namespace SelbeVio
             value.StylusMaximumArea = reader.ReadUInt16();
             value.EraserMinimumArea = reader.ReadUInt16();
             value.EraserMaximumArea = reader.ReadUInt16();
+            value.EraserEnable = reader.ReadBoolean();
             return value;
         }
     }
@@ -258,6 +259,7 @@ namespace SelbeVio
             writer.WriteUInt16(data.StylusMaximumArea);
             writer.WriteUInt16(data.EraserMinimumArea);
             writer.WriteUInt16(data.EraserMaximumArea);
+            writer.WriteBoolean(data.EraserEnable);
         }
     }
 

@@ -312,7 +312,7 @@ namespace SelbeVio.Dashboard.Core.Settings
                     if (userSettings.UsbPipesDirty && (commonDialog != null))
                     {
                         // Show a dialog and get the response outside the UI task
-                        var r = await commonDialog.ShowMessageBoxAsync(LocalizationProviderHelper.GetText("Config_UsbPipeChange"), WpfMessageBoxButton.OkCancel, WpfMessageBoxImage.CircleWarning);
+                        var r = await commonDialog.ShowMessageBoxAsync(LocalizationProviderHelper.GetText("Config_UsbPipeChange"), WpfMessageBoxButton.OKCancel, WpfMessageBoxImage.CircleWarning);
 
                         needsRescan = (r == WpfMessageBoxResult.OK);
                     }
@@ -345,7 +345,7 @@ namespace SelbeVio.Dashboard.Core.Settings
             }
 
             // Now decide whether we need to add delay between each step - e.g. for the scary reboot and reset calibration steps
-            if (progressType != ProgressType.None)
+            if (progressType != SelbeVioSettingsProgressType.None)
             {
                 // The delay between steps is only enabled when progress is being reported.
                 needsDelay = true;

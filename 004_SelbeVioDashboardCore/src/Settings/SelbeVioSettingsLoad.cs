@@ -290,7 +290,7 @@ namespace SelbeVio.Dashboard.Core.Settings
 
             // With None, no dialog is shown and nothing is mirrored to the command line, but the
             // load still runs.
-            if (progressType != UpdateProgressDialogType.None)
+            if (progressType != SelbeVioSettingsProgressType.None)
             {
                 // show the progress bar while loading
                 needsDelay = true;

@@ -285,10 +285,10 @@ namespace SelbeVio.Dashboard.Core.Settings
 
             // Both the modal dialog and the command line subscribe to the same progressObservable;
             // either service may be null and is then skipped.
-            if (progressType != UpdateProgressType.None)
+            if (progressType != SelbeVioSettingsProgressType.None)
             {
                 needsDelay = true;
-                commonDialog?.ShowUpdateProgressDialog(progressObservable, LocalizationProviderHelper.GetText(nameof(Translations.Config_Resetting)), SelbeVioSettingsAction<State>.GetProgressTimeout(progressType), isModal: true, cancelButtonText: Translations.Hide);
+                commonDialog?.ShowUpdateProgressDialog(progressObservable, LocalizationProviderHelper.GetText(nameof(Translations.Config_Resetting)), SelbeVioSettingsAction<State>.GetProgressTimeout(progressType), showButton: true, buttonText: Translations.Hide);
                 commandlineService?.WriteMessagesToCommandLineFromUpdateProgressObs(progressObservable);
             }
 
