@@ -174,6 +174,7 @@ namespace SelbeVio
 
     public enum VirtualButtonType : byte
     {
+        Off = 0,
         NoAssignment = 0,
         Off = NoAssignment,
         Keyboard = 1,
