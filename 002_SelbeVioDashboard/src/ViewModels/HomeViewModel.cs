@@ -211,6 +211,13 @@ namespace SelbeVio.Dashboard.ViewModels
                     }
                 })
                 .DisposeWith(disposables);
+
+            // A device found alone at start is selected, so the tabs open on it; with more than
+            // one the user picks on Home.
+            if (Devices.Count == 1)
+            {
+                CurrentDevice = Devices[0];
+            }
             #endregion
 
             // The command reports it cannot execute while a previous run is still in progress.

@@ -56,26 +56,26 @@ namespace SelbeVio.Dashboard.ViewModels
                 switch (Parity)
                 {
                     case Parity.None:
-                        Configuration.Parity = Parity.None;
+                        Configuration.Parity = System.IO.Ports.Parity.None;
                         break;
 
                     case Parity.Odd:
-                        Configuration.Parity = Parity.Odd;
+                        Configuration.Parity = System.IO.Ports.Parity.Odd;
                         break;
 
                     case Parity.Even:
-                        Configuration.Parity = Parity.Even;
+                        Configuration.Parity = System.IO.Ports.Parity.Even;
                         break;
                 }
 
                 switch (StopBits)
                 {
                     case StopBits.One:
-                        Configuration.StopBits = StopBits.One;
+                        Configuration.StopBits = System.IO.Ports.StopBits.One;
                         break;
 
                     case StopBits.Two:
-                        Configuration.StopBits = StopBits.Two;
+                        Configuration.StopBits = System.IO.Ports.StopBits.Two;
                         break;
                 }
 
