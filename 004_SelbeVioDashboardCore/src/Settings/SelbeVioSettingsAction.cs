@@ -154,7 +154,7 @@ namespace SelbeVio.Dashboard.Core.Settings
         /// <summary>
         /// The state the run is in.
         /// </summary>
-        public TState State => stateMachine.State;
+        public TState CurrentState => stateMachine.State;
 
         #region Run
 
@@ -185,7 +185,20 @@ namespace SelbeVio.Dashboard.Core.Settings
             var completion = new TaskCompletionSource<SelbeVioSettingsActionResult>(TaskCreationOptions.RunContinuationsAsynchronously);
             runCompletion = completion;
 
-            await stateMachine.FireAsync(Trigger.Run);
+            try
+            {
+                await stateMachine.FireAsync(Trigger.Run);
+            }
+            catch (Exception e)
+            {
+                // A step that throws fails the run like one whose request failed.
+                SettingsLog.Error($"{GetType().Name}: {e}");
+                if (stateMachine.CanFire(Trigger.Error))
+                    await FireErrorAsync(AcknowledgeState.Error, e.Message);
+                else
+                    completion.TrySetException(e);
+            }
+
             return await completion.Task;
         }
 
