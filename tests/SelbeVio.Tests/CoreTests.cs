@@ -256,6 +256,7 @@ namespace SelbeVio.Tests
         saved.Transform = new TransformMatrix { M11 = 0.5, M23 = 12 };
         saved.AltTransform = new AltTransform { GainY = 2, OffsetX = -3 };
         saved.TapTestConfig = new List<TapTestDot> { new TapTestDot { X = 0.1, Y = 0.2 } };
+        saved.Profiles = new List<DeviceProfile> { new DeviceProfile { Name = "Bright", Settings = new DeviceSettings { IdleModeLedBrightness = 90 } } };
         saved.VirtualButtonDataList = new List<VirtualButtonData> { new VirtualButtonData { Id = 1, Type = VirtualButtonType.TTL, Control = "0AFF" } };
 
         var write = await XmlHelper.WriteToFileAsync(path, saved);

@@ -19,8 +19,9 @@ namespace SelbeVio.Data
 
         public static bool DataEquals(object a, object b)
         {
+            // A settings file keeps no difference between a missing list and an empty one.
             if (a == null || b == null)
-                return a == null && b == null;
+                return (a ?? b) == null || (a ?? b) is IEnumerable items && !(items is string) && !items.Cast<object>().Any();
 
             var type = a.GetType();
             if (type != b.GetType())
