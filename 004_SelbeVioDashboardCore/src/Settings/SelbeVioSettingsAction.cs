@@ -116,6 +116,7 @@ namespace SelbeVio.Dashboard.Core.Settings
 
         private Subject<UpdateProgress> progressSubject;
         private TaskCompletionSource<SelbeVioSettingsActionResult> runCompletion;
+        private SelbeVioSettingsActionResult runResult;
         private CancellationTokenSource cancellation = new CancellationTokenSource();
         private AcknowledgeState errorState;
         private string errorMsg;
@@ -242,9 +243,18 @@ namespace SelbeVio.Dashboard.Core.Settings
 
         #region Start, Complete, Error, Cancel
 
+        /// <summary>
+        /// Back in Start, a run is over: its result is handed to Run.
+        /// </summary>
         protected Task OnEnterStartAsync()
         {
             running.OnNext(false);
+
+            var result = runResult;
+            runResult = null;
+            if (result != null)
+                runCompletion?.TrySetResult(result);
+
             return Task.CompletedTask;
         }
 
@@ -285,10 +295,9 @@ namespace SelbeVio.Dashboard.Core.Settings
             else
                 progressSubject?.OnError(new Exception(errorMsg));
 
-            var result = new SelbeVioSettingsActionResult(errorState, processed, expected, errorMsg);
+            runResult = new SelbeVioSettingsActionResult(errorState, processed, expected, errorMsg);
             SettingsLog.Info($"{GetType().Name} on {device?.DevicePath}: {errorState}, processed {processed} of {expected}");
             await FireTriggerAsync(Trigger.Success);
-            runCompletion?.TrySetResult(result);
         }
 
         protected async Task OnEnterErrorAsync(AcknowledgeState state, string message)
@@ -304,9 +313,8 @@ namespace SelbeVio.Dashboard.Core.Settings
         {
             progressSubject?.OnCompleted();
 
-            var result = new SelbeVioSettingsActionResult(AcknowledgeState.Canceled, processed, expected);
+            runResult = new SelbeVioSettingsActionResult(AcknowledgeState.Canceled, processed, expected);
             await FireTriggerAsync(Trigger.Success);
-            runCompletion?.TrySetResult(result);
         }
 
         #endregion
