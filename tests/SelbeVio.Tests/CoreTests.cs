@@ -5,6 +5,7 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using HidLibrary;
+using SelbeVio.Dashboard.Core.Extensions;
 using SelbeVio.Dashboard.Core.Helpers;
 using SelbeVio.Dashboard.Core.Models;
 using SelbeVio.Dashboard.Core.Settings;
@@ -203,7 +204,7 @@ namespace SelbeVio.Tests
 
         Assert.True(result.Failed);
         Assert.Equal(AcknowledgeState.CRCFail, result.State);
-        Assert.Equal("Config_LoadPowerModeDataFailed", result.ErrorMsg);
+        Assert.Equal("Config_LoadPowerModeDataFailed".GetTextOrKey(), result.ErrorMsg);
         // The steps before it finished, the ones after it never ran.
         Assert.True(result.Processed.HasFlag(SelbeVioSettingsStep.CalibrationDataEx));
         Assert.False(result.Processed.HasFlag(SelbeVioSettingsStep.PowerModeData));
@@ -220,7 +221,7 @@ namespace SelbeVio.Tests
         StandInHidDevices.Remove(d.Hid);
         result = await load.Run(d.Device, settings, null, SelbeVioSettingsProgressType.None);
         Assert.True(result.Failed);
-        Assert.Equal("Config_LoadAuxiliaryPortDataFailed", result.ErrorMsg);
+        Assert.Equal("Config_LoadAuxiliaryPortDataFailed".GetTextOrKey(), result.ErrorMsg);
       }
     }
 
