@@ -38,11 +38,5 @@ namespace SelbeVio.Dashboard.Core.Helpers
         /// The display's area in physical pixels.
         /// </summary>
         public Rect Bounds => new Rect(screen.Bounds.X, screen.Bounds.Y, screen.Bounds.Width, screen.Bounds.Height);
-
-        public Rect WorkingArea => new Rect(screen.WorkingArea.X, screen.WorkingArea.Y, screen.WorkingArea.Width, screen.WorkingArea.Height);
-
-        public bool Primary => screen.Primary;
-
-        public string DeviceName => screen.DeviceName;
     }
 }

@@ -48,10 +48,5 @@ namespace SelbeVio.Dashboard.Core.Models
             get => bottom;
             set => this.RaiseAndSetIfChanged(ref bottom, value);
         }
-
-        public ReactiveScreenMask Clone()
-        {
-            return new ReactiveScreenMask(left, top, right, bottom);
-        }
     }
 }
