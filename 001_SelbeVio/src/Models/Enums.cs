@@ -174,7 +174,6 @@ namespace SelbeVio
 
     public enum VirtualButtonType : byte
     {
-        Off = 0,
         NoAssignment = 0,
         Off = NoAssignment,
         Keyboard = 1,

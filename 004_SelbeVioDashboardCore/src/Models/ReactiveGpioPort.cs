@@ -1,5 +1,6 @@
 using ReactiveUI;
 using SelbeVio;
+using SelbeVio.Parsers;
 
 namespace SelbeVio.Dashboard.Core.Models
 {
