@@ -51,7 +51,7 @@ namespace SelbeVio
 		/// contain hyphens, give an empty string. "SDW238W1M4LG0" gives
 		/// "SDW-238W1-M4L-XXX-S0-G0-EN1".
 		/// </summary>
-		public static string GetProductName(string mediaName)
+		public static string GetProductName(this string mediaName)
 		{
 			if (mediaName.Length < 11 || mediaName.Contains("-"))
 				return string.Empty;

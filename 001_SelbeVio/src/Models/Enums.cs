@@ -44,27 +44,29 @@ namespace SelbeVio
     }
 
     /// <summary>
-    /// The status byte the device reports for each sensor bar.
+    /// The status byte the device reports for each sensor bar. The order carries meaning: the
+    /// optimisation stages lie between Start and Valid, and every status between Off and Inactive
+    /// counts as optimising.
     /// </summary>
     public enum SensorBarStatus : byte
     {
         Off = 0,
-        NoPower = 1,
-        NoCommunication = 2,
-        Connected = 3,
-        CalibrationInit = 4,
-        CalibrationStart = 5,
-        TanCalculate = 6,
-        CalibrationPost = 7,
-        CalibrationDone = 8,
-        CalibrationTimeout = 9,
-        DFUMode = 10,
-        Faulted = 11,
-        Inactive = 12,
-        Start = 13,
-        Valid = 14,
-        Uncalibrated = 15,
-        Calibrated = 16,
+        Start = 1,
+        TanCalculate = 2,
+        CalibrationInit = 3,
+        CalibrationStart = 4,
+        CalibrationPost = 5,
+        Valid = 6,
+        Inactive = 7,
+        Connected = 8,
+        NoPower = 9,
+        NoCommunication = 10,
+        CalibrationDone = 11,
+        CalibrationTimeout = 12,
+        DFUMode = 13,
+        Faulted = 14,
+        Calibrated = 15,
+        Uncalibrated = 16,
         SleepCalibrated = 17,
     }
 

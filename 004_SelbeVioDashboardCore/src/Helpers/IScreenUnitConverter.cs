@@ -16,6 +16,13 @@ namespace SelbeVio.Dashboard.Core.Helpers
 
         double ScreenHeightPixels { get; }
 
+        /// <summary>
+        /// The screen's size in millimetres.
+        /// </summary>
+        double ScreenWidthMM { get; }
+
+        double ScreenHeightMM { get; }
+
         double ScaleWidthUnitToPixels(double value, ScreenUnit unit = ScreenUnit.Millimeter);
 
         double ScaleHeightUnitToPixels(double value, ScreenUnit unit = ScreenUnit.Millimeter);

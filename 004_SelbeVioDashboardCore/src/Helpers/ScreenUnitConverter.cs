@@ -51,6 +51,18 @@ namespace SelbeVio.Dashboard.Core.Helpers
             private set => this.RaiseAndSetIfChanged(ref screenHeightPixels, value);
         }
 
+        public double ScreenWidthMM
+        {
+            get => widthMillimetres;
+            private set => this.RaiseAndSetIfChanged(ref widthMillimetres, value);
+        }
+
+        public double ScreenHeightMM
+        {
+            get => heightMillimetres;
+            private set => this.RaiseAndSetIfChanged(ref heightMillimetres, value);
+        }
+
         /// <summary>
         /// Reads the primary screen's size, in pixels and millimetres, and its DPI.
         /// </summary>
@@ -64,8 +76,8 @@ namespace SelbeVio.Dashboard.Core.Helpers
             {
                 dpiX = Math.Max(GetDeviceCaps(hdc, LOGPIXELSX), 1);
                 dpiY = Math.Max(GetDeviceCaps(hdc, LOGPIXELSY), 1);
-                widthMillimetres = GetDeviceCaps(hdc, HORZSIZE);
-                heightMillimetres = GetDeviceCaps(hdc, VERTSIZE);
+                ScreenWidthMM = GetDeviceCaps(hdc, HORZSIZE);
+                ScreenHeightMM = GetDeviceCaps(hdc, VERTSIZE);
                 ScreenWidthPixels = GetDeviceCaps(hdc, HORZRES) * 96.0 / dpiX;
                 ScreenHeightPixels = GetDeviceCaps(hdc, VERTRES) * 96.0 / dpiY;
             }

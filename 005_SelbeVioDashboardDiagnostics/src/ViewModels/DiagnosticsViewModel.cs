@@ -4,7 +4,6 @@ using SelbeVio.Dashboard.Core.Helpers;
 using SelbeVio.Dashboard.Core.Models;
 using SelbeVio.Dashboard.Diagnostics.Models;
 using SelbeVio.Dashboard.Resources.Services;
-using SelbeVio.Interfaces;
 using SelbeVio.Models;
 using Splat;
 using System;
@@ -29,7 +28,7 @@ namespace SelbeVio.Dashboard.Diagnostics.ViewModels
         {
             Monitor = monitor;
             Visualizer = vis;
-            DisplayName = LocalizationProviderHelper.GetLocalizedValue<string>(nameof(Core.Properties.Resources.Diagnostics));
+            DisplayName = LocalizationProviderHelper.GetLocalizedValue<string>(nameof(Resources.Translations.Diagnostics));
             Icon = new PackIcon { Kind = PackIconKind.AccessPoint };
 
             // LedDetails can run only while the monitor has a device. The result is observed on

@@ -2,6 +2,7 @@ using ReactiveUI;
 using SelbeVio.Dashboard.Core;
 using SelbeVio.Dashboard.Core.Helpers;
 using SelbeVio.Dashboard.Core.Models;
+using SelbeVio.Dashboard.Diagnostics.Models;
 using SelbeVio.Dashboard.Resources.Helpers;
 using SelbeVio.Events;
 using SelbeVio.Models;
@@ -586,7 +587,7 @@ namespace SelbeVio.Dashboard.Diagnostics.ViewModels
         {
             switch (mode)
             {
-                case DeviceMode.HID:
+                case DeviceMode.Normal:
                     return DeviceType.Hid;
                 case DeviceMode.DFU_SERIAL:
                 case DeviceMode.DFU_BULK:

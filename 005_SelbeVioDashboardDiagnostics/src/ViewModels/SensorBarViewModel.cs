@@ -1,6 +1,7 @@
 using SelbeVio.Dashboard.Core.Events;
 using SelbeVio.Dashboard.Core.Models;
 using ReactiveUI;
+using Splat;
 using SelbeVio.Models;
 using System;
 using System.Linq;

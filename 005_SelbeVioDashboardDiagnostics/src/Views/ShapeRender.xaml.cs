@@ -1,5 +1,6 @@
 using SelbeVio.Dashboard.Core.Helpers;
 using SelbeVio.Models;
+using Splat;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
@@ -21,7 +22,7 @@ namespace SelbeVio.Dashboard.Diagnostics.Views
         {
             InitializeComponent();
 
-            ScreenUnitConverter = Splat.Locator.CurrentMutable.GetService<IScreenUnitConverter>();
+            ScreenUnitConverter = Splat.Locator.Current.GetService<IScreenUnitConverter>();
 
             this.shape = shape;
             parentWidth = width;

@@ -3,7 +3,6 @@ using SelbeVio.Dashboard.Core;
 using SelbeVio.Dashboard.Core.Models;
 using SelbeVio.Dashboard.Diagnostics.Controls;
 using SelbeVio.Dashboard.Diagnostics.ViewModels;
-using SelbeVio.Dashboard.Resources.Builders;
 using SelbeVio.Dashboard.Resources.Helpers;
 using SelbeVio.Models;
 using Splat;
@@ -141,7 +140,7 @@ namespace SelbeVio.Dashboard.Diagnostics.Views {
             // gives 960 screen px before mapping to canvas coordinates. Width scales by the
             // screen-to-device pixel ratio: with a 1920 px screen and a 960 px device, width
             // doubles.
-            if (selectedDrawMode == DrawMode.RawVisuals) {
+            if (selectedDrawMode == DrawMode.Absolute) {
                 sp = new PointEx(PointFromScreen(
                         new Point(touch.X * ViewModel.Monitor.ScreenWidthPX,
                                     touch.Y * ViewModel.Monitor.ScreenHeightPX)),
@@ -149,7 +148,7 @@ namespace SelbeVio.Dashboard.Diagnostics.Views {
             }
 
             // FullScreen Draw Mode
-            else if (selectedDrawMode == DrawMode.FullScreen) {
+            else if (selectedDrawMode == DrawMode.Windowed) {
                 // get the starting point of the visualizer window
                 var strtPt = this.PointToScreen(new Point(0, 0));
 

@@ -3,6 +3,7 @@ using SelbeVio.Dashboard.Core;
 using SelbeVio.Dashboard.Diagnostics.ViewModels;
 using SelbeVio.Dashboard.Resources.Helpers;
 using SelbeVio.Models;
+using Splat;
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -191,21 +192,21 @@ namespace SelbeVio.Dashboard.Diagnostics.Views
 
         private void OnTouch(SelbeVioTouch touch)
         {
-            if (IsVisible && selectedDrawMode != DrawMode.ShapesOnly)
+            if (IsVisible && selectedDrawMode != DrawMode.Shape)
             {
                 PointEx shadowPosition = null;
 
                 // Touch coordinates are fractions of the screen. They are scaled to screen pixels,
                 // then mapped into canvas coordinates. Width is scaled by screen pixels per device
                 // pixel, e.g. 10 × (3840 / 1920) = 20.
-                if (selectedDrawMode == DrawMode.KinectMapped)
+                if (selectedDrawMode == DrawMode.Absolute)
                 {
                     shadowPosition = new PointEx(
                         PointFromScreen(new Point(touch.X * vm.Monitor.ScreenWidthPX, touch.Y * vm.Monitor.ScreenHeightPX)),
                         touch.Width * (vm.Monitor.ScreenWidthPX / vm.Monitor.DeviceWidthPX)
                         );
                 }
-                else if(selectedDrawMode == DrawMode.Fullscreen)
+                else if(selectedDrawMode == DrawMode.Windowed)
                 {
                     // Maps touch fractions onto this canvas's own area. ActualWidth is in DIPs,
                     // and DpiX / 96 turns it into screen pixels for PointFromScreen, e.g. 1000 ×
@@ -319,7 +320,7 @@ namespace SelbeVio.Dashboard.Diagnostics.Views
         private void OnShapeReport(SelbeVioShape shape)
         {
             // Shapes are drawn only in ShapesOnly mode and while the canvas is visible.
-            if(selectedDrawMode != DrawMode.ShapesOnly || !IsVisible)
+            if(selectedDrawMode != DrawMode.Shape || !IsVisible)
             {
                 return;
             }
