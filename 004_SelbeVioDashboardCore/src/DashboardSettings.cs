@@ -3,6 +3,7 @@ using System.Windows.Media;
 using Newtonsoft.Json;
 using ReactiveUI;
 using SelbeVio.Dashboard.Resources;
+using SelbeVio.Parsers;
 
 namespace SelbeVio.Dashboard.Core
 {
@@ -16,9 +17,10 @@ namespace SelbeVio.Dashboard.Core
         public static readonly string FilePath = Path.Combine(AppInfo.ApplicationDirectoryPath, "DashboardSettings.json");
 
         private string appTheme = "Light";
+        private string accentColor;
         private bool showVisualization;
 
-        public TabSettings Diagnostics { get; set; } = new TabSettings();
+        public DiagnosticsTabSettings Diagnostics { get; set; } = new DiagnosticsTabSettings();
 
         public ConfigurationTabSettings Configuration { get; set; } = new ConfigurationTabSettings();
 
@@ -47,6 +49,15 @@ namespace SelbeVio.Dashboard.Core
         {
             get => appTheme;
             set => this.RaiseAndSetIfChanged(ref appTheme, value);
+        }
+
+        /// <summary>
+        /// The name of the colour swatch the program is drawn in; none keeps the default.
+        /// </summary>
+        public string AccentColor
+        {
+            get => accentColor;
+            set => this.RaiseAndSetIfChanged(ref accentColor, value);
         }
 
         public bool LEDExportLogging { get; set; }
@@ -99,14 +110,74 @@ namespace SelbeVio.Dashboard.Core
         }
     }
 
-    public class TabSettings
+    [JsonObject(MemberSerialization.OptOut)]
+    public class TabSettings : ReactiveObject
     {
-        public bool Enabled { get; set; } = true;
+        private bool enabled = true;
+
+        public bool Enabled
+        {
+            get => enabled;
+            set => this.RaiseAndSetIfChanged(ref enabled, value);
+        }
+    }
+
+    public class DiagnosticsTabSettings : TabSettings
+    {
+        private DrawMode drawMode = DrawMode.Absolute;
+        private bool drawingModeColorEnable;
+        private bool drawingThicknessEnable;
+        private bool touchCountMessageEnable;
+        private bool regionVisualizationEnabled;
+
+        /// <summary>
+        /// How the visualizer draws touches.
+        /// </summary>
+        public DrawMode DrawMode
+        {
+            get => drawMode;
+            set => this.RaiseAndSetIfChanged(ref drawMode, value);
+        }
+
+        public bool DrawingModeColorEnable
+        {
+            get => drawingModeColorEnable;
+            set => this.RaiseAndSetIfChanged(ref drawingModeColorEnable, value);
+        }
+
+        public bool DrawingThicknessEnable
+        {
+            get => drawingThicknessEnable;
+            set => this.RaiseAndSetIfChanged(ref drawingThicknessEnable, value);
+        }
+
+        public bool TouchCountMessageEnable
+        {
+            get => touchCountMessageEnable;
+            set => this.RaiseAndSetIfChanged(ref touchCountMessageEnable, value);
+        }
+
+        public bool RegionVisualizationEnabled
+        {
+            get => regionVisualizationEnabled;
+            set => this.RaiseAndSetIfChanged(ref regionVisualizationEnabled, value);
+        }
     }
 
     public class ConfigurationTabSettings : TabSettings
     {
-        public ConfigurationViewMode ViewMode { get; set; } = ConfigurationViewMode.Advanced;
+        private ConfigurationViewMode viewMode = ConfigurationViewMode.Advanced;
+
+        public ConfigurationViewMode ViewMode
+        {
+            get => viewMode;
+            set => this.RaiseAndSetIfChanged(ref viewMode, value);
+        }
+
+        /// <summary>
+        /// Whether the peek and poke memory pages are listed.
+        /// </summary>
+        public bool ShowPeekPokeSettings { get; set; }
     }
 
     public class TestTabSettings : TabSettings
@@ -115,6 +186,11 @@ namespace SelbeVio.Dashboard.Core
         /// The time a device test may take, in seconds.
         /// </summary>
         public int TimeoutSeconds { get; set; } = 120;
+
+        /// <summary>
+        /// How many failed checks the visibility test still passes with.
+        /// </summary>
+        public int AllowedWarnings { get; set; }
     }
 
     public class HomeTabSettings : TabSettings
