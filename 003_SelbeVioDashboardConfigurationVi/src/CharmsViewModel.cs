@@ -298,7 +298,7 @@ namespace SelbeVio.Dashboard.Configuration.ViewModels
             // ShowItem is false until ScreenMaskData first reports, then follows it.
             ds.WhenAnyValue(x => x.ScreenMaskData)
                 .ObserveOn(RxApp.MainThreadScheduler)
-                .ToProperty(this, x => x.ShowItem, out showItem, false)
+                .ToProperty(this, x => x.ShowItem, out showItem, initialValue: false)
                 .DisposeWith(disposables);
         }
         public ReactiveScreenRect Border { get; private set; }

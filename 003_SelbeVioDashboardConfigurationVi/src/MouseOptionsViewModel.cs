@@ -310,22 +310,22 @@ namespace SelbeVio.Dashboard.Configuration.ViewModels
             left = Observable
                 .Return(0.0)
                 .ObserveOn(RxApp.MainThreadScheduler)
-                .ToProperty(this, x => x.Left, default)
+                .ToProperty(this, x => x.Left, initialValue: default)
                 .DisposeWith(disposables);
             top = Observable
                 .Return(0.0)
                 .ObserveOn(RxApp.MainThreadScheduler)
-                .ToProperty(this, x => x.Top, default)
+                .ToProperty(this, x => x.Top, initialValue: default)
                 .DisposeWith(disposables);
             width = Observable
                 .Return(0.0)
                 .ObserveOn(RxApp.MainThreadScheduler)
-                .ToProperty(this, x => x.Width, default)
+                .ToProperty(this, x => x.Width, initialValue: default)
                 .DisposeWith(disposables);
             height = Observable
                 .Return(0.0)
                 .ObserveOn(RxApp.MainThreadScheduler)
-                .ToProperty(this, x => x.Height, default)
+                .ToProperty(this, x => x.Height, initialValue: default)
                 .DisposeWith(disposables);
             current = Observable
                 .Return(default(bool))
@@ -350,23 +350,23 @@ namespace SelbeVio.Dashboard.Configuration.ViewModels
             left = vm
                 .WhenAnyValue(x => x.ScreenWidth, x => x.TargetSize, x => x.TargetOffset, leftFcn)
                 .ObserveOn(RxApp.MainThreadScheduler)
-                .ToProperty(this, x => x.Left, default)
+                .ToProperty(this, x => x.Left, initialValue: default)
                 .DisposeWith(disposables);
             top = vm
                 .WhenAnyValue(x => x.ScreenHeight, x => x.TargetSize, x => x.TargetOffset, topFcn)
                 .ObserveOn(RxApp.MainThreadScheduler)
-                .ToProperty(this, x => x.Top, default)
+                .ToProperty(this, x => x.Top, initialValue: default)
                 .DisposeWith(disposables);
             // Width and Height both follow TargetSize, so targets are always square.
             width = vm
                 .WhenAnyValue(x => x.TargetSize)
                 .ObserveOn(RxApp.MainThreadScheduler)
-                .ToProperty(this, x => x.Width, default)
+                .ToProperty(this, x => x.Width, initialValue: default)
                 .DisposeWith(disposables);
             height = vm
                 .WhenAnyValue(x => x.TargetSize)
                 .ObserveOn(RxApp.MainThreadScheduler)
-                .ToProperty(this, x => x.Height, default)
+                .ToProperty(this, x => x.Height, initialValue: default)
                 .DisposeWith(disposables);
             IObservable<int> i = this.WhenAnyValue(x => x.Id);
             IObservable<int> currentId = vm.WhenAnyValue(x => x.CurrentId);

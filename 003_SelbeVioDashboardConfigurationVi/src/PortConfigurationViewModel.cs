@@ -13,6 +13,7 @@ namespace SelbeVio.Dashboard.Configuration.ViewModels {
 	using System.Linq;
 	using System.Reactive.Subjects;
 	using SelbeVio.Upgrade;
+	using Splat;
 
 	public class PortConfigurationViewModel : SettingsViewModelBase {
 		ObservableAsPropertyHelper<bool> showItem;

@@ -154,7 +154,7 @@ namespace SelbeVio.Dashboard.Configuration.ViewModels
     {
       // Places this page in the MouseFocus settings group with a localized name and a stylus icon.
       Group = SettingsGroup.MouseFocus;
-      Name = LocalizationProviderHelper.GetLocalizedValue<string>(nameof(Resources.Localization.Settings));
+      Name = LocalizationProviderHelper.GetLocalizedValue<string>(nameof(Resources.Translations.Settings));
       Icon = PackIconKind.StylusPenButton;
 
       // Runs a stylus calibration in its own view model. The using block disposes it whether

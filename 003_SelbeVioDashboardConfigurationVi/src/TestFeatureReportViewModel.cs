@@ -51,7 +51,7 @@ namespace SelbeVio.Dashboard.Configuration.ViewModels
                     return (m == ConfigurationViewMode.Device || m == ConfigurationViewMode.DesignerInternal) && s;
                 })
                 .ObserveOn(RxApp.MainThreadScheduler)
-                .ToProperty(this, x => x.ShowItem, out showItem, false)
+                .ToProperty(this, x => x.ShowItem, out showItem, initialValue: false)
                 .DisposeWith(disposables);
         }
 

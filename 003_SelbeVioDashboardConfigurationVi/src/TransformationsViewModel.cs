@@ -1017,7 +1017,7 @@ namespace SelbeVio.Dashboard.Configuration.ViewModels
             Name = LocalizationProviderHelper.GetLocalizedValue<string>("Transformations");
             Icon = MaterialDesignThemes.Wpf.PackIconKind.PlayStyle;
 
-            monitor = Locator.CurrentMutable.GetService<IReactiveDeviceMonitor>();
+            monitor = Locator.Current.GetService<IReactiveDeviceMonitor>();
 
             Calibrate = new CalibrateViewModel();
             Geometry = new GeometryViewModel();

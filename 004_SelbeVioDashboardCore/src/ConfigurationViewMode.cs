@@ -7,6 +7,9 @@ namespace SelbeVio.Dashboard.Core
     {
         Beginner,
         Advanced,
-        Expert
+        Expert,
+        // The view modes the configuration pages test for, numbered on from 3.
+        All, Core, DesignerInternal, Developer, Device, DisplayAll, DisplayWantOnly, Engine, Enhanced, ErgoPerhipheral,
+        General, Normal, NormalEssentials, OOBE, OnlyLarge, Professional, Simple, Standard, StylusSettings, Tablet
     }
 }

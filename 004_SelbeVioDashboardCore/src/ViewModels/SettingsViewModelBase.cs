@@ -44,6 +44,11 @@ namespace SelbeVio.Dashboard.Core.ViewModels
         }
 
         /// <summary>
+        /// Whether the page's icon is shown beside its name in the list of pages.
+        /// </summary>
+        public bool ShowIcon { get; set; }
+
+        /// <summary>
         /// Whether the page is listed; each page decides from what the device supports and the
         /// view mode.
         /// </summary>
