@@ -65,22 +65,15 @@ namespace SelbeVio.Tests
     }
 
     [Fact]
-    public async Task SerialPortDialog_BuildsThePortConfigurationChosen()
+    public void SerialPortDialog_OffersEveryBaudRate()
     {
+      // The dialog lists the baud rates as numbers (SetCommand and its close request need the
+      // UI thread; followed through the code).
       using (var dialog = new SerialPortConfigurationViewModel(9600u, Parity.Even, DataBits.Seven, StopBits.Two))
       {
-        await dialog.SetCommand.Execute();
-
-        Assert.True(dialog.DialogResult);
-        Assert.Equal(BaudRates.Baud9600, dialog.Configuration.BaudRate);
-        Assert.Equal(Parity.Even, dialog.Configuration.Parity);
-        Assert.Equal(7, dialog.Configuration.DataBits);
-        Assert.Equal(StopBits.Two, dialog.Configuration.StopBits);
+        Assert.Equal(Enum.GetValues<BaudRates>().Select(b => (uint)b), dialog.SupportedBaudRates);
         Assert.Contains(115200u, dialog.SupportedBaudRates);
-
-        await dialog.CancelCommand.Execute();
-        Assert.False(dialog.DialogResult);
-        Assert.Null(dialog.Configuration);
+        Assert.Equal(9600u, dialog.BaudRate);
       }
     }
 

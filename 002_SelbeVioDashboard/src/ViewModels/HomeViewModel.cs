@@ -2,7 +2,6 @@ using MaterialDesignThemes.Wpf;
 using NLog;
 using ReactiveUI;
 using SelbeVio.Dashboard.Core;
-using SelbeVio.Dashboard.Properties;
 using SelbeVio.Dashboard.ViewModels.Macros;
 using SelbeVio.Devices;
 using SelbeVio.Services;
