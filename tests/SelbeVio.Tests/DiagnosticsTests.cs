@@ -13,6 +13,7 @@ using SelbeVio.Dashboard.Core;
 using SelbeVio.Dashboard.Core.Events;
 using SelbeVio.Dashboard.Core.Helpers;
 using SelbeVio.Dashboard.Diagnostics;
+using SelbeVio.Dashboard.Core.Models;
 using SelbeVio.Dashboard.Diagnostics.ViewModels;
 using SelbeVio.Models;
 using SelbeVio.Services;
@@ -148,6 +149,170 @@ namespace SelbeVio.Tests
                     Assert.Equal(LogDataState.Unavailable, monitor.LogState);
                 }
             }
+        }
+
+        [Fact]
+        public void Monitor_ShowsSelectedDeviceIdentityAndNamesItsLedExport()
+        {
+            using (var selection = new StandInSelection(new StandInHidDevice()))
+            using (var monitor = NewMonitor(selection))
+            {
+                var placeholder = monitor.DeviceName;
+
+                selection.Publish(new SelbeVioDeviceInfo("hid#1", "Touch24", DeviceMode.Normal, new SelbeVioVersion(1, 2), "SN-0042", "SelbeVio"), null);
+                Assert.Equal("Touch24", monitor.DeviceName);
+                Assert.Equal("1.02", monitor.DeviceVersion.ToString());
+                Assert.Equal(DeviceType.Hid, monitor.DeviceType);
+                Assert.Equal("Touch24_SN-0042", monitor.ExportLedFileName());
+
+                // A serial with a character outside the allowed set, or a default one, is left out.
+                selection.Publish(new SelbeVioDeviceInfo("hid#1", "Touch24", DeviceMode.Normal, new SelbeVioVersion(1, 2), "SN 42", "SelbeVio"), null);
+                Assert.Equal("Touch24", monitor.ExportLedFileName());
+                selection.Publish(new SelbeVioDeviceInfo("hid#1", "Touch24", DeviceMode.Normal, new SelbeVioVersion(1, 2), "0000", "SelbeVio"), null);
+                Assert.True(monitor.IsDefaultSerialNumber);
+                Assert.Equal("Touch24", monitor.ExportLedFileName());
+
+                selection.Publish(new SelbeVioDeviceInfo("dfu#1", "Touch24", DeviceMode.DFU_USB, new SelbeVioVersion(1, 2), new SelbeVioVersion(3, 0)), null);
+                Assert.Equal(DeviceType.Dfu, monitor.DeviceType);
+                Assert.Equal("3.00", monitor.DfuVersion.ToString());
+
+                // While the selection is locked the shown identity stays as it was.
+                selection.LockSelection = true;
+                selection.Publish(null, null);
+                Assert.Equal(DeviceType.Dfu, monitor.DeviceType);
+
+                selection.LockSelection = false;
+                selection.Publish(null, null);
+                Assert.Equal(DeviceType.None, monitor.DeviceType);
+                Assert.Equal(placeholder, monitor.DeviceName);
+                Assert.Equal(string.Empty, monitor.SerialNumber);
+            }
+        }
+
+        [Fact]
+        public async Task Monitor_GatesDeviceCommandsAndSwitchesDeviceLogging()
+        {
+            var hid = new StandInHidDevice();
+            using (var selection = new StandInSelection(hid))
+            using (var monitor = NewMonitor(selection))
+            {
+                var ready = false;
+                using (monitor.RequestSetup.CanExecute.Subscribe(r => ready = r))
+                {
+                    var published = WhenValue(monitor.DeviceObservable, d => d != null);
+                    StandInHidDevices.Add(hid);
+                    var device = await published;
+
+                    // A device alone is not enough: its power mode must be active or idle.
+                    Assert.False(ready);
+                    monitor.CurrentPowerModeActiveOrIdle = true;
+                    Assert.True(ready);
+                    monitor.ConfigurationInProgress = true;
+                    Assert.False(ready);
+                    monitor.ConfigurationInProgress = false;
+                    Assert.True(ready);
+
+                    monitor.LogOn = true;
+                    Assert.True(device.LogOn);
+                    Assert.Equal(LogDataState.On, monitor.LogState);
+                    monitor.LogPostInProcess = true;
+                    monitor.LogOn = false;
+                    Assert.False(device.LogOn);
+                    Assert.Equal(LogDataState.Processing, monitor.LogState);
+                    monitor.LogPostInProcess = false;
+                    Assert.Equal(LogDataState.Off, monitor.LogState);
+
+                    selection.LockSelection = true;
+                    Assert.False(ready);
+                    selection.LockSelection = false;
+
+                    var dropped = WhenValue(monitor.DeviceObservable, d => d == null);
+                    StandInHidDevices.Remove(hid);
+                    await dropped;
+                    Assert.False(ready);
+                }
+            }
+        }
+
+        [Fact]
+        public async Task Camera_IsReadyOnceItsLedsArriveAndSelectingItSendsThem()
+        {
+            var instance = Guid.NewGuid();
+            var camera = new CameraViewModel(3, 2, instance) { SensorState = CameraState.Loading };
+            Assert.False(await camera.SelectCamera.CanExecute.FirstAsync());
+
+            camera.Leds.Add(new Led(0, 100, true));
+            Assert.Equal(CameraState.Loading, camera.SensorState);
+            camera.Leds.Add(new Led(1, 50, false));
+            Assert.Equal(CameraState.Ready, camera.SensorState);
+            Assert.True(camera.GetLedsReady());
+
+            var sent = MessageBus.Current.Listen<CameraSelectedEvent>().Where(e => e.InstanceId == instance).FirstAsync().Timeout(Wait).ToTask();
+            await camera.SelectCamera.Execute();
+            var selected = await sent;
+
+            Assert.Equal(3, selected.Id);
+            Assert.Same(camera.Leds, selected.Leds);
+            Assert.Equal(CameraState.Selected, camera.SensorState);
+            // More LEDs arriving do not take the selection away.
+            camera.Leds.Add(new Led(2, 10, true));
+            Assert.Equal(CameraState.Selected, camera.SensorState);
+        }
+
+        [Fact]
+        public void SensorBar_HoldsItsOwnCamerasAndDeselectsTheOthersWhenOneIsSelected()
+        {
+            using (var selection = new StandInSelection(new StandInHidDevice()))
+            using (var monitor = NewMonitor(selection))
+            {
+                Locator.CurrentMutable.RegisterConstant<IReactiveDeviceMonitor>(monitor);
+                try
+                {
+                    var instance = Guid.NewGuid();
+                    var cameras = new ReactiveList<CameraViewModel>(Enumerable.Range(0, 12).Select(i => new CameraViewModel(i, 2, instance)));
+                    var bar = new SensorBarViewModel(1, 4, cameras, Observable.Return(LedBarOrientation.FrontTopLeft), new SelbeVioVersion(1, 0), instance);
+
+                    // Bar 1 of four cameras each holds cameras 4 to 7, listed from the top left.
+                    Assert.Equal(new[] { 7, 6, 5, 4 }, bar.Cameras.Select(c => c.Id));
+                    // Without a configuration of several bars there is no master to differ from.
+                    Assert.True(bar.VersionMatchesMaster);
+
+                    cameras[4].SensorState = CameraState.Unknown;
+                    cameras[5].SensorState = CameraState.Ready;
+                    cameras[6].SensorState = CameraState.Selected;
+                    cameras[8].SensorState = CameraState.Ready;
+                    MessageBus.Current.SendMessage(new CameraSelectedEvent(6, new List<Led>(), Guid.NewGuid()));
+                    Assert.Equal(CameraState.Ready, cameras[5].SensorState);
+
+                    MessageBus.Current.SendMessage(new CameraSelectedEvent(6, new List<Led>(), instance));
+                    Assert.Equal(CameraState.Unknown, cameras[4].SensorState);
+                    Assert.Equal(CameraState.Deselected, cameras[5].SensorState);
+                    Assert.Equal(CameraState.Selected, cameras[6].SensorState);
+                    Assert.Equal(CameraState.Deselected, cameras[7].SensorState);
+                    Assert.Equal(CameraState.Ready, cameras[8].SensorState);
+                }
+                finally
+                {
+                    Locator.CurrentMutable.UnregisterCurrent(typeof(IReactiveDeviceMonitor));
+                }
+            }
+        }
+
+        [Fact]
+        public void LedBar_SitsOnItsSideOfTheFrameAndHoldsItsLedRange()
+        {
+            var orientation = new BehaviorSubject<LedBarOrientation>(LedBarOrientation.Vertical);
+            var leds = new ReactiveList<LedViewModel>();
+            var bars = Enum.GetValues<LedBarZone>().Select(zone => new LedBarViewModel(0, zone, 10, 5, leds, orientation)).ToList();
+
+            Assert.Equal(new[] { LedBarAlignment.Right, LedBarAlignment.Left, LedBarAlignment.None, LedBarAlignment.Bottom, LedBarAlignment.Top }, bars.Select(b => b.Alignment));
+            orientation.OnNext(LedBarOrientation.Horizontal);
+            Assert.Equal(new[] { LedBarAlignment.Top, LedBarAlignment.Bottom, LedBarAlignment.None, LedBarAlignment.Left, LedBarAlignment.Right }, bars.Select(b => b.Alignment));
+
+            Assert.False(bars[0].ContainsLed(9));
+            Assert.True(bars[0].ContainsLed(10));
+            Assert.True(bars[0].ContainsLed(14));
+            Assert.False(bars[0].ContainsLed(15));
         }
     }
 }
