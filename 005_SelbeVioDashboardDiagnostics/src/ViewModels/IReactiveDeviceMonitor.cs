@@ -1,6 +1,5 @@
 using ReactiveUI;
 using SelbeVio.Dashboard.Core;
-using SelbeVio.Dashboard.Core.Helpers;
 using SelbeVio.Dashboard.Core.Models;
 using SelbeVio.Dashboard.Diagnostics.Models;
 using SelbeVio.Events;
@@ -18,14 +17,10 @@ namespace SelbeVio.Dashboard.Diagnostics.ViewModels
     /// </summary>
     public interface IReactiveDeviceMonitor : IReactiveObject, IDisposable
     {
-        IScreenUnitConverter Converter { get; }
-
         ISelbeVioDevice Device { get; }
         string DeviceName { get; }
         SelbeVioVersion DeviceVersion { get; }
         SelbeVioVersion DfuVersion { get; }
-        string SerialNumber { get; }
-        bool IsDefaultSerialNumber { get; }
         ConnectionType? DeviceConnectionType { get; }
 
         double ScreenWidthPX { get; }
@@ -49,11 +44,9 @@ namespace SelbeVio.Dashboard.Diagnostics.ViewModels
         bool LogOn { get; set; }
         bool LogPostInProcess { get; set; }
         StrobeOrientation StrobeDirection { get; }
-        bool OptimizationInProgress { get; }
         bool ConfigurationInProgress { get; set; }
         bool CurrentPowerModeActiveOrIdle { get; set; }
 
-        ReactiveCommand<Unit, AcknowledgeEvent> ResetCalibration { get; }
         ReactiveCommand<Unit, AcknowledgeEvent> ToggleDebugLED { get; }
         ReactiveCommand<Unit, AcknowledgeEvent<DeviceConfiguration>> RequestSetup { get; }
 
