@@ -396,6 +396,10 @@ namespace SelbeVio
         Task<AcknowledgeEvent<DeviceConfiguration>> RequestSetupDataAsync();
         Task<AcknowledgeEvent> ResetCalibrationAsync();
         Task<AcknowledgeEvent> WriteToggleDebugLEDAsync(DebugLedData data);
+        Task<AcknowledgeEvent> WriteComPassThroughDataAsync(ComPassThroughData data);
+        Task<AcknowledgeEvent<PowerModeData>> ReadPowerModeDataAsync();
+        Task<AcknowledgeEvent> WritePowerModeDataAsync(PowerModeData data);
+        Task<AcknowledgeEvent<bool>> GetTouchRejectEnableAsync();
         AcknowledgeState GetCompilerOptions(out CompilerState data);
         Task<AcknowledgeEvent<CompilerState>> GetCompilerOptionsAsync();
         Task<AcknowledgeEvent<CompilerState>> GetCompilerOptionsAsync(int milliSecondsTimeout, CancellationToken token);

@@ -31,6 +31,34 @@ namespace SelbeVio
             return WriteToggleDebugLEDAsync(data, DefaultTimeout, CancellationToken.None);
         }
 
+        public Task<AcknowledgeEvent> WriteComPassThroughDataAsync(ComPassThroughData data)
+        {
+            return WriteComPassThroughDataAsync(data, DefaultTimeout, CancellationToken.None);
+        }
+
+        public Task<AcknowledgeEvent<PowerModeData>> ReadPowerModeDataAsync()
+        {
+            return ReadPowerModeDataAsync(DefaultTimeout, CancellationToken.None);
+        }
+
+        public Task<AcknowledgeEvent> WritePowerModeDataAsync(PowerModeData data)
+        {
+            return WritePowerModeDataAsync(data, DefaultTimeout, CancellationToken.None);
+        }
+
+        /// <summary>
+        /// Whether touch rejection is on, read with the extended calibration data that holds it. A
+        /// value is attached only on success.
+        /// </summary>
+        public async Task<AcknowledgeEvent<bool>> GetTouchRejectEnableAsync()
+        {
+            var readEvent = await ReadCalibrationDataExAsync(DefaultTimeout, CancellationToken.None);
+            if (readEvent.Successful)
+                return new AcknowledgeEvent<bool>(readEvent.Id, readEvent.State, readEvent.Retries, readEvent.Data.TouchRejectEnable);
+            else
+                return new AcknowledgeEvent<bool>(readEvent.Id, readEvent.State, readEvent.Retries);
+        }
+
         /// <summary>
         /// Blocking form of the compiler options read, with DefaultTimeout and no cancellation.
         /// </summary>

@@ -668,7 +668,8 @@ namespace SelbeVio
 
         /// <summary>
         /// These requests offer only the form taking both a timeout and a token (setup, calibration
-        /// reset and debug LED writes also have a default form in SelbeVioDeviceShell.Requests.cs).
+        /// reset, debug LED, pass-through and power mode requests also have a default form in
+        /// SelbeVioDeviceShell.Requests.cs).
         /// </summary>
         public abstract Task<AcknowledgeEvent> WriteComPassThroughDataAsync(ComPassThroughData data, int milliSecondsTimeout, CancellationToken token);
         public abstract Task<AcknowledgeEvent<ComPassThroughData>> ReadComPassThroughDataAsync(int milliSecondsTimeout, CancellationToken token);

@@ -1,0 +1,16 @@
+using System.Windows.Controls;
+
+namespace SelbeVio.Dashboard.Configuration.Views
+{
+    /// <summary>
+    /// Settings page for MouseOptionsViewModel. ConfigurationView shows it through a data template, so
+    /// its DataContext is the page view model.
+    /// </summary>
+    public partial class MouseOptionsView : UserControl
+    {
+        public MouseOptionsView()
+        {
+            InitializeComponent();
+        }
+    }
+}

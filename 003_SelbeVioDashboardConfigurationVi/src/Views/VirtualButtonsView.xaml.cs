@@ -1,0 +1,16 @@
+using System.Windows.Controls;
+
+namespace SelbeVio.Dashboard.Configuration.Views
+{
+    /// <summary>
+    /// A settings page. ConfigurationView shows it through the data template for its view model,
+    /// so its DataContext is the page view model.
+    /// </summary>
+    public partial class VirtualButtonsView : UserControl
+    {
+        public VirtualButtonsView()
+        {
+            InitializeComponent();
+        }
+    }
+}
