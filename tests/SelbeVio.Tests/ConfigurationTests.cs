@@ -162,8 +162,7 @@ namespace SelbeVio.Tests
         settings.WaterShadowMinimumArea = 1;
         Assert.Equal(2, settings.WaterShadowMinimumArea);
 
-        // A maximum set below the minimum pulls the minimum under it, then is raised to its
-        // own lower bound.
+        // A maximum set below the minimum pulls the minimum under it.
         settings.WaterShadowMinimumArea = 40;
         settings.WaterShadowMaximumArea = 30;
         Assert.Equal(29, settings.WaterShadowMinimumArea);
@@ -172,6 +171,30 @@ namespace SelbeVio.Tests
         // A minimum set above the maximum pushes the maximum over it.
         settings.WaterShadowMinimumArea = 60;
         Assert.Equal(61, settings.WaterShadowMaximumArea);
+      }
+    }
+
+    [Fact]
+    public void PeekPage_TakesOnlyFullHexAddressesAndKeepsReadsInsideTheMemoryRegion()
+    {
+      using (var page = new PeekMemoryViewModel(new DeviceSupports(), Observable.Return(ConfigurationViewMode.Normal), new SelbeVioSettings()))
+      {
+        Assert.False(page.ValidAddress);
+
+        // Four words are left before the end of flash at 0x08100000.
+        page.PeekAddress = "080ffff0";
+        Assert.True(page.ValidAddress);
+        Assert.Equal(0x080FFFF0u, page.PeekAddressDecimal);
+        Assert.Equal(new byte[] { 0, 1, 2, 3 }, page.SupportedNumWords);
+
+        page.PeekAddress = "2000002";
+        Assert.False(page.ValidAddress);
+
+        // In RAM far from its end, up to eight words.
+        page.PeekAddress = "20000020";
+        Assert.True(page.ValidAddress);
+        Assert.Equal(Enumerable.Range(0, 8).Select(i => (byte)i), page.SupportedNumWords);
+        Assert.Equal(0, page.NumWords);
       }
     }
   }

@@ -3,8 +3,8 @@ using System.Windows.Controls;
 namespace SelbeVio.Dashboard.Configuration.Views
 {
     /// <summary>
-    /// Settings page for HoverViewModel. ConfigurationView shows it through a data template, so
-    /// its DataContext is the page view model.
+    /// A settings page. ConfigurationView shows it through the data template for its view model,
+    /// so its DataContext is the page view model.
     /// </summary>
     public partial class HoverView : UserControl
     {
