@@ -13,8 +13,10 @@ using SelbeVio.Dashboard.Core;
 using SelbeVio.Dashboard.Core.Helpers;
 using SelbeVio.Dashboard.Diagnostics.ViewModels;
 using SelbeVio.Dashboard.Resources.Services;
+using SelbeVio.Dashboard.Test.Services;
 using SelbeVio.Models;
 using Splat;
+using Strings = SelbeVio.Dashboard.Resources.Translations;
 
 namespace SelbeVio.Dashboard.Test.ViewModels
 {
