@@ -65,8 +65,10 @@ namespace SelbeVio.Tests
     private static SelbeVioDeviceDFU Dfu(ISelbeVioService service, string targetName)
     {
       var dfu = new SelbeVioDeviceDFU(service, null) { Text = new UpgradeViewModel.SelbeVioTranslatedDFUText() };
+      var target = new DFUTarget();
+      typeof(DFUTarget).GetProperty(nameof(DFUTarget.Name)).SetValue(target, targetName);
       var file = new DFUFile();
-      file.Targets.Add(new DFUTarget() { Name = targetName });
+      file.Targets.Add(target);
       typeof(SelbeVioDeviceDFU).GetField("file", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(dfu, file);
       return dfu;
     }
