@@ -398,6 +398,8 @@ namespace SelbeVio
         Task<AcknowledgeEvent> WriteToggleDebugLEDAsync(DebugLedData data);
         AcknowledgeState GetCompilerOptions(out CompilerState data);
         Task<AcknowledgeEvent<CompilerState>> GetCompilerOptionsAsync();
+        Task<AcknowledgeEvent<DebugLedData>> ReadToggleDebugLEDAsync();
+        Task<AcknowledgeEvent<DataInjectionSetupData>> GetDataInjectionSetupAsync();
         Task<AcknowledgeEvent<CompilerState>> GetCompilerOptionsAsync(int milliSecondsTimeout, CancellationToken token);
         bool IsDisposed { get; }
         bool IsOpen { get; }

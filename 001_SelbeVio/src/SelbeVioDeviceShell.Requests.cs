@@ -32,6 +32,22 @@ namespace SelbeVio
         }
 
         /// <summary>
+        /// The debug LED read with DefaultTimeout and no cancellation.
+        /// </summary>
+        public Task<AcknowledgeEvent<DebugLedData>> ReadToggleDebugLEDAsync()
+        {
+            return ReadToggleDebugLEDAsync(DefaultTimeout, CancellationToken.None);
+        }
+
+        /// <summary>
+        /// The data injection setup read with DefaultTimeout and no cancellation.
+        /// </summary>
+        public Task<AcknowledgeEvent<DataInjectionSetupData>> GetDataInjectionSetupAsync()
+        {
+            return ReadDataInjectionSetupDataAsync(DefaultTimeout, CancellationToken.None);
+        }
+
+        /// <summary>
         /// Blocking form of the compiler options read, with DefaultTimeout and no cancellation.
         /// </summary>
         public AcknowledgeState GetCompilerOptions(out CompilerState data)

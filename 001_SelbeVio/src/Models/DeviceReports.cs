@@ -36,7 +36,7 @@ namespace SelbeVio.Models
         {
             this.x = x;
             this.y = y;
-            Flag = flag;
+            UsedFlag = flag;
         }
 
         private double x, y;
@@ -46,7 +46,7 @@ namespace SelbeVio.Models
             get { return new Point(x, y); }
             set { x = value.X; y = value.Y; }
         }
-        public bool Flag { get; set; }
+        public bool UsedFlag { get; set; }
     }
 
     /// <summary>

@@ -23,7 +23,7 @@ namespace SelbeVio.Dashboard.Visualization.Models
     public class BITModel : IDisposable
     {
         // Model from which this object gets data and adds them to the buffer
-        private VisualizationBufferService dataService = Locator.CurrentMutable.GetService<VisualizationBufferService>();
+        private VisualizationBufferService dataService = Locator.Current.GetService<VisualizationBufferService>();
 
         /// <summary>
         /// Fixed at construction. Every incoming report must carry at least this many sensor and

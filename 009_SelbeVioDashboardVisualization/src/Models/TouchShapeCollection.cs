@@ -87,7 +87,7 @@ namespace SelbeVio.Dashboard.Visualization.Models
 		{
 			// A service passed in is not owned here. Only one resolved from the Splat locator is
 			// tied to this collection's lifetime and disposed with it.
-			DataService = bufferService ?? Splat.Locator.CurrentMutable.GetService<VisualizationBufferService>().DisposeWith(disposables);
+			DataService = bufferService ?? Splat.Locator.Current.GetService<VisualizationBufferService>().DisposeWith(disposables);
 
 			TouchShapeList = new ReactiveList<TouchShapeItem>();
 			touchShapeIsNullOrUp = false;

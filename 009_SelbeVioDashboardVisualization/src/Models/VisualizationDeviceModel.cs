@@ -7,7 +7,6 @@ using System.Windows;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 using ReactiveUI;
-using SelbeVio.Dashboard.Shared.Models;
 using SelbeVio.Models;
 
 namespace SelbeVio.Dashboard.Visualization.Models

@@ -19,5 +19,6 @@ namespace SelbeVio.Dashboard.Visualization.Services
         AnglePlayback,
         LEDPlayback,
         PlaybackPaused,
+        FollowLog,
     };
 }

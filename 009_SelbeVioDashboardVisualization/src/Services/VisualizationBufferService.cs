@@ -275,7 +275,7 @@ namespace SelbeVio.Dashboard.Visualization.Services {
                                        }
                                        // The orientation is sampled from the monitor whenever new
                                        // positions arrive.
-                                       if(monitor.StrobeDirection == StrobeOrientation.Counterclockwise) {
+                                       if(monitor.StrobeDirection == StrobeOrientation.CounterClockwise) {
                                            DeviceModel.SensorOrderCounterClockwise = true;
                                        }
                                        else {
@@ -1716,8 +1716,8 @@ namespace SelbeVio.Dashboard.Visualization.Services {
         private string logStartTime;
         private string logEndTime;
 
-        const int customMin = 10;
-        const int customMax = 100;
+        readonly int customMin = 10;
+        readonly int customMax = 100;
 
         /// <summary>
         /// The live buffer keeps at most 1000 frames and trims 200 at a time.

@@ -65,14 +65,14 @@ namespace SelbeVio.Dashboard.Visualization.ViewModels
 
             // Update indexes this table with (int)BITPacketInformationTableTypes. The rows must
             // therefore be added in the enum's numeric order, with no gaps.
-            BITPacketInformationTable.Add(new BITPacketInformationTableEntry((int)BITPacketInformationTableTypes.opticalRange, LocalizationProviderHelper.GetLocalizedValue<string>(nameof(Resources.Strings.VisualizationBITOpticalRangeStatus))).DisposeWith(disposables));
-            BITPacketInformationTable.Add(new BITPacketInformationTableEntry((int)BITPacketInformationTableTypes.ledScore, LocalizationProviderHelper.GetLocalizedValue<string>(nameof(Resources.Strings.VisualizationBITLEDScore))).DisposeWith(disposables));
-            BITPacketInformationTable.Add(new BITPacketInformationTableEntry((int)BITPacketInformationTableTypes.sensorScore, LocalizationProviderHelper.GetLocalizedValue<string>(nameof(Resources.Strings.VisualizationBITSensorScore))).DisposeWith(disposables));
-            BITPacketInformationTable.Add(new BITPacketInformationTableEntry((int)BITPacketInformationTableTypes.sensorLinearity, LocalizationProviderHelper.GetLocalizedValue<string>(nameof(Resources.Strings.VisualizationBITSensorLinearity))).DisposeWith(disposables));
-            BITPacketInformationTable.Add(new BITPacketInformationTableEntry((int)BITPacketInformationTableTypes.ledStuckOn, LocalizationProviderHelper.GetLocalizedValue<string>(nameof(Resources.Strings.VisualizationBITLEDStuckOn))).DisposeWith(disposables));
-            BITPacketInformationTable.Add(new BITPacketInformationTableEntry((int)BITPacketInformationTableTypes.sensorNoise, LocalizationProviderHelper.GetLocalizedValue<string>(nameof(Resources.Strings.VisualizationBITSensorNoise))).DisposeWith(disposables));
-            BITPacketInformationTable.Add(new BITPacketInformationTableEntry((int)BITPacketInformationTableTypes.exceptions, LocalizationProviderHelper.GetLocalizedValue<string>(nameof(Resources.Strings.VisualizationBITException))).DisposeWith(disposables));
-            BITPacketInformationTable.Add(new BITPacketInformationTableEntry((int)BITPacketInformationTableTypes.crc, LocalizationProviderHelper.GetLocalizedValue<string>(nameof(Resources.Strings.VisualizationBITCRC))).DisposeWith(disposables));
+            BITPacketInformationTable.Add(new BITPacketInformationTableEntry((int)BITPacketInformationTableTypes.opticalRange, LocalizationProviderHelper.GetLocalizedValue<string>(nameof(Resources.Translations.VisualizationBITOpticalRangeStatus))).DisposeWith(disposables));
+            BITPacketInformationTable.Add(new BITPacketInformationTableEntry((int)BITPacketInformationTableTypes.ledScore, LocalizationProviderHelper.GetLocalizedValue<string>(nameof(Resources.Translations.VisualizationBITLEDScore))).DisposeWith(disposables));
+            BITPacketInformationTable.Add(new BITPacketInformationTableEntry((int)BITPacketInformationTableTypes.sensorScore, LocalizationProviderHelper.GetLocalizedValue<string>(nameof(Resources.Translations.VisualizationBITSensorScore))).DisposeWith(disposables));
+            BITPacketInformationTable.Add(new BITPacketInformationTableEntry((int)BITPacketInformationTableTypes.sensorLinearity, LocalizationProviderHelper.GetLocalizedValue<string>(nameof(Resources.Translations.VisualizationBITSensorLinearity))).DisposeWith(disposables));
+            BITPacketInformationTable.Add(new BITPacketInformationTableEntry((int)BITPacketInformationTableTypes.ledStuckOn, LocalizationProviderHelper.GetLocalizedValue<string>(nameof(Resources.Translations.VisualizationBITLEDStuckOn))).DisposeWith(disposables));
+            BITPacketInformationTable.Add(new BITPacketInformationTableEntry((int)BITPacketInformationTableTypes.sensorNoise, LocalizationProviderHelper.GetLocalizedValue<string>(nameof(Resources.Translations.VisualizationBITSensorNoise))).DisposeWith(disposables));
+            BITPacketInformationTable.Add(new BITPacketInformationTableEntry((int)BITPacketInformationTableTypes.exceptions, LocalizationProviderHelper.GetLocalizedValue<string>(nameof(Resources.Translations.VisualizationBITException))).DisposeWith(disposables));
+            BITPacketInformationTable.Add(new BITPacketInformationTableEntry((int)BITPacketInformationTableTypes.crc, LocalizationProviderHelper.GetLocalizedValue<string>(nameof(Resources.Translations.VisualizationBITCRC))).DisposeWith(disposables));
 
             // Update indexes these rows with BITSummaryTableTypes cbit, pbit and ibit, so the
             // order CBIT, PBIT, IBIT must match that enum. The loops in Update write result slots
@@ -362,11 +362,11 @@ namespace SelbeVio.Dashboard.Visualization.ViewModels
                         if (BitModel.BITCRCNeedsUpdate == true)
                         {
                             stringBuilder.Clear();
-                            stringBuilder.Append(LocalizationProviderHelper.GetLocalizedValue<string>(nameof(Resources.Strings.VisualizationBITCRCSaved)));
+                            stringBuilder.Append(LocalizationProviderHelper.GetLocalizedValue<string>(nameof(Resources.Translations.VisualizationBITCRCSaved)));
                             stringBuilder.Append(": ");
                             stringBuilder.Append(BitModel.CRCSaved);
                             stringBuilder.Append("\n");
-                            stringBuilder.Append(LocalizationProviderHelper.GetLocalizedValue<string>(nameof(Resources.Strings.VisualizationBITCRCCalculated)));
+                            stringBuilder.Append(LocalizationProviderHelper.GetLocalizedValue<string>(nameof(Resources.Translations.VisualizationBITCRCCalculated)));
                             stringBuilder.Append(": ");
                             stringBuilder.Append(BitModel.CRCCalculated);
                             BITPacketInformationTable[(int)BITPacketInformationTableTypes.crc].AdditionalInfoString.WatchString = stringBuilder.ToString();
@@ -603,7 +603,7 @@ namespace SelbeVio.Dashboard.Visualization.ViewModels
                             BITSummaryTable[(int)BITSummaryTableTypes.pbit].ExceptionTestFaultCount.WatchInt += 1;
                             BITSummaryTable[(int)BITSummaryTableTypes.pbit].HardFaultException = BitModel.PBITExceptions.Contains(BITExceptionTypes.hardFault);
                             BITSummaryTable[(int)BITSummaryTableTypes.pbit].MemoryFaultException = BitModel.PBITExceptions.Contains(BITExceptionTypes.memFault);
-                            BITSummaryTable[(int)BITSummaryTableTypes.pbit].MemoryFaultException = BitModel.PBITExceptions.Contains(BITExceptionTypes.busFault);
+                            BITSummaryTable[(int)BITSummaryTableTypes.pbit].BusFaultException = BitModel.PBITExceptions.Contains(BITExceptionTypes.busFault);
                             BITSummaryTable[(int)BITSummaryTableTypes.pbit].UsageFaultException = BitModel.PBITExceptions.Contains(BITExceptionTypes.usageFault);
                         }
                         else

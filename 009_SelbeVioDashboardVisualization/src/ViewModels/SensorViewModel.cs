@@ -12,7 +12,6 @@ using System.Reactive.Subjects;
 using SelbeVio.Dashboard.Resources.Helpers;
 using SelbeVio.Dashboard.Visualization.Models;
 using SelbeVio.Dashboard.Core;
-using SelbeVio.Dashboard.Diagnostics.Models.OperationModes;
 using System.IO;
 using System.Windows.Shapes;
 using Ellipse = System.Windows.Shapes.Ellipse;

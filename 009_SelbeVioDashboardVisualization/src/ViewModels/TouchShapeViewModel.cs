@@ -1,4 +1,5 @@
 using ReactiveUI;
+using Splat;
 using SelbeVio.Dashboard.Core.Helpers;
 using SelbeVio.Dashboard.Diagnostics.ViewModels;
 using SelbeVio.Dashboard.Visualization.Models;
@@ -85,8 +86,8 @@ namespace SelbeVio.Dashboard.Visualization.ViewModels
         {
             this.id = id;
             visualizationVM = Splat.Locator.Current.GetService<VisualizationViewModel>();
-            screenUnitConverter = Splat.Locator.CurrentMutable.GetService<IScreenUnitConverter>();
-            monitor = Splat.Locator.CurrentMutable.GetService<IReactiveDeviceMonitor>();
+            screenUnitConverter = Splat.Locator.Current.GetService<IScreenUnitConverter>();
+            monitor = Splat.Locator.Current.GetService<IReactiveDeviceMonitor>();
 
             stringBuilder = new StringBuilder();
 

@@ -5,7 +5,6 @@ using System.Reactive.Disposables;
 
 using Splat;
 using ReactiveUI;
-using SelbeVio.Framework;
 
 namespace SelbeVio.Dashboard.Visualization.ViewModels
 {

@@ -166,7 +166,7 @@ namespace SelbeVio.Dashboard.Visualization.ViewModels
                                    // the brush unchanged.
                                    foreach (var sensorBar in deviceConfiguration.SensorBars)
                                    {
-                                       switch (sensorBar.Status)
+                                       switch ((SensorBarStatus)sensorBar.Status)
                                        {
                                            case SensorBarStatus.Calibrated:
                                                Calibrated = Brushes.Green;

@@ -15,26 +15,27 @@ namespace SelbeVio.Dashboard.Visualization.Views
     /// </summary>
     public partial class BITView
     {
-        public BITView()
+        /// <summary>
+        /// The hover panel part of the BITView constructor (BITView.xaml.cs calls it).
+        /// </summary>
+        private void ActivateInfoPanel()
         {
-            InitializeComponent();
-
             // Subscriptions made here are disposed when the view deactivates.
             this.WhenActivated(d =>
             {
                 // The fade replays on every change of VisualInfoVisible, both showing and hiding.
                 // It also plays once on activation, because WhenAnyValue emits the current value
                 // first.
-                this.WhenAnyValue(x => x.VM.VisualInfoVisible).Subscribe(newVal =>
+                this.WhenAnyValue(x => x.ViewModel.VisualInfoVisible).Subscribe(newVal =>
                 {
                     (FindResource("InfoFadeIn") as Storyboard)?.Begin(VisualInfoPanel);
                 }).DisposeWith(d);
 
-                this.WhenAnyValue(x => x.VM.VisualInfoVisible, x => x.VM.VisualMaxVisible,
+                this.WhenAnyValue(x => x.ViewModel.VisualInfoVisible, x => x.ViewModel.VisualMaxVisible,
                     (info, max) => info && !max).Subscribe(x =>
                     LedVisual.Opacity = 1).DisposeWith(d);
 
-                this.WhenAnyValue(x => x.VM.VisualInfoVisible, x => x.VM.VisualMaxVisible,
+                this.WhenAnyValue(x => x.ViewModel.VisualInfoVisible, x => x.ViewModel.VisualMaxVisible,
                     (info, max) => info || !max).Subscribe(x =>
                     LedVisual.Opacity = 0.5).DisposeWith(d);
             });
@@ -46,12 +47,12 @@ namespace SelbeVio.Dashboard.Visualization.Views
         /// </summary>
         private void LedVisual_MouseEnter(object sender, MouseEventArgs e)
         {
-            VM.MouseOnCommand?.Execute();
+            ViewModel.MouseOnCommand?.Execute();
         }
         
         private void Viusal_MouseLeave(object sender, MouseEventArgs e)
         {
-            VM.MouseOffCommand?.Execute();
+            ViewModel.MouseOffCommand?.Execute();
         }
     }
 }

@@ -24,6 +24,7 @@ namespace SelbeVio.Dashboard.Visualization.Views
         public BITView()
         {
             InitializeComponent();
+            ActivateInfoPanel();
             this
                 .WhenActivated(visualTreeDisposables =>
                 {

@@ -12,7 +12,7 @@ namespace SelbeVio.Dashboard.Visualization.Views
     /// <summary>
     /// Interaction logic for OpticalRangeView.xaml
     /// </summary>
-    public partial class OpticalRangeView
+    public partial class OpticalRangeView : UserControl, IActivatableView
     {
         public OpticalRangeView()
         {

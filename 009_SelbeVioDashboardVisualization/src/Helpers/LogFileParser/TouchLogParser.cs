@@ -125,6 +125,9 @@ namespace SelbeVio.Dashboard.Visualization.Helpers.LogFileParser
             int syncId, debug1, debug2;
 
 
+            // The previous frame is also the frame stored in LogData, so it is copied before lifted
+            // slots are dropped from it; otherwise the stored Up touches would vanish.
+            PreviousTouchFrame = new Dictionary<int, SelbeVioTouch>(PreviousTouchFrame);
             // Remove touches that stopped during last iteration but still counted as active touches
             for (int i=0; i< numberOfTouch; i++)
             {

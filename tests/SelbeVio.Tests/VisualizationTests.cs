@@ -1,0 +1,250 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using SelbeVio.Dashboard.Visualization.Helpers.LogFileParser;
+using SelbeVio.Dashboard.Visualization.Models;
+using SelbeVio.Dashboard.Visualization.Services;
+using SelbeVio.Models;
+using Xunit;
+
+namespace SelbeVio.Tests
+{
+  /// <summary>
+  /// The Visualization tab's log parsers: each reads a small log the test writes, fills its
+  /// model, and skips a line whose column count differs from the header's.
+  /// </summary>
+  public class VisualizationLogParserTests : IDisposable
+  {
+    private readonly string folder = Path.Combine(Path.GetTempPath(), "selbevio-vis-" + Guid.NewGuid().ToString("N"));
+
+    public VisualizationLogParserTests()
+    {
+      Directory.CreateDirectory(folder);
+    }
+
+    public void Dispose()
+    {
+      Directory.Delete(folder, true);
+    }
+
+    private string WriteLog(string name, params string[] lines)
+    {
+      var path = Path.Combine(folder, name);
+      File.WriteAllLines(path, lines);
+      return path;
+    }
+
+    [Fact]
+    public void TouchLog_FillsTouchesDownMoveUp_AndSkipsShortLine()
+    {
+      // Two slots: tick, (x, y, width) twice, debug1, debug2, sync id.
+      var path = WriteLog("log_position.csv",
+        "tick,x0,y0,w0,x1,y1,w1,d1,d2,sync",
+        "100,2048,1024,16400,4095,4095,4095,7,8,11",
+        "150,1,2",
+        "200,2050,1030,16400,4095,4095,4095,7,8,12",
+        "300,4095,4095,4095,4095,4095,4095,7,8,13",
+        "400,4095,4095,4095,4095,4095,4095,7,8,14");
+      var logData = new SortedList<ulong, VisualizationData>();
+
+      using (var parser = new touchLogParser(path, ref logData))
+      {
+        parser.parseLogAndSaveDataToLogData();
+      }
+
+      // The short line and the last line (no touch in any slot, none lifted) leave no frame.
+      Assert.Equal(new ulong[] { 100, 200, 300 }, logData.Keys.ToArray());
+      var down = logData[100].Touches[0];
+      Assert.Equal(TouchState.Down, down.State);
+      Assert.Equal(2048 / 4095.0, down.X, 6);
+      // 0x4010: width 16 in the low bits, the finger and fine-mode bits above.
+      Assert.Equal(16, down.Width);
+      Assert.Equal(TouchType.Finger, down.Type);
+      Assert.Equal(StylusMode.Fine, down.Mode);
+      Assert.False(down.Hover);
+      Assert.Equal(11, down.SyncId);
+      Assert.Single(logData[100].Touches);
+      Assert.Equal(TouchState.Move, logData[200].Touches[0].State);
+      Assert.Equal(TouchState.Up, logData[300].Touches[0].State);
+      Assert.Equal(0, logData[300].Touches[0].RawX);
+    }
+
+    [Fact]
+    public void LedLog_GroupsSensorsOfOneTickIntoAFrame_AndSkipsShortLine()
+    {
+      var deviceModel = new VisualizationDeviceModel { TotalNumLeds = 3, FullLEDData = true };
+      var path = WriteLog("log_LEDPercentDelta.csv",
+        "tick,sync,sensor,leds,vert,l0,l1,l2,extra",
+        "10,5,0,3,1,1,2,3",
+        "10,5,1,3,1,4,5,6",
+        "10,5",
+        "20,6,0,3,1,7,8,9");
+      var logData = new SortedList<ulong, VisualizationData>();
+
+      using (var parser = new ledLogParser(path, deviceModel, ref logData))
+      {
+        parser.parseLogAndSaveDataToLogData();
+      }
+
+      // The header is longer than TotalNumLeds + 5, so lines of 8 columns are the valid ones.
+      Assert.Equal(new ulong[] { 10, 20 }, logData.Keys.ToArray());
+      Assert.Equal(new[] { 0, 1 }, logData[10].LedDelta.Keys.ToArray());
+      Assert.Equal(new List<int> { 4, 5, 6 }, logData[10].LedDelta[1].LedDelta);
+      Assert.Equal(5, logData[10].LedDelta[1].SyncId);
+      Assert.True(logData[10].LedDelta[1].FullDataTransfer);
+      Assert.Equal(new List<int> { 7, 8, 9 }, logData[20].LedDelta[0].LedDelta);
+    }
+
+    /// <summary>
+    /// One sensor's 31 angle columns after the tick: ten blob pairs, two unused, screen width and
+    /// height, blob value count, calculation time, screen x and y, sensor id and the sync id.
+    /// </summary>
+    private static string AngleLine(long tick, int sync, params int[] pairs)
+    {
+      var columns = new string[32];
+      columns[0] = tick.ToString();
+      for (int i = 1; i < 32; i++) columns[i] = "0";
+      for (int i = 0; i < pairs.Length; i++) columns[1 + i] = pairs[i].ToString();
+      columns[23] = "1920";
+      columns[24] = "1080";
+      columns[25] = pairs.Length.ToString();
+      columns[26] = "9";
+      columns[27] = "300";
+      columns[28] = "400";
+      columns[29] = "2";
+      columns[30] = sync.ToString();
+      return string.Join(",", columns);
+    }
+
+    [Fact]
+    public void AngleLog_PairsLinesBySyncId_AndFlagsOutOfRangeAngles()
+    {
+      var header = string.Join(",", Enumerable.Range(0, 32).Select(i => "c" + i));
+      var path = WriteLog("log_angle.csv",
+        header,
+        "1,2,3",
+        AngleLine(500, 77, 0x100, 0x5000, 0x200, 0x300),
+        AngleLine(501, 77, 40, 50, 60, 70));
+      var logData = new SortedList<ulong, VisualizationData>();
+
+      using (var parser = new angleLogParser(path, ref logData))
+      {
+        parser.parseLogAndSaveDataToLogData();
+      }
+
+      var angles = Assert.Single(logData).Value.Angles;
+      Assert.Equal(77, angles.SyncId);
+      Assert.Equal(500, angles.Tick);
+      var sensor = Assert.Single(angles.Sensors);
+      Assert.Equal(2, sensor.SensorId);
+      Assert.Equal(300, sensor.ScreenXPos);
+      Assert.Equal(2, sensor.Blobs.Count);
+      // Entry and exit come from the first line, width and transparency from the second.
+      Assert.Equal(0x100, sensor.Blobs[0].EntryAngle);
+      Assert.True(sensor.Blobs[0].EntryValid);
+      Assert.Equal(0x1000, sensor.Blobs[0].ExitAngle);
+      Assert.False(sensor.Blobs[0].ExitValid);
+      Assert.Equal(40, sensor.Blobs[0].BlobWidth);
+      Assert.Equal(70, sensor.Blobs[1].Transparency);
+    }
+
+    [Fact]
+    public void BitSensorLogs_ReadSixSensorValues_AndSkipShortLine()
+    {
+      var logData = new SortedList<ulong, VisualizationData>();
+      var header = "tick,sync,s0,s1,s2,s3,s4,s5";
+
+      using (var score = new BITSensorScoreLogParser(WriteLog("BITSensorScoreData.csv", header, "1,2", "10,3,1,2,3,4,5,6"), ref logData))
+      {
+        Assert.True(score.GetNextLogLine(out var line));
+        var data = score.parseLine(line);
+        Assert.Equal(10, data.Tick);
+        Assert.Equal(3, data.SyncId);
+        Assert.Equal(new List<int> { 1, 2, 3, 4, 5, 6 }, data.SensorScoreList);
+      }
+
+      using (var linearity = new BITSensorLinearityLogParser(WriteLog("BITSensorLinearityData.csv", header, "11,4,True,False,True,True,False,True"), ref logData))
+      {
+        Assert.True(linearity.GetNextLogLine(out var line));
+        Assert.Equal(new List<bool> { true, false, true, true, false, true }, linearity.parseLine(line).SensorLinearityList);
+      }
+
+      using (var stuckOn = new BITLEDStuckOnLogParser(WriteLog("BITLEDStuckOnData.csv", header + ",total", "12,5,1,0,0,2,0,0,99"), ref logData))
+      {
+        Assert.True(stuckOn.GetNextLogLine(out var line));
+        var data = stuckOn.parseLine(line);
+        Assert.Equal(new List<int> { 1, 0, 0, 2, 0, 0 }, data.SensorLEDStuckOnReadingsList);
+        // The total is taken as logged, not summed from the readings.
+        Assert.Equal(99, data.SensorLEDStuckOnTotal);
+      }
+
+      Assert.Empty(logData);
+    }
+
+    [Fact]
+    public void BitGridLogs_ReadPerSensorPerLedValues_AndRejectWrongLedCount()
+    {
+      var logData = new SortedList<ulong, VisualizationData>();
+
+      using (var range = new BITOpticalRangeLogParser(WriteLog("BITOpticalRange.csv", "tick,sync,a,b,c,d", "20,7, LED_UOR, LED_OOR, LED_SKIP, MISSING"), ref logData))
+      {
+        Assert.True(range.GetNextLogLine(out var line));
+        var data = range.parseLine(line, 2, 2);
+        Assert.Equal(new[] { BITOpticalRangeType.LED_OUT_OF_RANGE_UNDER, BITOpticalRangeType.LED_OUT_OF_RANGE }, data.BITOpticalRangeList[0]);
+        Assert.Equal(new[] { BITOpticalRangeType.LED_SKIPPED, BITOpticalRangeType.LED_MISSING }, data.BITOpticalRangeList[1]);
+        // A line that does not hold sensors x LEDs values keeps tick and sync id only.
+        var mismatch = range.parseLine(line, 2, 3);
+        Assert.Equal(7, mismatch.SyncId);
+        Assert.Empty(mismatch.BITOpticalRangeList);
+      }
+
+      using (var noise = new BITSensorNoiseLogParser(WriteLog("BITSensorNoiseData.csv", "tick,sync,n,e,g,n,e,g", "21,8,32784,True,True,5,False,True"), ref logData))
+      {
+        Assert.True(noise.GetNextLogLine(out var line));
+        var data = noise.parseLine(line, 1, 2);
+        var flagged = data.SensorNoiseList[0][0];
+        Assert.Equal(16, flagged.NoiseValue);
+        Assert.True(flagged.AbsoluteNoiseValueFlag);
+        Assert.True(flagged.GotData);
+        Assert.False(data.SensorNoiseList[0][1].DataExpected);
+      }
+
+      using (var ledScore = new BITLEDScoreLogParser(WriteLog("BITLEDScoreData.csv", "tick,sync,s,e,r,s,e,r", "22,9,133,True,False,7,True,True"), ref logData))
+      {
+        Assert.True(ledScore.GetNextLogLine(out var line));
+        var data = ledScore.parseLine(line, 2);
+        // 0x85: score 5, dead bit set.
+        Assert.Equal(5, data.LEDScoreList[0].LEDScore);
+        Assert.True(data.LEDScoreList[0].IsLEDDead);
+        Assert.False(data.LEDScoreList[0].DataReceived);
+        Assert.Equal(7, data.LEDScoreList[1].LEDScore);
+        Assert.Null(ledScore.parseLine(line, 3));
+      }
+    }
+
+    [Fact]
+    public void BitExceptionAndCrcLogs_ReadFaultsAndChecksums_EndOfLogReturnsFalse()
+    {
+      var logData = new SortedList<ulong, VisualizationData>();
+
+      using (var exceptions = new BITExceptionLogParser(WriteLog("BITExceptionData.csv", "tick,a,b,c", "30, HardFault, Unknown, UsageFault"), ref logData))
+      {
+        Assert.True(exceptions.GetNextLogLine(out var line));
+        var data = exceptions.parseLine(line);
+        Assert.Equal(30, data.Tick);
+        Assert.Equal(new[] { BITExceptionTypes.HardFault, BITExceptionTypes.UsageFault }, data.ExceptionList);
+        Assert.False(exceptions.GetNextLogLine(out _));
+      }
+
+      using (var crc = new BITCRCLogParser(WriteLog("BITCRCData.csv", "tick,saved,calculated", "31,4,5", "32,305419896,305419896"), ref logData))
+      {
+        Assert.True(crc.GetNextLogLine(out var line));
+        Assert.Equal(5u, crc.parseLine(line).CRCCalculated);
+        Assert.True(crc.GetNextLogLine(out line));
+        Assert.Equal(305419896u, crc.parseLine(line).CRCSaved);
+        Assert.False(crc.GetNextLogLine(out _));
+      }
+    }
+  }
+}
