@@ -2,10 +2,23 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reactive.Linq;
+using System.Reactive.Subjects;
+using System.Threading.Tasks;
+using HidLibrary;
+using ReactiveUI;
+using SelbeVio.Dashboard.Core;
+using SelbeVio.Dashboard.Core.Helpers;
+using SelbeVio.Dashboard.Core.Models;
+using SelbeVio.Dashboard.Diagnostics.ViewModels;
+using SelbeVio.Dashboard.Resources;
 using SelbeVio.Dashboard.Visualization.Helpers.LogFileParser;
 using SelbeVio.Dashboard.Visualization.Models;
 using SelbeVio.Dashboard.Visualization.Services;
+using SelbeVio.Dashboard.Visualization.ViewModels;
 using SelbeVio.Models;
+using SelbeVio.Services;
+using Splat;
 using Xunit;
 
 namespace SelbeVio.Tests
@@ -244,6 +257,146 @@ namespace SelbeVio.Tests
         Assert.True(crc.GetNextLogLine(out line));
         Assert.Equal(305419896u, crc.parseLine(line).CRCSaved);
         Assert.False(crc.GetNextLogLine(out _));
+      }
+    }
+  }
+
+  /// <summary>
+  /// The Visualization tab's jobs over a SelbeVioDevice on the stand-in HID device, as the program
+  /// joins them: the device monitor, the buffer service (registered in the locator, where the view
+  /// models take it from), the BIT panel and model, data injection and blob diagnostics. The
+  /// visualization view model, its graphics and the LED and sensor visuals use WPF types, and so
+  /// do the device model's sensor positions, so those paths are followed through the code.
+  /// </summary>
+  public class VisualizationDeviceTests : IDisposable
+  {
+    private static readonly TimeSpan Wait = TimeSpan.FromSeconds(5);
+
+    private readonly StandInHidDevice hid = new StandInHidDevice();
+    private readonly SelbeVioDevice device;
+    private readonly Selection selection = new Selection();
+    private readonly ReactiveDeviceMonitor monitor;
+    private readonly VisualizationBufferService buffer;
+
+    /// <summary>
+    /// Stands in for the Home tab: it publishes the device the test opened.
+    /// </summary>
+    private sealed class Selection : ReactiveObject, ISelbeVioSelection
+    {
+      private readonly Subject<SelbeVioDeviceInfo> infos = new Subject<SelbeVioDeviceInfo>();
+      private readonly Subject<ISelbeVioDevice> devices = new Subject<ISelbeVioDevice>();
+
+      public bool LockSelection { get; set; }
+      public IObservable<SelbeVioDeviceInfo> CurrentInfoObservable => infos;
+      public IObservable<ISelbeVioDevice> CurrentDeviceObservable => devices;
+      public SelbeVioDeviceInfo CurrentInfo { get; private set; }
+      public ISelbeVioDevice CurrentDevice { get; private set; }
+      public bool SelectDevice(Func<SelbeVioDeviceInfo, bool> deviceSelector) => false;
+
+      public void Publish(SelbeVioDeviceInfo info, ISelbeVioDevice device)
+      {
+        CurrentInfo = info;
+        CurrentDevice = device;
+        infos.OnNext(info);
+        devices.OnNext(device);
+      }
+    }
+
+    public VisualizationDeviceTests()
+    {
+      StandInHidDevices.Add(hid);
+      device = new SelbeVioDevice(hid, Path.GetTempPath());
+      Assert.True(device.OpenDevice());
+      device.EnableAngleData = true;
+      monitor = new ReactiveDeviceMonitor(selection, new DeviceDataService(), new ScreenUnitConverter(), false);
+      selection.Publish(new SelbeVioDeviceInfo(hid.DevicePath, "Touch24", DeviceMode.Normal, new SelbeVioVersion(1, 0), "SN-7", "SelbeVio"), device);
+      buffer = new VisualizationBufferService(monitor);
+      Locator.CurrentMutable.RegisterConstant(buffer, typeof(VisualizationBufferService));
+      // The monitor sends its setup request once it listens to the device's reports.
+      Until(() => hid.FeatureReportsWritten.Count > 0 || hid.OutputReportsWritten.Count > 0).Wait();
+    }
+
+    public void Dispose()
+    {
+      Locator.CurrentMutable.UnregisterCurrent(typeof(VisualizationBufferService));
+      buffer.Dispose();
+      monitor.Dispose();
+      device.Dispose();
+      StandInHidDevices.Remove(hid);
+    }
+
+    private static async Task Until(Func<bool> condition)
+    {
+      var end = DateTime.UtcNow + Wait;
+      while (!condition())
+      {
+        Assert.True(DateTime.UtcNow < end, "timed out");
+        await Task.Delay(20);
+      }
+    }
+
+    /// <summary>
+    /// One combined angle packet: one blob (entry, exit, width, transparency) for a sensor. A
+    /// frame is published when a packet of the next frame arrives; the first frame is dropped.
+    /// </summary>
+    private static byte[] AnglePacket(int frame, byte sensor, short entry, short exit, short width, short transparency)
+    {
+      var report = new byte[64];
+      report[0] = (byte)InputReport.AngleCombinedData;
+      BitConverter.GetBytes(entry).CopyTo(report, 1);
+      BitConverter.GetBytes(exit).CopyTo(report, 3);
+      BitConverter.GetBytes(width).CopyTo(report, 5);
+      BitConverter.GetBytes(transparency).CopyTo(report, 7);
+      report[58] = sensor;
+      BitConverter.GetBytes((ushort)frame).CopyTo(report, 59);
+      return report;
+    }
+
+    [Fact]
+    public async Task BufferService_RecordsAngleFrames_PlaysThemBack_AndReloadsSavedLog()
+    {
+      Assert.True(await buffer.SetPlaybackMode(PlayMode.FollowLog));
+      Assert.False(buffer.Paused);
+      var live = monitor.AngleReportObservable.Replay();
+      using (live.Connect())
+      {
+        for (int frame = 1; frame <= 4; frame++)
+          hid.EnqueueInputReport(AnglePacket(frame, 0, (short)(100 * frame), 0x5000, (short)(10 + frame), 30));
+        var published = await live.Take(2).ToList().Timeout(Wait);
+        await Until(() => buffer.GetSyncIdList().Count == 2);
+        Assert.Equal(published.Select(a => (ulong)a.SyncId), buffer.GetSyncIdList());
+
+        // Paused in Buffer, each frame index replays that recorded frame.
+        Assert.True(await buffer.SetPlaybackMode(PlayMode.Buffer));
+        Assert.True(buffer.Paused);
+        var shown = new List<SelbeVioAngle>();
+        using (buffer.BufferAngleReportObservable.Subscribe(shown.Add))
+        {
+          buffer.CurrentIndex = 1;
+          buffer.CurrentIndex = 0;
+        }
+        var first = shown.Last();
+        Assert.Equal((ulong)published[0].SyncId, buffer.CurrentKey);
+        Assert.Equal(published[0].Sensors[0].Blobs[0].EntryAngle, first.Sensors[0].Blobs[0].EntryAngle);
+        Assert.Equal(published[0].Sensors[0].Blobs[0].BlobWidth, first.Sensors[0].Blobs[0].BlobWidth);
+        Assert.False(first.Sensors[0].Blobs[0].ExitValid);
+        // Injection playback cannot be paused from Buffer.
+        Assert.False(await buffer.SetPlaybackMode(PlayMode.PlaybackPaused));
+        Assert.Equal(PlayMode.Buffer, buffer.Mode);
+
+        // The buffer saved as a log reloads from its folder as the frames to replay.
+        var logs = Path.Combine(AppInfo.ApplicationDirectoryPath, "Logs");
+        Directory.CreateDirectory(logs);
+        File.Delete(Path.Combine(logs, "DeviceModel.json"));
+        await buffer.SaveData();
+        buffer.ClearData();
+        Assert.Empty(buffer.GetSyncIdList());
+        Assert.True(await buffer.LoadData(new FilePath { Path = logs, FileName = "LogData.json" }));
+        Assert.Equal(published.Select(a => (ulong)a.SyncId), buffer.GetSyncIdList());
+        // An invalid exit angle is sent back for injection with its flag bit restored.
+        var injection = buffer.GetAngleInjectioData();
+        Assert.Equal((short)0x5000, injection[0].Sensors[0].Blobs[0].ExitAngle);
+        Assert.False(await buffer.LoadData(new FilePath { Path = string.Empty, FileName = "LogData.json" }));
       }
     }
   }
