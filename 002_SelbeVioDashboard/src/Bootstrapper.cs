@@ -351,7 +351,7 @@ namespace SelbeVio.Dashboard
                 // window left on screen.
                 Application.Current.MainWindow?.Hide();
                 SplashScreenService.Close();
-                await Locator.Current.GetService<ICrashReportService>().ShowExceptionAsync(e);
+                await Locator.Current.GetService<ICrashReportService>().ShowExceptionAsync(e, CrashReportCloseType.Application);
             });
         }
 

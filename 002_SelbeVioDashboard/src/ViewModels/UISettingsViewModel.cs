@@ -40,11 +40,8 @@ namespace SelbeVio.Dashboard.ViewModels
             // There can be fewer than 18.
             this.Swatches.AddRange(new SwatchesProvider().Swatches.Take(18).Where(x => x.IsAccented));
 
-            // Enum declaration order sets the list order. TouchEllipses is never offered as a
-            // choice.
+            // Enum declaration order sets the list order.
             this.DrawModes = Enum.GetValues(typeof(DrawMode)).Cast<DrawMode>().ToList();
-            if (this.DrawModes.Contains(DrawMode.TouchEllipses))
-                this.DrawModes.Remove(DrawMode.TouchEllipses);
             // Set before the subscription below. WhenAnyValue emits the current value at once, so
             // the same mode is written straight back to the settings.
             this.CurrentDrawMode = settings.Diagnostics.DrawMode;
@@ -98,7 +95,6 @@ namespace SelbeVio.Dashboard.ViewModels
                               x => x.Diagnostics.TouchCountMessageEnable,
                               x => x.Diagnostics.RegionVisualizationEnabled,
                               x => x.Diagnostics.DrawMode)
-                .Where(x => x != null)
                 .Skip(1)
                 .Subscribe(_ => this.settings.Save())
                 .DisposeWith(this.disposables);
@@ -108,7 +104,6 @@ namespace SelbeVio.Dashboard.ViewModels
             this.settings.WhenAnyValue(x => x.Configuration.ViewMode,
                               x => x.AccentColor,
                               x => x.AppTheme)
-                .Where(x => x != null)
                 .Skip(1)
                 .Subscribe(_ => this.settings.Save())
                 .DisposeWith(this.disposables);
