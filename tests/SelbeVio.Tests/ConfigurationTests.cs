@@ -1,17 +1,13 @@
 using System;
-using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Reactive.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using HidLibrary;
 using SelbeVio.Dashboard.Configuration;
 using SelbeVio.Dashboard.Configuration.ViewModels;
 using SelbeVio.Dashboard.Core;
 using SelbeVio.Dashboard.Core.Models;
 using SelbeVio.Dashboard.Core.Settings;
-using SelbeVio.Events;
 using SelbeVio.Models;
 using Xunit;
 
@@ -25,62 +21,10 @@ namespace SelbeVio.Tests
   /// </summary>
   public class ConfigurationTests
   {
-    private const byte Output = 0xF0;
-    private const byte SubId = 0xF2;
-    private const byte SubIdResponse = 0x40;
-    private const byte SetupData = 0x03;
-    private const byte ReadAck = 0x06;
-    private const byte WriteAck = 0x07;
-
-    /// <summary>
-    /// A SelbeVioDevice on a stand-in answered like a device holding its settings: a settings
-    /// write is stored and acknowledged, a read request is acknowledged and answered with what
-    /// was stored. Version 0 is a device whose firmware is not known.
-    /// </summary>
-    private sealed class SettingsDevice : IDisposable
-    {
-      public readonly StandInHidDevice Hid;
-      public readonly SelbeVioDevice Device;
-      private readonly Dictionary<byte, byte[]> stored = new Dictionary<byte, byte[]>();
-
-      public SettingsDevice(int version = 0x0100)
-      {
-        Hid = new StandInHidDevice("hid#vid_2453&pid_0100#config" + Guid.NewGuid().ToString("N"), version);
-        Hid.FeatureReportWritten += Answer;
-        StandInHidDevices.Add(Hid);
-        Device = new SelbeVioDevice(Hid, Path.GetTempPath());
-        Assert.True(Device.OpenDevice());
-      }
-
-      private void Answer(byte[] report)
-      {
-        bool read = report[0] == Output && report[1] == SubId;
-        byte type = read ? report[2] : report[0] == Output ? report[1] : report[0];
-        if (!read && report[0] == Output)
-          lock (stored) stored[type] = report.Skip(2).ToArray();
-
-        if (read)
-        {
-          byte[] fields;
-          lock (stored) stored.TryGetValue(type, out fields);
-          foreach (var id in new[] { type, SubIdResponse, SubId })
-            Hid.SetFeatureReport(new byte[] { id, type }.Concat(fields ?? new byte[0]).ToArray());
-        }
-
-        Hid.EnqueueInputReport(new byte[] { SetupData, read ? ReadAck : WriteAck, (byte)AcknowledgeState.Success, type });
-      }
-
-      public void Dispose()
-      {
-        Device.Dispose();
-        StandInHidDevices.Remove(Hid);
-      }
-    }
-
     [Fact]
     public async Task HoverPage_ShowsValueLoadedFromDeviceAndWritesItsEditOnApply()
     {
-      using (var d = new SettingsDevice())
+      using (var d = new TestDevice())
       {
         await d.Device.WriteCalibrationDataAsync(new CalibrationData { MinimumShadow = 30, MaximumShadow = 200 }, 2000, CancellationToken.None);
         await d.Device.WriteTouchModesDataAsync(new TouchModesData { HoverThreshold = 60 }, 2000, CancellationToken.None);
@@ -114,8 +58,8 @@ namespace SelbeVio.Tests
     [Fact]
     public void Pages_AreListedOnlyForDevicesThatSupportThem()
     {
-      using (var known = new SettingsDevice())
-      using (var unknown = new SettingsDevice(version: 0))
+      using (var known = new TestDevice())
+      using (var unknown = new TestDevice(version: 0))
       {
         var supports = new DeviceSupports();
         var mode = new System.Reactive.Subjects.BehaviorSubject<ConfigurationViewMode>(ConfigurationViewMode.Advanced);

@@ -21,61 +21,6 @@ namespace SelbeVio.Tests
   /// </summary>
   public class CoreTests
   {
-    private const byte Output = 0xF0;
-    private const byte SubId = 0xF2;
-    private const byte SubIdResponse = 0x40;
-    private const byte SubIdRequest = 0xF2;
-    private const byte SetupData = 0x03;
-    private const byte ReadAck = 0x06;
-    private const byte WriteAck = 0x07;
-
-    /// <summary>
-    /// A SelbeVioDevice (firmware 1.00, so it supports every settings report) on a stand-in
-    /// that the test answers like a device holding its settings: a settings write is stored
-    /// and acknowledged, a read request is acknowledged and its report set to what was stored.
-    /// A report id in Refuse is acknowledged with that state instead.
-    /// </summary>
-    private sealed class SettingsDevice : IDisposable
-    {
-      public readonly StandInHidDevice Hid = new StandInHidDevice();
-      public readonly SelbeVioDevice Device;
-      public readonly Dictionary<byte, AcknowledgeState> Refuse = new Dictionary<byte, AcknowledgeState>();
-      private readonly Dictionary<byte, byte[]> stored = new Dictionary<byte, byte[]>();
-
-      public SettingsDevice()
-      {
-        Hid.FeatureReportWritten += Answer;
-        StandInHidDevices.Add(Hid);
-        Device = new SelbeVioDevice(Hid, Path.GetTempPath());
-        Assert.True(Device.OpenDevice());
-      }
-
-      private void Answer(byte[] report)
-      {
-        bool read = report[0] == Output && report[1] == SubId;
-        byte type = read ? report[2] : report[0] == Output ? report[1] : report[0];
-        if (!read && report[0] == Output)
-          lock (stored) stored[type] = report.Skip(2).ToArray();
-
-        if (read)
-        {
-          byte[] fields;
-          lock (stored) stored.TryGetValue(type, out fields);
-          foreach (var id in new[] { type, SubIdResponse, SubIdRequest })
-            Hid.SetFeatureReport(new byte[] { id, type }.Concat(fields ?? new byte[0]).ToArray());
-        }
-
-        var state = Refuse.TryGetValue(type, out var refused) ? refused : AcknowledgeState.Success;
-        Hid.EnqueueInputReport(new byte[] { SetupData, read ? ReadAck : WriteAck, (byte)state, type });
-      }
-
-      public void Dispose()
-      {
-        Device.Dispose();
-        StandInHidDevices.Remove(Hid);
-      }
-    }
-
     private static DeviceSettings Defaults()
     {
       return new DeviceSettings
@@ -93,7 +38,7 @@ namespace SelbeVio.Tests
     [Fact]
     public async Task Load_FillsSettingsAndDeviceCopyFromDevice()
     {
-      using (var d = new SettingsDevice())
+      using (var d = new TestDevice())
       {
         // The device holds calibration data (boot delay 9, max shadow 180, min shadow 35) and
         // stylus data written before; everything else reads as zeros.
@@ -129,7 +74,7 @@ namespace SelbeVio.Tests
     [Fact]
     public async Task Apply_WritesChangedSettingsToDevice()
     {
-      using (var d = new SettingsDevice())
+      using (var d = new TestDevice())
       {
         var settings = new SelbeVioSettings { MinimumShadow = 42, HoverThreshold = 77, WaterShadowMaximumArea = 2000, MousePipeEnable = true };
         settings.TransformMode = true;
@@ -161,7 +106,7 @@ namespace SelbeVio.Tests
     [Fact]
     public async Task Reset_WritesDefaultsAndReloadsThem()
     {
-      using (var d = new SettingsDevice())
+      using (var d = new TestDevice())
       {
         var defaults = Defaults();
         var settings = new SelbeVioSettings { MinimumShadow = 90, StylusMaximumArea = 1, HoverThreshold = 1, WindowsTouchPipeEnable = true };
@@ -191,7 +136,7 @@ namespace SelbeVio.Tests
     [Fact]
     public async Task FailingStep_EndsRunInErrorAndLeavesActionReady()
     {
-      using (var d = new SettingsDevice())
+      using (var d = new TestDevice())
       using (var load = new SelbeVioSettingsLoad())
       {
         var settings = new SelbeVioSettings();
@@ -228,7 +173,7 @@ namespace SelbeVio.Tests
     [Fact]
     public async Task SettingsTest_PassesOnDefaultsAndNamesTheGroupThatDiffers()
     {
-      using (var d = new SettingsDevice())
+      using (var d = new TestDevice())
       {
         var defaults = Defaults();
         using (var reset = new SelbeVioSettingsReset(null, null, null))

@@ -1,0 +1,66 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using HidLibrary;
+using SelbeVio.Events;
+using Xunit;
+
+namespace SelbeVio.Tests
+{
+  /// <summary>
+  /// A SelbeVioDevice on a stand-in HID device that the test answers like a device holding its
+  /// settings: a settings write is stored and acknowledged, a read request is acknowledged and
+  /// its report set to what was stored. A report id in Refuse is acknowledged with that state
+  /// instead. Version 0x0100 (firmware 1.00) supports every settings report; version 0 is a
+  /// device whose firmware is not known.
+  /// </summary>
+  internal sealed class TestDevice : IDisposable
+  {
+    private const byte Output = 0xF0;
+    private const byte SubId = 0xF2;
+    private const byte SubIdResponse = 0x40;
+    private const byte SetupData = 0x03;
+    private const byte ReadAck = 0x06;
+    private const byte WriteAck = 0x07;
+
+    public readonly StandInHidDevice Hid;
+    public readonly SelbeVioDevice Device;
+    public readonly Dictionary<byte, AcknowledgeState> Refuse = new Dictionary<byte, AcknowledgeState>();
+    private readonly Dictionary<byte, byte[]> stored = new Dictionary<byte, byte[]>();
+
+    public TestDevice(int version = 0x0100)
+    {
+      Hid = new StandInHidDevice("hid#vid_2453&pid_0100#test" + Guid.NewGuid().ToString("N"), version);
+      Hid.FeatureReportWritten += Answer;
+      StandInHidDevices.Add(Hid);
+      Device = new SelbeVioDevice(Hid, Path.GetTempPath());
+      Assert.True(Device.OpenDevice());
+    }
+
+    private void Answer(byte[] report)
+    {
+      bool read = report[0] == Output && report[1] == SubId;
+      byte type = read ? report[2] : report[0] == Output ? report[1] : report[0];
+      if (!read && report[0] == Output)
+        lock (stored) stored[type] = report.Skip(2).ToArray();
+
+      if (read)
+      {
+        byte[] fields;
+        lock (stored) stored.TryGetValue(type, out fields);
+        foreach (var id in new[] { type, SubIdResponse, SubId })
+          Hid.SetFeatureReport(new byte[] { id, type }.Concat(fields ?? new byte[0]).ToArray());
+      }
+
+      var state = Refuse.TryGetValue(type, out var refused) ? refused : AcknowledgeState.Success;
+      Hid.EnqueueInputReport(new byte[] { SetupData, read ? ReadAck : WriteAck, (byte)state, type });
+    }
+
+    public void Dispose()
+    {
+      Device.Dispose();
+      StandInHidDevices.Remove(Hid);
+    }
+  }
+}
