@@ -183,19 +183,22 @@ namespace SelbeVio
         }
 
         /// <summary>
-        /// Writes a feature report, trying up to retryCount times (at least once).
+        /// Runs attempt up to retryCount times (at least once), passing the attempt number, until
+        /// it gives a status; when no try gives one the call fails after all tries. Cancellation
+        /// gives Canceled, any other exception Fail with that exception.
         /// </summary>
-        internal async Task<DeviceAsyncCallStatus> HidWriteFeatureDataWithRetries(byte[] buffer, CancellationToken token, int retryCount, int delayBeforeWrite = 0, int delayAfterWrite = 0)
+        private static async Task<DeviceAsyncCallStatus> WithRetriesAsync(int retryCount, CancellationToken token, Func<int, Task<DeviceAsyncCallStatus?>> attempt)
         {
             int tries = Math.Max(1, retryCount);
             try
             {
-                for (int attempt = 1; attempt <= tries; attempt++)
+                for (int tried = 1; tried <= tries; tried++)
                 {
                     token.ThrowIfCancellationRequested();
-                    if (await WriteFeatureAsync(buffer, delayBeforeWrite, delayAfterWrite, token))
+                    var status = await attempt(tried);
+                    if (status.HasValue)
                     {
-                        return new DeviceAsyncCallStatus(AcknowledgeState.Ok, attempt);
+                        return status.Value;
                     }
                 }
                 return new DeviceAsyncCallStatus(AcknowledgeState.Fail, tries);
@@ -208,172 +211,122 @@ namespace SelbeVio
             {
                 return new DeviceAsyncCallStatus(AcknowledgeState.Fail, e);
             }
+        }
+
+        /// <summary>
+        /// Writes a feature report, trying up to retryCount times (at least once).
+        /// </summary>
+        internal Task<DeviceAsyncCallStatus> HidWriteFeatureDataWithRetries(byte[] buffer, CancellationToken token, int retryCount, int delayBeforeWrite = 0, int delayAfterWrite = 0)
+        {
+            return WithRetriesAsync(retryCount, token, async attempt =>
+            {
+                if (await WriteFeatureAsync(buffer, delayBeforeWrite, delayAfterWrite, token))
+                {
+                    return new DeviceAsyncCallStatus(AcknowledgeState.Ok, attempt);
+                }
+                return null;
+            });
         }
 
         /// <summary>
         /// Writes a feature report and waits for the device's WriteAck setup report for it. A
         /// write the device refuses is tried again, up to retryCount times.
         /// </summary>
-        internal async Task<DeviceAsyncCallStatus> HidWriteFeatureDataWithRetriesAndAckAsync(byte[] buffer, byte reportType, CancellationToken token, int retryCount, int delayBeforeWrite = 0, int delayAfterWrite = 0)
+        internal Task<DeviceAsyncCallStatus> HidWriteFeatureDataWithRetriesAndAckAsync(byte[] buffer, byte reportType, CancellationToken token, int retryCount, int delayBeforeWrite = 0, int delayAfterWrite = 0)
         {
-            int tries = Math.Max(1, retryCount);
-            try
+            return WithRetriesAsync(retryCount, token, async attempt =>
             {
-                for (int attempt = 1; attempt <= tries; attempt++)
+                var acknowledgement = ExpectInputReport(AcknowledgeFor(HeaderType.WriteAck, reportType), token);
+                if (await WriteFeatureAsync(buffer, delayBeforeWrite, delayAfterWrite, token))
                 {
-                    token.ThrowIfCancellationRequested();
-                    var acknowledgement = ExpectInputReport(AcknowledgeFor(HeaderType.WriteAck, reportType), token);
-                    if (await WriteFeatureAsync(buffer, delayBeforeWrite, delayAfterWrite, token))
-                    {
-                        return AcknowledgeStatus(await acknowledgement, attempt);
-                    }
+                    return AcknowledgeStatus(await acknowledgement, attempt);
                 }
-                return new DeviceAsyncCallStatus(AcknowledgeState.Fail, tries);
-            }
-            catch (OperationCanceledException)
-            {
-                return new DeviceAsyncCallStatus(AcknowledgeState.Canceled);
-            }
-            catch (Exception e)
-            {
-                return new DeviceAsyncCallStatus(AcknowledgeState.Fail, e);
-            }
+                return null;
+            });
         }
 
         /// <summary>
         /// Reads a feature report, trying up to retryCount times.
         /// </summary>
-        internal async Task<DeviceAsyncCallStatus> HidReadFeatureDataWithRetries(byte reportId, CancellationToken token, int retryCount, int delayBeforeRead, int delayAfterRead)
+        internal Task<DeviceAsyncCallStatus> HidReadFeatureDataWithRetries(byte reportId, CancellationToken token, int retryCount, int delayBeforeRead, int delayAfterRead)
         {
-            int tries = Math.Max(1, retryCount);
-            try
+            return WithRetriesAsync(retryCount, token, async attempt =>
             {
-                for (int attempt = 1; attempt <= tries; attempt++)
+                if (delayBeforeRead > 0)
                 {
-                    token.ThrowIfCancellationRequested();
-                    if (delayBeforeRead > 0)
-                    {
-                        await Task.Delay(delayBeforeRead, token);
-                    }
-                    if (device.ReadFeatureData(out var data, reportId))
-                    {
-                        if (delayAfterRead > 0)
-                        {
-                            await Task.Delay(delayAfterRead, token);
-                        }
-                        return new DeviceAsyncCallStatus(AcknowledgeState.Ok, data, attempt);
-                    }
+                    await Task.Delay(delayBeforeRead, token);
                 }
-                return new DeviceAsyncCallStatus(AcknowledgeState.Fail, tries);
-            }
-            catch (OperationCanceledException)
-            {
-                return new DeviceAsyncCallStatus(AcknowledgeState.Canceled);
-            }
-            catch (Exception e)
-            {
-                return new DeviceAsyncCallStatus(AcknowledgeState.Fail, e);
-            }
+                if (device.ReadFeatureData(out var data, reportId))
+                {
+                    if (delayAfterRead > 0)
+                    {
+                        await Task.Delay(delayAfterRead, token);
+                    }
+                    return new DeviceAsyncCallStatus(AcknowledgeState.Ok, data, attempt);
+                }
+                return null;
+            });
         }
 
         /// <summary>
         /// Asks for a report by sub-id (the request buffer names it), then reads the answer from
         /// the reportId feature report.
         /// </summary>
-        internal async Task<DeviceAsyncCallStatus> HidReadFeatureDataWithSubIdRetriesAsync(byte reportId, byte[] buffer, byte reportType, CancellationToken token, int retryCount, int delayBeforeWrite, int delayAfterWrite)
+        internal Task<DeviceAsyncCallStatus> HidReadFeatureDataWithSubIdRetriesAsync(byte reportId, byte[] buffer, byte reportType, CancellationToken token, int retryCount, int delayBeforeWrite, int delayAfterWrite)
         {
-            int tries = Math.Max(1, retryCount);
-            try
+            return WithRetriesAsync(retryCount, token, async attempt =>
             {
-                for (int attempt = 1; attempt <= tries; attempt++)
+                if (await WriteFeatureAsync(buffer, delayBeforeWrite, delayAfterWrite, token) && device.ReadFeatureData(out var data, reportId))
                 {
-                    token.ThrowIfCancellationRequested();
-                    if (await WriteFeatureAsync(buffer, delayBeforeWrite, delayAfterWrite, token) && device.ReadFeatureData(out var data, reportId))
-                    {
-                        return new DeviceAsyncCallStatus(AcknowledgeState.Ok, data, attempt);
-                    }
+                    return new DeviceAsyncCallStatus(AcknowledgeState.Ok, data, attempt);
                 }
-                return new DeviceAsyncCallStatus(AcknowledgeState.Fail, tries);
-            }
-            catch (OperationCanceledException)
-            {
-                return new DeviceAsyncCallStatus(AcknowledgeState.Canceled);
-            }
-            catch (Exception e)
-            {
-                return new DeviceAsyncCallStatus(AcknowledgeState.Fail, e);
-            }
+                return null;
+            });
         }
 
         /// <summary>
         /// As HidReadFeatureDataWithSubIdRetriesAsync, but the device first acknowledges the
         /// request with a ReadAck setup report; the answer is read only once that says Success.
         /// </summary>
-        internal async Task<DeviceAsyncCallStatus> HidReadFeatureDataWithSubIdRetriesAndAckAsync(byte reportId, byte[] buffer, byte reportType, CancellationToken token, int retryCount)
+        internal Task<DeviceAsyncCallStatus> HidReadFeatureDataWithSubIdRetriesAndAckAsync(byte reportId, byte[] buffer, byte reportType, CancellationToken token, int retryCount)
         {
-            int tries = Math.Max(1, retryCount);
-            try
+            return WithRetriesAsync(retryCount, token, async attempt =>
             {
-                for (int attempt = 1; attempt <= tries; attempt++)
+                var acknowledgement = ExpectInputReport(AcknowledgeFor(HeaderType.ReadAck, reportType), token);
+                if (!await WriteFeatureAsync(buffer, 0, 0, token))
                 {
-                    token.ThrowIfCancellationRequested();
-                    var acknowledgement = ExpectInputReport(AcknowledgeFor(HeaderType.ReadAck, reportType), token);
-                    if (!await WriteFeatureAsync(buffer, 0, 0, token))
-                    {
-                        continue;
-                    }
-
-                    var status = AcknowledgeStatus(await acknowledgement, attempt);
-                    if (status.State != AcknowledgeState.Ok)
-                    {
-                        return status;
-                    }
-
-                    if (device.ReadFeatureData(out var data, reportId))
-                    {
-                        return new DeviceAsyncCallStatus(AcknowledgeState.Ok, data, attempt);
-                    }
+                    return null;
                 }
-                return new DeviceAsyncCallStatus(AcknowledgeState.Fail, tries);
-            }
-            catch (OperationCanceledException)
-            {
-                return new DeviceAsyncCallStatus(AcknowledgeState.Canceled);
-            }
-            catch (Exception e)
-            {
-                return new DeviceAsyncCallStatus(AcknowledgeState.Fail, e);
-            }
+
+                var status = AcknowledgeStatus(await acknowledgement, attempt);
+                if (status.State != AcknowledgeState.Ok)
+                {
+                    return status;
+                }
+
+                if (device.ReadFeatureData(out var data, reportId))
+                {
+                    return new DeviceAsyncCallStatus(AcknowledgeState.Ok, data, attempt);
+                }
+                return null;
+            });
         }
 
         /// <summary>
         /// Sends a request feature report (e.g. Setup) and waits for the setup input report that
         /// answers it; the answer's bytes are the result.
         /// </summary>
-        internal async Task<DeviceAsyncCallStatus> HidReadInputReportWithRetriesAndAckAsync(byte[] buffer, byte reportType, CancellationToken token, int retryCount)
+        internal Task<DeviceAsyncCallStatus> HidReadInputReportWithRetriesAndAckAsync(byte[] buffer, byte reportType, CancellationToken token, int retryCount)
         {
-            int tries = Math.Max(1, retryCount);
-            try
+            return WithRetriesAsync(retryCount, token, async attempt =>
             {
-                for (int attempt = 1; attempt <= tries; attempt++)
+                var answer = ExpectInputReport(data => data.Length >= 2 && data[0] == (byte)InputReport.SetupData && data[1] == (byte)HeaderType.Setup, token);
+                if (await WriteFeatureAsync(buffer, 0, 0, token))
                 {
-                    token.ThrowIfCancellationRequested();
-                    var answer = ExpectInputReport(data => data.Length >= 2 && data[0] == (byte)InputReport.SetupData && data[1] == (byte)HeaderType.Setup, token);
-                    if (await WriteFeatureAsync(buffer, 0, 0, token))
-                    {
-                        return new DeviceAsyncCallStatus(AcknowledgeState.Ok, await answer, attempt);
-                    }
+                    return new DeviceAsyncCallStatus(AcknowledgeState.Ok, await answer, attempt);
                 }
-                return new DeviceAsyncCallStatus(AcknowledgeState.Fail, tries);
-            }
-            catch (OperationCanceledException)
-            {
-                return new DeviceAsyncCallStatus(AcknowledgeState.Canceled);
-            }
-            catch (Exception e)
-            {
-                return new DeviceAsyncCallStatus(AcknowledgeState.Fail, e);
-            }
+                return null;
+            });
         }
 
         /// <summary>
@@ -381,30 +334,9 @@ namespace SelbeVio
         /// </summary>
         internal Task<DeviceAsyncCallStatus> HidWriteOutputDataWithRetries(byte[] buffer, CancellationToken token, int retryCount)
         {
-            return Task.Run(() =>
-            {
-                int tries = Math.Max(1, retryCount);
-                try
-                {
-                    for (int attempt = 1; attempt <= tries; attempt++)
-                    {
-                        token.ThrowIfCancellationRequested();
-                        if (device.Write(Pad(buffer, device.Capabilities.OutputReportByteLength)))
-                        {
-                            return new DeviceAsyncCallStatus(AcknowledgeState.Ok, attempt);
-                        }
-                    }
-                    return new DeviceAsyncCallStatus(AcknowledgeState.Fail, tries);
-                }
-                catch (OperationCanceledException)
-                {
-                    return new DeviceAsyncCallStatus(AcknowledgeState.Canceled);
-                }
-                catch (Exception e)
-                {
-                    return new DeviceAsyncCallStatus(AcknowledgeState.Fail, e);
-                }
-            });
+            return Task.Run(() => WithRetriesAsync(retryCount, token, attempt =>
+                Task.FromResult(device.Write(Pad(buffer, device.Capabilities.OutputReportByteLength)) ?
+                    new DeviceAsyncCallStatus(AcknowledgeState.Ok, attempt) : (DeviceAsyncCallStatus?)null)));
         }
 
         #endregion
