@@ -308,12 +308,16 @@ namespace SelbeVio.Tests
       device = new SelbeVioDevice(hid, Path.GetTempPath());
       Assert.True(device.OpenDevice());
       device.EnableAngleData = true;
+      // The stand-in sends no setup report, so the monitor's setup request times out.
+      device.DefaultTimeout = 300;
       monitor = new ReactiveDeviceMonitor(selection, new DeviceDataService(), new ScreenUnitConverter(), false);
       selection.Publish(new SelbeVioDeviceInfo(hid.DevicePath, "Touch24", DeviceMode.Normal, new SelbeVioVersion(1, 0), "SN-7", "SelbeVio"), device);
       buffer = new VisualizationBufferService(monitor);
       Locator.CurrentMutable.RegisterConstant(buffer, typeof(VisualizationBufferService));
-      // The monitor sends its setup request once it listens to the device's reports.
-      Until(() => hid.FeatureReportsWritten.Count > 0 || hid.OutputReportsWritten.Count > 0).Wait();
+      // The monitor sends its setup request once it listens to the device's reports; requests
+      // queue behind it until it times out.
+      Until(() => hid.FeatureReportsWritten.Count > 0).Wait();
+      Task.Delay(400).Wait();
     }
 
     public void Dispose()
@@ -397,6 +401,120 @@ namespace SelbeVio.Tests
         var injection = buffer.GetAngleInjectioData();
         Assert.Equal((short)0x5000, injection[0].Sensors[0].Blobs[0].ExitAngle);
         Assert.False(await buffer.LoadData(new FilePath { Path = string.Empty, FileName = "LogData.json" }));
+      }
+    }
+
+    [Fact]
+    public async Task BitPanel_RequestsIbit_AndItsModelTakesTheSummaryTheDeviceSends()
+    {
+      Assert.True(await buffer.SetPlaybackMode(PlayMode.FollowLog));
+      // The model the panel builds for the device once its setup is complete; the panel copies
+      // it into its tables on the UI thread.
+      using (var model = new BITModel(6, 4))
+      {
+        // The panel's changed-value flags are cleared through the WPF dispatcher 1.5 s after a
+        // change, so the panel is kept here only for the request.
+        using (var panel = new BITControlPanelViewModel(monitor, buffer, new SelbeVioSettings()))
+        {
+          Assert.Equal(new[] { "CBIT", "PBIT", "IBIT" }, panel.BITSummaryTable.Select(r => r.BITType));
+          Assert.Equal("-", panel.BITSummaryTable[(int)BITSummaryTableTypes.ibit].TickString.WatchString);
+          await panel.RequestIBIT.Execute().Timeout(Wait);
+        }
+        Assert.Contains(hid.OutputReportsWritten, r => r[0] == (byte)OutputReport.IBITTest);
+
+        // IBIT summary: out-of-range fault; sensor 0 failed with score 5, sensor 2 scored 3;
+        // linearity failed on sensor 1.
+        var summary = new byte[64];
+        summary[0] = (byte)InputReport.IBITSummary;
+        summary[1] = 0x11;
+        summary[2] = 0x02;
+        BitConverter.GetBytes(1u | 5u << 6 | 3u << 14).CopyTo(summary, 3);
+        hid.EnqueueInputReport(summary);
+
+        await Until(() => model.IBITNeedsUpdating);
+        Assert.True(model.IBITOutOfRangeFault);
+        Assert.True(model.IBITLinearityFault);
+        Assert.False(model.IBITLEDStuckOnFault);
+        Assert.Equal(BITSummaryErrorBits.NoErrors, model.IBITOutOfRangeErrorBits);
+        Assert.Equal(new List<bool> { true, false, false, false, false, false }, model.IBITOutOfRangeResults);
+        Assert.Equal(new List<uint> { 5, 0, 3, 0, 0, 0 }, model.IBITOutOfRangeScore);
+        Assert.Equal(8u, model.IBITOutOfRangeLEDScore);
+        Assert.True(model.IBITLinearityResults[1]);
+        Assert.Null(model.CBITTick);
+      }
+    }
+
+    [Fact]
+    public async Task DataInjection_ReadsDeviceLimits_AndSendsSelectedLedFrameInPackets()
+    {
+      // The device holds room for 2 angle and 3 LED frames, and LED data ready to play.
+      hid.SetFeatureReport(new byte[] { (byte)InFeatureReport.DataInjectionSetup, 2, 3, 0, 1, 0, 0 });
+      using (var injection = new DataInjectionTestViewModel(monitor, null))
+      {
+        Assert.True(injection.FirmwareSupported);
+        await injection.RequeryDataInjectionConfig();
+        Assert.Equal(3, injection.LEDInjectionFrameLimit);
+        Assert.True(injection.LEDInjectionPlaybackReady);
+        Assert.False(injection.PlaybackModeEnabled);
+
+        // One frame of 31 LEDs for sensor 2; a negative delta is sent as 0.
+        injection.SelectedTabIndex = 1;
+        var frame = new LedData(0x10007, DebugLedMode.Delta) { Selected = true };
+        var sensor = new SensorLEDValues(2);
+        sensor.LEDs.AddRange(Enumerable.Range(1, 31).Select(i => i == 3 ? -4 : i));
+        frame.Sensors.Add(sensor);
+        injection.LEDInjectionData.Add(frame);
+        Assert.Equal(7, frame.Id);
+
+        await injection.SendLED.Execute().Timeout(Wait);
+
+        var packets = hid.OutputReportsWritten.Where(r => r[0] == (byte)OutputReport.DebugLedData).ToList();
+        Assert.Equal(2, packets.Count);
+        Assert.Equal(new ushort[] { 1, 2, 0, 4 }, Enumerable.Range(0, 4).Select(i => BitConverter.ToUInt16(packets[0], 1 + 2 * i)));
+        Assert.Equal(30, BitConverter.ToUInt16(packets[1], 1));
+        Assert.Equal(31, BitConverter.ToUInt16(packets[1], 3));
+        Assert.Equal(0, BitConverter.ToUInt16(packets[1], 5));
+        Assert.Equal(2, packets[0][60]);
+        // Flow control: frame slot 0, packet 1 and 2 (one-based) of 2.
+        Assert.Equal(1 << 5 | 2, BitConverter.ToInt16(packets[0], 61));
+        Assert.Equal(2 << 5 | 2, BitConverter.ToInt16(packets[1], 61));
+        Assert.Equal(0, frame.PlaybackIndex);
+      }
+    }
+
+    [Fact]
+    public async Task BlobDiagnostics_CountsBlobsOfLiveAngleFrames_AndClearsThem()
+    {
+      Assert.True(await buffer.SetPlaybackMode(PlayMode.FollowLog));
+      using (var blobs = new BlobDiagnosticsToolViewModel(monitor))
+      using (blobs.Activator.Activate())
+      {
+        // Without a device configuration there are no cameras to count for; the counts of one
+        // normal camera are what the tool builds for it.
+        Assert.Empty(buffer.SensorBlobCounts);
+        buffer.SensorBlobCounts.Add(new SensorBlobDiagnosticsModel(0, true));
+        Assert.Equal(VisualizationViewModel.MAX_SHAPES, buffer.SensorBlobCounts[0].BlobCounts.Count);
+
+        for (int frame = 1; frame <= 3; frame++)
+          hid.EnqueueInputReport(AnglePacket(frame, 0, 100, 200, 5, 6));
+        await Until(() => buffer.SensorBlobCounts[0].BlobCounts[0].Count == 1);
+        hid.EnqueueInputReport(AnglePacket(4, 0, 100, 200, 5, 6));
+        await Until(() => buffer.SensorBlobCounts[0].BlobCounts[0].Count == 2);
+
+        // The shown count follows only when the visuals are updated.
+        Assert.Equal(0ul, buffer.SensorBlobCounts[0].BlobCounts[0].VisualCount);
+        blobs.UpdateVisuals();
+        Assert.Equal(2ul, buffer.SensorBlobCounts[0].BlobCounts[0].VisualCount);
+        Assert.Equal(0ul, buffer.SensorBlobCounts[0].BlobCounts[1].Count);
+
+        await blobs.ClearBlobs.Execute().Timeout(Wait);
+        Assert.Equal(0ul, buffer.SensorBlobCounts[0].BlobCounts[0].Count);
+        // The device's rolling counter starts again too: frame 4 was counted before the clear,
+        // frame 5 after it.
+        hid.EnqueueInputReport(AnglePacket(5, 0, 100, 200, 5, 6));
+        await Until(() => buffer.SensorBlobCounts[0].BlobCounts[0].Count == 3);
+        hid.EnqueueInputReport(AnglePacket(6, 0, 100, 200, 5, 6));
+        await Until(() => buffer.SensorBlobCounts[0].BlobCounts[0].Count == 1);
       }
     }
   }
