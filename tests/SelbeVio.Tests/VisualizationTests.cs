@@ -517,5 +517,43 @@ namespace SelbeVio.Tests
         await Until(() => buffer.SensorBlobCounts[0].BlobCounts[0].Count == 1);
       }
     }
+
+    [Fact]
+    public async Task BitModel_TakesReplayedNoiseFrame_AndComputesNoiseStatisticsFromQualifyingReadings()
+    {
+      // A saved log holding one sensor-noise frame for 2 sensors and 2 LEDs. Sensor 1 gives an
+      // absolute reading on LED 0 and an unexpected one on LED 1; neither counts.
+      var noise = new BITSensorNoiseData(2, 2) { SyncId = 9, Tick = 90 };
+      noise.SensorNoiseList[0][0] = new SensorNoiseType { NoiseValue = 100, DataExpected = true, GotData = true };
+      noise.SensorNoiseList[0][1] = new SensorNoiseType { NoiseValue = 300, DataExpected = true, GotData = true };
+      noise.SensorNoiseList[1][0] = new SensorNoiseType { NoiseValue = 50, AbsoluteNoiseValueFlag = true, DataExpected = true, GotData = true };
+      noise.SensorNoiseList[1][1] = new SensorNoiseType { NoiseValue = 70, DataExpected = false, GotData = true };
+      var folder = Path.Combine(Path.GetTempPath(), "selbevio-vis-" + Guid.NewGuid().ToString("N"));
+      var log = new SortedList<ulong, VisualizationData> { { 9, new VisualizationData { BITSensorNoise = noise } } };
+      Assert.True((await JsonHelper.WriteToFileAsync(Path.Combine(folder, "LogData.json"), log)).Successful);
+
+      try
+      {
+        using (var model = new BITModel(2, 2))
+        {
+          Assert.True(await buffer.LoadData(new FilePath { Path = folder, FileName = "LogData.json" }));
+          await Until(() => model.SensorNoiseSyncId == 9);
+
+          Assert.Equal(100, model.SensorNoiseSensorMin[0]);
+          Assert.Equal(300, model.SensorNoiseSensorMax[0]);
+          Assert.Equal(200, model.SensorNoiseSensorAverage[0]);
+          Assert.Equal(2, model.SensorNoiseSensorAverageGotDataCount[0]);
+          // No qualifying reading: shown as not available.
+          Assert.Equal(-1, model.SensorNoiseSensorMin[1]);
+          Assert.Equal(-1, model.SensorNoiseSensorAverage[1]);
+          Assert.Equal(1, model.BITData[0].SensorNoiseLEDCount);
+          Assert.Equal(300, model.BITData[1].SensorNoiseLEDMax);
+        }
+      }
+      finally
+      {
+        Directory.Delete(folder, true);
+      }
+    }
   }
 }

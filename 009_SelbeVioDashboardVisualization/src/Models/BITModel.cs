@@ -753,8 +753,9 @@ namespace SelbeVio.Dashboard.Visualization.Models
             for (int i = 0; i < numSensors; i++)
             {
                 // Statistics are rebuilt from scratch on every report, so nothing from a previous
-                // report carries over.
-                SensorNoiseSensorMin[i] = 0;
+                // report carries over. The minimum starts above any reading, so the first
+                // qualifying reading sets it.
+                SensorNoiseSensorMin[i] = int.MaxValue;
                 SensorNoiseSensorMax[i] = 0;
                 SensorNoiseSensorAverage[i] = 0;
                 SensorNoiseSensorAverageGotDataCount[i] = 0;
