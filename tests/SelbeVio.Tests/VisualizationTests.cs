@@ -314,10 +314,12 @@ namespace SelbeVio.Tests
       selection.Publish(new SelbeVioDeviceInfo(hid.DevicePath, "Touch24", DeviceMode.Normal, new SelbeVioVersion(1, 0), "SN-7", "SelbeVio"), device);
       buffer = new VisualizationBufferService(monitor);
       Locator.CurrentMutable.RegisterConstant(buffer, typeof(VisualizationBufferService));
-      // The monitor sends its setup request once it listens to the device's reports; requests
-      // queue behind it until it times out.
+      // The monitor sends its setup request once it listens to the device's reports. Its
+      // timeout clears the request queue, so the test's own requests (with a longer timeout)
+      // start after it.
       Until(() => hid.FeatureReportsWritten.Count > 0).Wait();
-      Task.Delay(400).Wait();
+      Task.Delay(700).Wait();
+      device.DefaultTimeout = 5000;
     }
 
     public void Dispose()
