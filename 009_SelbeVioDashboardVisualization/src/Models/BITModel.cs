@@ -23,7 +23,7 @@ namespace SelbeVio.Dashboard.Visualization.Models
     public class BITModel : IDisposable
     {
         // Model from which this object gets data and adds them to the buffer
-        private VisualizationBufferService dataService = Locator.CurrentMutable.GetService<VisualizationBufferService>();
+        private VisualizationBufferService dataService = Locator.Current.GetService<VisualizationBufferService>();
 
         /// <summary>
         /// Fixed at construction. Every incoming report must carry at least this many sensor and
@@ -753,8 +753,9 @@ namespace SelbeVio.Dashboard.Visualization.Models
             for (int i = 0; i < numSensors; i++)
             {
                 // Statistics are rebuilt from scratch on every report, so nothing from a previous
-                // report carries over.
-                SensorNoiseSensorMin[i] = 0;
+                // report carries over. The minimum starts above any reading, so the first
+                // qualifying reading sets it.
+                SensorNoiseSensorMin[i] = int.MaxValue;
                 SensorNoiseSensorMax[i] = 0;
                 SensorNoiseSensorAverage[i] = 0;
                 SensorNoiseSensorAverageGotDataCount[i] = 0;
