@@ -180,7 +180,7 @@ namespace SelbeVio.Dashboard.ViewModels
             if (null == skinsXaml)
                 throw new System.ApplicationException("Unable to find Light/Dark base theme in Application resources.");
 
-            var themeResourceSource = "pack://application:,,,/SelbeVio.Dashboard;component/Skins/SelbeVioSkin." + (isDark ? "Dark" : "Light") + ".xaml";
+            var themeResourceSource = "pack://application:,,,/SelbeVio.Dashboard;component/src/Skins/SelbeVioSkin." + (isDark ? "Dark" : "Light") + ".xaml";
 
             ResourceDictionary theme = new ResourceDictionary() { Source = new System.Uri(themeResourceSource) };
 
