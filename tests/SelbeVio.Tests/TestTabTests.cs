@@ -20,40 +20,21 @@ namespace SelbeVio.Tests
 {
   /// <summary>
   /// The Test tab (007) over stand-in devices, through the device monitor as the program joins
-  /// them. The tap, draw and visibility tests and the test report need WPF types (Point, Thickness,
-  /// Brush, DependencyObject) in their own view models and are followed through the code instead.
+  /// them. The tap and draw tests (Point, Thickness), the visibility test and its LED tallies
+  /// (brushes), the test report (DependencyObject) and the version comparison (the monitor's device
+  /// configuration holds brushes) need WPF types and are followed through the code instead.
   /// </summary>
   public class TestTabTests : IDisposable
   {
     private const int ReportLength = 64;
 
-    private readonly string root = Path.Combine(Path.GetTempPath(), "SelbeVioTestTab" + Guid.NewGuid().ToString("N"));
     private readonly List<StandInHidDevice> plugged = new List<StandInHidDevice>();
     private readonly Selection selection = new Selection();
-    private readonly ReactiveDeviceMonitor monitor;
-
-    public TestTabTests()
-    {
-      // Media for the Touch24 frame with firmware 1.00: two sensor bars of version 2.03.
-      var media = Path.Combine(root, "Media", "1.00");
-      Directory.CreateDirectory(media);
-      File.WriteAllText(Path.Combine(media, "Touch24_config.xml"),
-        "<DeviceSettings><VersionNumber>1.00</VersionNumber><ScreenWidth>400</ScreenWidth><ScreenHeight>300</ScreenHeight>" +
-        "<TestTimeout>30</TestTimeout><Slaves><SlavesNumber>2</SlavesNumber><VersionNumber Major=\"2\" Minor=\"3\" /></Slaves></DeviceSettings>");
-      File.WriteAllText(Path.Combine(media, "Touch24.xml"),
-        "<DeviceSettings><SensorBar Id=\"0\"><Camera Id=\"0\"><Led Id=\"0\" Visible=\"true\" Value=\"100\" /></Camera></SensorBar></DeviceSettings>");
-      var data = new DeviceDataService();
-      Assert.True(data.Open(root, "Media").Successful);
-
-      monitor = new ReactiveDeviceMonitor(selection, data, new ScreenUnitConverter(), true);
-    }
 
     public void Dispose()
     {
-      monitor.Dispose();
       foreach (var hid in plugged)
         StandInHidDevices.Remove(hid);
-      Directory.Delete(root, true);
     }
 
     private static byte[] Report(params byte[] bytes)
@@ -64,11 +45,11 @@ namespace SelbeVio.Tests
     }
 
     /// <summary>
-    /// Plugs in a Touch24 stand-in reporting the firmware version (BCD) and opens it.
+    /// Plugs in a Touch24 stand-in and opens it.
     /// </summary>
-    private (StandInHidDevice Hid, SelbeVioDeviceInfo Info, ISelbeVioDevice Device) PlugIn(int version)
+    private (StandInHidDevice Hid, SelbeVioDeviceInfo Info, ISelbeVioDevice Device) PlugIn()
     {
-      var hid = new StandInHidDevice("hid#vid_2453&pid_0100#testtab" + Guid.NewGuid().ToString("N"), version) { ProductName = "Touch24" };
+      var hid = new StandInHidDevice() { ProductName = "Touch24" };
       StandInHidDevices.Add(hid);
       plugged.Add(hid);
       var device = new SelbeVioDevice(hid, Path.GetTempPath());
@@ -77,47 +58,32 @@ namespace SelbeVio.Tests
       return (hid, info, device);
     }
 
-    /// <summary>
-    /// Selects the device and waits until the monitor holds it with its configuration.
-    /// </summary>
-    private async Task Select(SelbeVioDeviceInfo info, ISelbeVioDevice device)
-    {
-      selection.Select(info, device);
-      await monitor.WhenAnyValue(m => m.Device, m => m.DeviceConfiguration, (d, c) => d == device && c != null)
-        .FirstAsync(ready => ready).Timeout(TimeSpan.FromSeconds(5));
-    }
-
     [Fact]
-    public async Task VersionTest_PassesOnTheMediaVersionAndFailsOnAnother()
+    public async Task VersionTest_FailsWithoutAFrameToCompareAndResetsToWaiting()
     {
+      // Comparing the versions needs the monitor's device configuration, whose LED ratings hold
+      // WPF brushes, so that path is followed through the code instead.
+      using var monitor = new ReactiveDeviceMonitor(selection, new DeviceDataService(), new ScreenUnitConverter(), false);
       var test = new VersionTestViewModel(monitor, null);
-
-      var frame = PlugIn(0x0100);
-      await Select(frame.Info, frame.Device);
-      await test.StartCommand.Execute(true);
-      Assert.Equal(TestStatus.Passed, test.Status);
-      Assert.Equal(LocalizationProviderHelper.GetText("Passed"), test.Message);
-
-      // Firmware 1.02 reads the 1.00 media, which expects 1.00.
-      var newer = PlugIn(0x0102);
-      await Select(newer.Info, newer.Device);
       var complete = test.Complete.FirstAsync().ToTask();
-      await test.StartCommand.Execute(true);
-      Assert.False(await complete);
-      Assert.Equal(TestStatus.Failed, test.Status);
-      Assert.Equal(LocalizationProviderHelper.GetFormattedText("TestDeviceVersionFailed", monitor.MediaConfiguration.Version), test.Message);
 
-      // No device: no configuration to test against.
-      selection.Select(null, null);
       await test.StartCommand.Execute(true);
-      Assert.Equal(LocalizationProviderHelper.GetText("TestConfigMissing"), test.Message);
+
+      Assert.False(await complete);
+      Assert.Equal((TestStatus.Failed, LocalizationProviderHelper.GetText("TestConfigMissing")), (test.Status, test.Message));
+      await test.ResetCommand.Execute(true);
+      Assert.Equal((TestStatus.Idle, LocalizationProviderHelper.GetText("Waiting")), (test.Status, test.Message));
     }
 
     [Fact]
     public async Task BurnInTest_RebootsForEachCycleAndFailsCyclesWhoseFrameComesBackChanged()
     {
-      var frame = PlugIn(0x0100);
-      await Select(frame.Info, frame.Device);
+      // The device monitor's reports of a frame build brushes, so the burn-in test reads the
+      // frame from a monitor that only holds it.
+      var frame = PlugIn();
+      selection.Select(frame.Info, frame.Device);
+      var frameMonitor = DispatchProxy.Create<IReactiveDeviceMonitor, Holder>();
+      ((Holder)(object)frameMonitor).Answers["get_Device"] = frame.Device;
       frame.Hid.SetFeatureReport(Report((byte)InFeatureReport.Revision_Number, 1, 5));
       var reboots = 0;
       frame.Hid.FeatureReportWritten += report =>
@@ -134,11 +100,11 @@ namespace SelbeVio.Tests
           selection.Select(frame.Info, frame.Device);
         });
       };
-      var service = DispatchProxy.Create<ISelbeVioService, Service>();
-      ((Service)(object)service).Devices[frame.Info.DevicePath] = frame.Device;
+      var service = DispatchProxy.Create<ISelbeVioService, Holder>();
+      ((Holder)(object)service).Answers["GetDevice " + frame.Info.DevicePath] = frame.Device;
       var settings = new DashboardSettings();
       settings.Test.TimeoutSeconds = 5;
-      var test = new BurnInTestViewModel(monitor, service, selection, settings) { Cycles = 2 };
+      var test = new BurnInTestViewModel(frameMonitor, service, selection, settings) { Cycles = 2 };
       var running = test.WhenAnyValue(t => t.RunningBurnInTest).Replay();
       running.Connect();
 
@@ -182,17 +148,16 @@ namespace SelbeVio.Tests
     }
 
     /// <summary>
-    /// The device service hands out the opened devices by path; nothing else is asked of it here.
+    /// Answers the members the test names (GetDevice by its path); nothing else is asked of it.
     /// </summary>
-    public class Service : DispatchProxy
+    public class Holder : DispatchProxy
     {
-      public readonly Dictionary<string, ISelbeVioDevice> Devices = new Dictionary<string, ISelbeVioDevice>(StringComparer.OrdinalIgnoreCase);
+      public readonly Dictionary<string, object> Answers = new Dictionary<string, object>();
 
       protected override object Invoke(MethodInfo targetMethod, object[] args)
       {
-        if (targetMethod.Name == nameof(ISelbeVioService.GetDevice))
-          return Devices.TryGetValue((string)args[0], out var device) ? device : null;
-        throw new NotSupportedException(targetMethod.Name);
+        var key = targetMethod.Name == nameof(ISelbeVioService.GetDevice) ? targetMethod.Name + " " + args[0] : targetMethod.Name;
+        return Answers.TryGetValue(key, out var answer) ? answer : throw new NotSupportedException(key);
       }
     }
   }

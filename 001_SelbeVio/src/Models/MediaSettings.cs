@@ -50,6 +50,19 @@ namespace SelbeVio.Models
         public double X { get; set; }
         [XmlAttribute]
         public double Y { get; set; }
+        [XmlAttribute]
+        public double Width { get; set; }
+        [XmlAttribute]
+        public double Height { get; set; }
+        // Millimetres on the frame; used instead of X, Y, Width and Height when both sizes are set.
+        [XmlAttribute]
+        public double PhysicalX { get; set; }
+        [XmlAttribute]
+        public double PhysicalY { get; set; }
+        [XmlAttribute]
+        public double PhysicalWidth { get; set; }
+        [XmlAttribute]
+        public double PhysicalHeight { get; set; }
     }
 
     [Serializable]
@@ -68,6 +81,14 @@ namespace SelbeVio.Models
         public int TestTimeout { get; set; }
         public double Tolerance { get; set; }
         public int Lines { get; set; }
+        // The drawn path in pixels, or in millimetres where the physical size is not -1, and the
+        // filler in millimetres (-1: none).
+        public double Width { get; set; } = 800;
+        public double Height { get; set; } = 800;
+        public double PhysicalWidth { get; set; } = -1;
+        public double PhysicalHeight { get; set; } = -1;
+        public double FillerWidth { get; set; } = -1;
+        public double FillerHeight { get; set; } = -1;
 
         public DrawTestSettings Clone()
         {

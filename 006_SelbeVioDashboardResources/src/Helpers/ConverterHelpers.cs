@@ -29,7 +29,7 @@ namespace SelbeVio.Dashboard.Resources.Helpers
         /// <summary>
         /// True for null and for the placeholders WPF passes before a binding has a value.
         /// </summary>
-        public static bool IsNullValue(object value)
+        public static bool IsNullValue(this object value)
         {
             return value == null || value == DependencyProperty.UnsetValue || value is DBNull;
         }

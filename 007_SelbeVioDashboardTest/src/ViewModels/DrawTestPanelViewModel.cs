@@ -73,7 +73,7 @@ namespace SelbeVio.Dashboard.Test.ViewModels
                 .WhenAnyValue(d => d.Status, (s) => s == TestStatus.Running)
                 .ObserveOn(RxApp.MainThreadScheduler);
 
-            MouseEnterCommand = ReactiveCommand.CreateFromTask<MouseEventToCommandArgs>(async args =>
+            MouseEnterCommand = ReactiveCommand.CreateFromTask<MouseEventToCommandArgs, Unit>(async args =>
             {
                 // Each handler passes the point and this panel's Id, so the parent can tell which
                 // panel the stroke is over.
@@ -81,19 +81,19 @@ namespace SelbeVio.Dashboard.Test.ViewModels
 
             }, statusRunning).DisposeWith(disposables);
 
-            MouseDownCommand = ReactiveCommand.CreateFromTask<MouseEventToCommandArgs>(async args =>
+            MouseDownCommand = ReactiveCommand.CreateFromTask<MouseEventToCommandArgs, Unit>(async args =>
             {
                 return await vm.ProcessMouseDown(args.Point, Id);
 
             }, statusRunning).DisposeWith(disposables);
 
-            MouseMoveCommand = ReactiveCommand.CreateFromTask<MouseEventToCommandArgs>(async args =>
+            MouseMoveCommand = ReactiveCommand.CreateFromTask<MouseEventToCommandArgs, Unit>(async args =>
             {
                 return await vm.ProcessMouseMove(args.Point, Id);
 
             }, statusRunning).DisposeWith(disposables);
 
-            MouseUpCommand = ReactiveCommand.CreateFromTask<MouseEventToCommandArgs>(async args =>
+            MouseUpCommand = ReactiveCommand.CreateFromTask<MouseEventToCommandArgs, Unit>(async args =>
             {
                 return await vm.ProcessMouseUp(args.Point, Id);
 

@@ -145,7 +145,7 @@ namespace SelbeVio.Dashboard.Test.ViewModels
 
             // In design mode the command does nothing and has no CanExecute gate, so it can always
             // run.
-            MouseLeftButtonUpCommand = ReactiveCommand.CreateFromTask<MouseEventToCommandArgs>(async args =>
+            MouseLeftButtonUpCommand = ReactiveCommand.CreateFromTask<MouseEventToCommandArgs, Unit>(async args =>
             {
                 return await Task.Run(() =>
                 {
@@ -230,7 +230,7 @@ namespace SelbeVio.Dashboard.Test.ViewModels
             var statusRunning = vm.WhenAnyValue(d => d.Status, (s) => s == TestStatus.Running)
                 .ObserveOn(RxApp.MainThreadScheduler);
 
-            MouseLeftButtonUpCommand = ReactiveCommand.CreateFromTask<MouseEventToCommandArgs>(async args =>
+            MouseLeftButtonUpCommand = ReactiveCommand.CreateFromTask<MouseEventToCommandArgs, Unit>(async args =>
             {
                 // Passes the tap point and this dot's Id, so the parent knows which dot was
                 // tapped.

@@ -12,7 +12,6 @@ using ReactiveUI;
 using SelbeVio.Dashboard.Core;
 using SelbeVio.Dashboard.Core.Helpers;
 using SelbeVio.Dashboard.Diagnostics;
-using SelbeVio.Dashboard.Diagnostics.Providers;
 using SelbeVio.Dashboard.Diagnostics.ViewModels;
 using SelbeVio.Dashboard.Resources.AttachedProperties;
 using SelbeVio.Dashboard.Resources.Services;

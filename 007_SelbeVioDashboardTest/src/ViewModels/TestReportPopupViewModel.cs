@@ -1,5 +1,6 @@
 using ReactiveUI;
 using SelbeVio.Dashboard.Resources.Services;
+using Splat;
 using System;
 using System.ComponentModel;
 using System.Reactive;

@@ -1,5 +1,4 @@
 using ReactiveUI;
-using SelbeVio.Dashboard.Test.Services;
 using SelbeVio.Models;
 using System;
 using System.Reactive;

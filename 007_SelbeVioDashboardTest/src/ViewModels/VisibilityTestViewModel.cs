@@ -13,7 +13,6 @@ using SelbeVio.Dashboard.Core;
 using SelbeVio.Dashboard.Core.Helpers;
 using SelbeVio.Dashboard.Diagnostics.ViewModels;
 using SelbeVio.Dashboard.Resources.Services;
-using SelbeVio.Dashboard.Test.Services;
 using SelbeVio.Models;
 using Splat;
 using Strings = SelbeVio.Dashboard.Resources.Translations;
