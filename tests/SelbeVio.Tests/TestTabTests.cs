@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Linq;
 using System.Reactive.Linq;
 using System.Reactive.Subjects;
 using System.Reactive.Threading.Tasks;
@@ -19,8 +18,7 @@ using Xunit;
 namespace SelbeVio.Tests
 {
   /// <summary>
-  /// The Test tab (007) over stand-in devices, through the device monitor as the program joins
-  /// them. The tap and draw tests (Point, Thickness), the visibility test and its LED tallies
+  /// The Test tab (007) over stand-in frames, through its own view models. The tap and draw tests (Point, Thickness), the visibility test and its LED tallies
   /// (brushes), the test report (DependencyObject) and the version comparison (the monitor's device
   /// configuration holds brushes) need WPF types and are followed through the code instead.
   /// </summary>
