@@ -76,8 +76,9 @@ namespace SelbeVio.Tests
     [Fact]
     public async Task BurnInTest_RebootsForEachCycleAndFailsCyclesWhoseFrameComesBackChanged()
     {
-      // The device monitor's reports of a frame build brushes, so the burn-in test reads the
-      // frame from a monitor that only holds it.
+      // The device monitor builds a frame's configuration with WPF brushes, and its setup request
+      // (no timeout) waits for firmware the stand-in does not have, holding the frame's requests;
+      // the burn-in test reads the frame from a monitor that only holds it.
       var frame = PlugIn();
       selection.Select(frame.Info, frame.Device);
       var frameMonitor = DispatchProxy.Create<IReactiveDeviceMonitor, Holder>();
