@@ -15,6 +15,7 @@ using SelbeVio.Dashboard.Diagnostics.ViewModels;
 using SelbeVio.Dashboard.Resources.Services;
 using SelbeVio.Models;
 using Splat;
+using Strings = SelbeVio.Dashboard.Resources.Translations;
 
 namespace SelbeVio.Dashboard.Test.ViewModels
 {
