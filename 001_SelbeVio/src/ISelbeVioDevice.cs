@@ -400,6 +400,8 @@ namespace SelbeVio
         Task<AcknowledgeEvent<PowerModeData>> ReadPowerModeDataAsync();
         Task<AcknowledgeEvent> WritePowerModeDataAsync(PowerModeData data);
         Task<AcknowledgeEvent<bool>> GetTouchRejectEnableAsync();
+        Task<AcknowledgeEvent<string>> GetSerialNumberAsync();
+        Task<AcknowledgeEvent> SetSerialNumberAsync(string serialNumber);
         AcknowledgeState GetCompilerOptions(out CompilerState data);
         Task<AcknowledgeEvent<CompilerState>> GetCompilerOptionsAsync();
         Task<AcknowledgeEvent<DebugLedData>> ReadToggleDebugLEDAsync();

@@ -60,6 +60,24 @@ namespace SelbeVio
         }
 
         /// <summary>
+        /// The serial number, read with DefaultTimeout and no cancellation. A value is attached
+        /// only on success.
+        /// </summary>
+        public async Task<AcknowledgeEvent<string>> GetSerialNumberAsync()
+        {
+            var readEvent = await ReadSerialNumberDataAsync(DefaultTimeout, CancellationToken.None);
+            if (readEvent.Successful)
+                return new AcknowledgeEvent<string>(readEvent.Id, readEvent.State, readEvent.Retries, readEvent.Data.SerialNumber);
+            else
+                return new AcknowledgeEvent<string>(readEvent.Id, readEvent.State, readEvent.Retries);
+        }
+
+        public Task<AcknowledgeEvent> SetSerialNumberAsync(string serialNumber)
+        {
+            return WriteSerialNumberDataAsync(new SerialNumberData() { SerialNumber = serialNumber }, DefaultTimeout, CancellationToken.None);
+        }
+
+        /// <summary>
         /// The debug LED read with DefaultTimeout and no cancellation.
         /// </summary>
         public Task<AcknowledgeEvent<DebugLedData>> ReadToggleDebugLEDAsync()

@@ -155,6 +155,7 @@ namespace SelbeVio.Dashboard
             Locator.CurrentMutable.RegisterLazySingleton(() => new GraphicsView(), typeof(IViewFor<GraphicsViewModel>));
 			Locator.CurrentMutable.Register( () => new CalibrateStylusView(), typeof( IViewFor<CalibrateStylusViewModel> ) );
 			Locator.CurrentMutable.Register( () => new CalibrateView(), typeof( IViewFor<CalibrateViewModel> ) );
+			Locator.CurrentMutable.Register( () => new GeometryView(), typeof( IViewFor<GeometryViewModel> ) );
 			Locator.CurrentMutable.RegisterLazySingleton(() => new DataInjectionTestView(), typeof( IViewFor<DataInjectionTestViewModel> ) );
 			Locator.CurrentMutable.RegisterLazySingleton(() => new BlobDiagnosticsToolView(), typeof( IViewFor<BlobDiagnosticsToolViewModel> ) );
 			Locator.CurrentMutable.RegisterLazySingleton(() => new BITControlPanelView(), typeof( IViewFor<BITControlPanelViewModel> ) );

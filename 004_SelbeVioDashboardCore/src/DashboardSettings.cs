@@ -197,11 +197,11 @@ namespace SelbeVio.Dashboard.Core
     {
         public uint DefaultBaudRate { get; set; } = 115200;
 
-        public Parity DefaultParity { get; set; } = Parity.None;
+        public System.IO.Ports.Parity DefaultParity { get; set; } = System.IO.Ports.Parity.None;
 
         public DataBits DefaultDataBits { get; set; } = DataBits.Eight;
 
-        public StopBits DefaultStopBits { get; set; } = StopBits.One;
+        public System.IO.Ports.StopBits DefaultStopBits { get; set; } = System.IO.Ports.StopBits.One;
 
         /// <summary>
         /// A shell command run before a serial port is opened; {0} is the port name and {1} the

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.IO.Ports;
 using System.Linq;
 using System.Reactive.Linq;
 using System.Reflection;
@@ -60,6 +61,19 @@ namespace SelbeVio.Tests
           .SetValue(converter, new List<string[]> { "type,bar,camera,led,visible,value,min,max".Split(',') });
         var failure = Assert.Throws<TargetInvocationException>(() => convert.Invoke(converter, null));
         Assert.IsType<FormatException>(failure.InnerException);
+      }
+    }
+
+    [Fact]
+    public void SerialPortDialog_OffersEveryBaudRate()
+    {
+      // The dialog lists the baud rates as numbers (SetCommand and its close request need the
+      // UI thread; followed through the code).
+      using (var dialog = new SerialPortConfigurationViewModel(9600u, Parity.Even, DataBits.Seven, StopBits.Two))
+      {
+        Assert.Equal(Enum.GetValues<BaudRates>().Select(b => (uint)b), dialog.SupportedBaudRates);
+        Assert.Contains(115200u, dialog.SupportedBaudRates);
+        Assert.Equal(9600u, dialog.BaudRate);
       }
     }
 

@@ -219,7 +219,7 @@ namespace SelbeVio
     /// <summary>
     /// Serial port settings offered for a UART device; the value is the baud rate itself.
     /// </summary>
-    public enum BaudRates
+    public enum BaudRates : uint
     {
         Baud2400 = 2400,
         Baud4800 = 4800,

@@ -74,6 +74,7 @@ namespace SelbeVio.Services
             this.SerialNumberIsDefault = src.SerialNumberIsDefault;
             this.Manufacturer = src.Manufacturer;
             this.ConnectionType = src.ConnectionType;
+            this.FirmwareInstallerRequest = src.FirmwareInstallerRequest;
         }
 
         public bool IsEmpty => string.IsNullOrEmpty(this.DevicePath);
@@ -87,6 +88,10 @@ namespace SelbeVio.Services
         public bool SerialNumberIsDefault { get; internal set; }
         public string Manufacturer { get; internal set; }
         public ConnectionType ConnectionType { get; internal set; }
+        /// <summary>
+        /// A device in firmware mode that an upgrade put there; the device list hides it.
+        /// </summary>
+        public bool FirmwareInstallerRequest { get; internal set; }
 
         #region System.IComparable<SelbeVioDeviceInfo>
 
