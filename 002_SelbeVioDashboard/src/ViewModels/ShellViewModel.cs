@@ -272,8 +272,7 @@ namespace SelbeVio.Dashboard.ViewModels
 								{
 									CommandLine.WriteToCommandLineAddedNewLine(LocalizationProviderHelper.GetLocalizedValue<string>("DeviceNotDetected"));
 								}
-
-								if (!CommandOptions.Quiet)
+								else if (!CommandOptions.Quiet)
 								{
 									CommandLine.WriteToCommandLineAddedNewLine(
 										LocalizationProviderHelper.GetFormattedText("CommandLine_DeviceDetected", Monitor.Device.Name,
