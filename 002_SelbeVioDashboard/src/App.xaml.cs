@@ -1,3 +1,4 @@
+using System;
 using System.Windows;
 using SelbeVio.Dashboard.Services;
 using SelbeVio.Dashboard.ViewModels;
@@ -23,7 +24,9 @@ namespace SelbeVio.Dashboard
 
             SplashScreenService.Show();
 
-            bootstrapper = new Bootstrapper(e.Args);
+            // With the program path first, as CommandLineSettings.ParseArguments reads them
+            // (StartupEventArgs.Args leaves it out).
+            bootstrapper = new Bootstrapper(Environment.GetCommandLineArgs());
             bootstrapper.Register();
             bootstrapper.OnStartup();
 

@@ -74,6 +74,11 @@ namespace SelbeVio.Dashboard
 
         public void Register()
         {
+            // Every view of the program and the Test tab that ViewModelViewHost and HostWindowService
+            // find by view model type; the registrations below replace them where they differ.
+            Locator.CurrentMutable.RegisterViewsForViewModels( typeof( Bootstrapper ).Assembly );
+            Locator.CurrentMutable.RegisterViewsForViewModels( typeof( TestView ).Assembly );
+
             Locator.CurrentMutable.RegisterLazySingleton(() => new CrashReportService
             {
                 Email = new CrashReportEmail
@@ -167,6 +172,7 @@ namespace SelbeVio.Dashboard
 			// view model.
 			Locator.CurrentMutable.RegisterLazySingleton(() => new AppSettingsViewModel(Locator.Current.GetService<DashboardSettings>()), typeof(AppSettingsViewModel));
 			Locator.CurrentMutable.RegisterLazySingleton(() => new HomeViewModel(Locator.Current.GetService<ISelbeVioService>(), Locator.Current.GetService<DashboardSettings>()), typeof( HomeViewModel ) );
+			Locator.CurrentMutable.Register(() => Locator.Current.GetService<HomeViewModel>(), typeof( ISelbeVioSelection ) );
             Locator.CurrentMutable.RegisterLazySingleton(() => new ScreenUnitConverter(), typeof( IScreenUnitConverter ));
 			Locator.CurrentMutable.RegisterLazySingleton(() => new ReactiveDeviceMonitor(Locator.Current.GetService<HomeViewModel>(), Locator.Current.GetService<IDeviceDataService>(), Locator.Current.GetService<IScreenUnitConverter>(), defaultMediaResult.Successful), typeof( IReactiveDeviceMonitor ) );
 			Locator.CurrentMutable.RegisterLazySingleton(() => new VisualizerViewModel(Locator.Current.GetService<IReactiveDeviceMonitor>(), Locator.Current.GetService<IHostWindowService>(), Locator.Current.GetService<DashboardSettings>()), typeof(VisualizerViewModel));

@@ -1,4 +1,6 @@
+using SelbeVio.Dashboard;
 using SelbeVio.Dashboard.Resources.Services;
+using Splat;
 using Xunit;
 
 namespace SelbeVio.Tests
@@ -6,10 +8,11 @@ namespace SelbeVio.Tests
   public class CommandLineSettingsTests
   {
     [Fact]
-    public void ParseArguments_ReadsCommandsAndTheirPaths()
+    public void Bootstrapper_ReadsCommandsAndTheirPaths_AsAppHandsThem()
     {
-      var settings = new CommandLineSettings();
-      settings.ParseArguments(new[] { "SelbeVio.Dashboard.exe", "-CL", "-applyConfig", "config.xml", "-updateFW", "fw.dfu", "-quiet" });
+      // App hands over Environment.GetCommandLineArgs(): the program path, then the options.
+      new Bootstrapper(new[] { "SelbeVio.Dashboard.exe", "-CL", "-applyConfig", "config.xml", "-updateFW", "fw.dfu", "-quiet" });
+      var settings = Locator.Current.GetService<CommandLineSettings>();
 
       Assert.True(settings.CommandLineMode);
       Assert.True(settings.Quiet);

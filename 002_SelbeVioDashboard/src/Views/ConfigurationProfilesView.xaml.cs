@@ -18,6 +18,9 @@ namespace SelbeVio.Dashboard.Views
         {
             InitializeComponent();
             DataContextChanged += (sender, e) => ViewModel = e.NewValue as ConfigurationProfilesViewModel;
+
+            // Activating the view activates its view model, which loads the profiles.
+            this.WhenActivated(d => { });
         }
 
         public ConfigurationProfilesViewModel ViewModel

@@ -15,7 +15,8 @@ namespace SelbeVio.Dashboard.Configuration.Views
     public partial class ConfigurationView : UserControl, IViewFor<ConfigurationViewModel>, IDisposable
     {
         public static readonly DependencyProperty ViewModelProperty = DependencyProperty.Register(
-            nameof(ViewModel), typeof(ConfigurationViewModel), typeof(ConfigurationView), new PropertyMetadata(null));
+            nameof(ViewModel), typeof(ConfigurationViewModel), typeof(ConfigurationView),
+            new PropertyMetadata(null, (d, e) => ((ConfigurationView)d).DataContext = e.NewValue));
 
         private readonly CompositeDisposable disposables = new CompositeDisposable();
         private bool disposed;
@@ -24,9 +25,9 @@ namespace SelbeVio.Dashboard.Configuration.Views
         {
             InitializeComponent();
 
-            this.WhenAnyValue(x => x.ViewModel)
-                .BindTo(this, x => x.DataContext)
-                .DisposeWith(disposables);
+            // DataContext follows ViewModel, and a ConfigurationViewModel set as DataContext (by
+            // the shell's data template) becomes the ViewModel.
+            DataContextChanged += (sender, e) => ViewModel = e.NewValue as ConfigurationViewModel;
         }
 
         public ConfigurationViewModel ViewModel

@@ -12,7 +12,8 @@ namespace SelbeVio.Dashboard.Test.Views
     /// </summary>
     public partial class ConfigurationTestView : UserControl, IViewFor<ConfigurationTestViewModel>, IDisposable
     {
-        public static readonly DependencyProperty ViewModelProperty = DependencyProperty.Register(nameof(ViewModel), typeof(ConfigurationTestViewModel), typeof(ConfigurationTestView));
+        public static readonly DependencyProperty ViewModelProperty = DependencyProperty.Register(nameof(ViewModel), typeof(ConfigurationTestViewModel), typeof(ConfigurationTestView),
+            new PropertyMetadata(null, (d, e) => ((ConfigurationTestView)d).DataContext = e.NewValue));
 
         private bool disposed;
         private readonly CompositeDisposable disposables = new CompositeDisposable();
@@ -21,10 +22,9 @@ namespace SelbeVio.Dashboard.Test.Views
         {
             InitializeComponent();
 
-            // DataContext follows ViewModel, so the XAML bindings resolve against it.
-            this.WhenAnyValue(x => x.ViewModel)
-                .BindTo(this, x => x.DataContext)
-                .DisposeWith(disposables);
+            // DataContext follows ViewModel, so the XAML bindings resolve against it, and a
+            // ConfigurationTestViewModel set as DataContext (by TestView's data template) becomes the ViewModel.
+            DataContextChanged += (sender, e) => ViewModel = e.NewValue as ConfigurationTestViewModel;
         }
 
         public ConfigurationTestViewModel ViewModel

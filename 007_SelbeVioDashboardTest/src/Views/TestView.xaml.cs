@@ -12,7 +12,8 @@ namespace SelbeVio.Dashboard.Test.Views
     /// </summary>
     public partial class TestView : UserControl, IViewFor<TestViewModel>, IDisposable
     {
-        public static readonly DependencyProperty ViewModelProperty = DependencyProperty.Register(nameof(ViewModel), typeof(TestViewModel), typeof(TestView));
+        public static readonly DependencyProperty ViewModelProperty = DependencyProperty.Register(nameof(ViewModel), typeof(TestViewModel), typeof(TestView),
+            new PropertyMetadata(null, (d, e) => ((TestView)d).DataContext = e.NewValue));
 
         private bool disposed;
         private readonly CompositeDisposable disposables = new CompositeDisposable();
@@ -21,10 +22,9 @@ namespace SelbeVio.Dashboard.Test.Views
         {
             InitializeComponent();
 
-            // DataContext follows ViewModel, so the XAML bindings resolve against it.
-            this.WhenAnyValue(x => x.ViewModel)
-                .BindTo(this, x => x.DataContext)
-                .DisposeWith(disposables);
+            // DataContext follows ViewModel, so the XAML bindings resolve against it, and a
+            // TestViewModel set as DataContext (by the shell's data template) becomes the ViewModel.
+            DataContextChanged += (sender, e) => ViewModel = e.NewValue as TestViewModel;
         }
 
         public TestViewModel ViewModel

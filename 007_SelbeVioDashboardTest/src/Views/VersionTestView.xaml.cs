@@ -12,7 +12,8 @@ namespace SelbeVio.Dashboard.Test.Views
     /// </summary>
     public partial class VersionTestView : UserControl, IViewFor<VersionTestViewModel>, IDisposable
     {
-        public static readonly DependencyProperty ViewModelProperty = DependencyProperty.Register(nameof(ViewModel), typeof(VersionTestViewModel), typeof(VersionTestView));
+        public static readonly DependencyProperty ViewModelProperty = DependencyProperty.Register(nameof(ViewModel), typeof(VersionTestViewModel), typeof(VersionTestView),
+            new PropertyMetadata(null, (d, e) => ((VersionTestView)d).DataContext = e.NewValue));
 
         private bool disposed;
         private readonly CompositeDisposable disposables = new CompositeDisposable();
@@ -21,10 +22,9 @@ namespace SelbeVio.Dashboard.Test.Views
         {
             InitializeComponent();
 
-            // DataContext follows ViewModel, so the XAML bindings resolve against it.
-            this.WhenAnyValue(x => x.ViewModel)
-                .BindTo(this, x => x.DataContext)
-                .DisposeWith(disposables);
+            // DataContext follows ViewModel, so the XAML bindings resolve against it, and a
+            // VersionTestViewModel set as DataContext (by TestView's data template) becomes the ViewModel.
+            DataContextChanged += (sender, e) => ViewModel = e.NewValue as VersionTestViewModel;
         }
 
         public VersionTestViewModel ViewModel

@@ -12,7 +12,8 @@ namespace SelbeVio.Dashboard.Test.Views
     /// </summary>
     public partial class VisibilityTestView : UserControl, IViewFor<VisibilityTestViewModel>, IDisposable
     {
-        public static readonly DependencyProperty ViewModelProperty = DependencyProperty.Register(nameof(ViewModel), typeof(VisibilityTestViewModel), typeof(VisibilityTestView));
+        public static readonly DependencyProperty ViewModelProperty = DependencyProperty.Register(nameof(ViewModel), typeof(VisibilityTestViewModel), typeof(VisibilityTestView),
+            new PropertyMetadata(null, (d, e) => ((VisibilityTestView)d).DataContext = e.NewValue));
 
         private bool disposed;
         private readonly CompositeDisposable disposables = new CompositeDisposable();
@@ -21,10 +22,9 @@ namespace SelbeVio.Dashboard.Test.Views
         {
             InitializeComponent();
 
-            // DataContext follows ViewModel, so the XAML bindings resolve against it.
-            this.WhenAnyValue(x => x.ViewModel)
-                .BindTo(this, x => x.DataContext)
-                .DisposeWith(disposables);
+            // DataContext follows ViewModel, so the XAML bindings resolve against it, and a
+            // VisibilityTestViewModel set as DataContext (by TestView's data template) becomes the ViewModel.
+            DataContextChanged += (sender, e) => ViewModel = e.NewValue as VisibilityTestViewModel;
         }
 
         public VisibilityTestViewModel ViewModel

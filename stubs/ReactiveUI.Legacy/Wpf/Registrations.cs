@@ -6,8 +6,8 @@ namespace ReactiveUI.Wpf
 {
     /// <summary>
     /// What ReactiveUI needs from its WPF host package: the view activation fetcher for WPF
-    /// views in Locator.CurrentMutable and, outside unit tests, RxApp.MainThreadScheduler on the
-    /// application's dispatcher. Register runs by itself when this assembly is first used (the
+    /// views and the observer of dependency properties in Locator.CurrentMutable and, outside
+    /// unit tests, RxApp.MainThreadScheduler on the application's dispatcher. Register runs by itself when this assembly is first used (the
     /// view models use its ReactiveList and ISupportsActivation); a program may also call it
     /// before it builds any view model. Later calls do nothing. It loads no WPF type.
     /// </summary>
@@ -30,6 +30,7 @@ namespace ReactiveUI.Wpf
             }
 
             Locator.CurrentMutable.Register(() => new ActivationForViewFetcher(), typeof(IActivationForViewFetcher));
+            Locator.CurrentMutable.Register(() => new DependencyObjectObservableForProperty(), typeof(ICreatesObservableForProperty));
 
             if (!ModeDetector.InUnitTestRunner())
             {
