@@ -22,31 +22,41 @@ namespace SelbeVio.Tests
   public class ConfigurationTests
   {
     [Fact]
-    public async Task HoverPage_ShowsValueLoadedFromDeviceAndWritesItsEditOnApply()
+    public async Task HoverAndCharmsPages_ShowValuesLoadedFromDeviceAndWriteTheirEditsOnApply()
     {
       using (var d = new TestDevice())
       {
         await d.Device.WriteCalibrationDataAsync(new CalibrationData { MinimumShadow = 30, MaximumShadow = 200 }, 2000, CancellationToken.None);
         await d.Device.WriteTouchModesDataAsync(new TouchModesData { HoverThreshold = 60 }, 2000, CancellationToken.None);
+        // The device keeps the mask's right and bottom edges as positions; the Charms page shows
+        // them as margins.
+        await d.Device.WriteScreenMaskDataAsync(new ScreenMaskData { Enable = true, Mask = new ScreenMask { Left = 10, Top = 20, Right = 70, Bottom = 60 } }, 2000, CancellationToken.None);
 
         var supports = new DeviceSupports();
         var settings = new SelbeVioSettings();
         using (var page = new HoverViewModel(supports, Observable.Return(ConfigurationViewMode.Advanced), settings))
+        using (var charms = new CharmsViewModel(supports, Observable.Return(ConfigurationViewMode.Advanced), settings))
         {
           supports.Update(d.Device);
           Assert.True(page.ShowItem);
+          Assert.True(charms.ShowItem);
 
           using (var load = new SelbeVioSettingsLoad())
             Assert.True((await load.Run(d.Device, settings, new DeviceSettings(), SelbeVioSettingsProgressType.None)).Successful);
 
           Assert.Equal(60, page.SelbeVioSettings.HoverThreshold);
           Assert.Equal(30, page.HoverMinimum);
+          // The Charms page was built before the load and still shows the loaded mask.
+          Assert.Equal((10, 20, 30, 40), (charms.Input.Left, charms.Input.Top, charms.Input.Right, charms.Input.Bottom));
+          Assert.Equal((20, 40, 120, 80), (charms.Screen.Left, charms.Screen.Top, charms.Screen.Width, charms.Screen.Height));
 
           page.SelbeVioSettings.HoverThreshold = 45;
+          charms.Input.Right = 25;
           using (var apply = new SelbeVioSettingsApply())
             Assert.True((await apply.Run(d.Device, settings, new DeviceSettings(), SelbeVioSettingsProgressType.None)).Successful);
 
           Assert.Equal(45, (await d.Device.ReadTouchModesDataAsync(2000, CancellationToken.None)).Data.HoverThreshold);
+          Assert.Equal(75, (await d.Device.ReadScreenMaskDataAsync(2000, CancellationToken.None)).Data.Mask.Right, 3);
 
           // A minimum shadow raised above the threshold takes the threshold with it.
           settings.MinimumShadow = 50;

@@ -19,8 +19,9 @@ namespace SelbeVio.Tests
 {
   /// <summary>
   /// The Test tab (007) over stand-in frames, through its own view models. The tap and draw tests (Point, Thickness), the visibility test and its LED tallies
-  /// (brushes), the test report (DependencyObject) and the version comparison (the monitor's device
-  /// configuration holds brushes) need WPF types and are followed through the code instead.
+  /// (brushes), the test report (DependencyObject), the version comparison (the monitor's device
+  /// configuration holds brushes) and the tab's run of the checked tests (TestViewModel builds a
+  /// PackIcon control) need WPF types and are followed through the code instead.
   /// </summary>
   public class TestTabTests : IDisposable
   {

@@ -361,7 +361,7 @@ namespace SelbeVio.Tests
     [Fact]
     public async Task BufferService_RecordsAngleFrames_PlaysThemBack_AndReloadsSavedLog()
     {
-      Assert.True(await buffer.SetPlaybackMode(PlayMode.FollowLog));
+      Assert.True(await buffer.SetPlaybackMode(PlayMode.Live));
       Assert.False(buffer.Paused);
       var live = monitor.AngleReportObservable.Replay();
       using (live.Connect())
@@ -409,7 +409,7 @@ namespace SelbeVio.Tests
     [Fact]
     public async Task BitPanel_RequestsIbit_AndItsModelTakesTheSummaryTheDeviceSends()
     {
-      Assert.True(await buffer.SetPlaybackMode(PlayMode.FollowLog));
+      Assert.True(await buffer.SetPlaybackMode(PlayMode.Live));
       // The model the panel builds for the device once its setup is complete; the panel copies
       // it into its tables on the UI thread.
       using (var model = new BITModel(6, 4))
@@ -487,7 +487,7 @@ namespace SelbeVio.Tests
     [Fact]
     public async Task BlobDiagnostics_CountsBlobsOfLiveAngleFrames_AndClearsThem()
     {
-      Assert.True(await buffer.SetPlaybackMode(PlayMode.FollowLog));
+      Assert.True(await buffer.SetPlaybackMode(PlayMode.Live));
       using (var blobs = new BlobDiagnosticsToolViewModel(monitor))
       using (blobs.Activator.Activate())
       {

@@ -284,11 +284,10 @@ namespace SelbeVio.Dashboard.Core.Models
             set => this.RaiseAndSetIfChanged(ref screenMaskEnable, value);
         }
 
-        private ReactiveScreenMask screenMask = new ReactiveScreenMask();
+        private readonly ReactiveScreenMask screenMask = new ReactiveScreenMask();
         public ReactiveScreenMask ScreenMask
         {
             get => screenMask;
-            set => this.RaiseAndSetIfChanged(ref screenMask, value);
         }
 
         #endregion

@@ -228,7 +228,11 @@ namespace SelbeVio.Dashboard.Core.Settings
         public static void ScreenMaskDataToSettings(ScreenMaskData d, SelbeVioSettings s)
         {
             s.ScreenMaskEnable = d.Enable;
-            s.ScreenMask = d.Mask.ConvertToReactiveScreenMask();
+            var mask = d.Mask.ConvertToReactiveScreenMask();
+            s.ScreenMask.Left = mask.Left;
+            s.ScreenMask.Top = mask.Top;
+            s.ScreenMask.Right = mask.Right;
+            s.ScreenMask.Bottom = mask.Bottom;
         }
 
         public static ScreenMaskData SettingsToScreenMaskData(SelbeVioSettings s)

@@ -104,7 +104,7 @@ namespace SelbeVio.Dashboard.Test.ViewModels
                     // or lower still run after an earlier failure.
                     if (test.Id > 3 && quit)
                     {
-                        if (itmes.Contains(Tests[4]) || itmes.Contains(Tests[5]))
+                        if (itmes.Contains(Tests[3]) || itmes.Contains(Tests[4]))
                         {
                             break;
                         }

@@ -19,6 +19,6 @@ namespace SelbeVio.Dashboard.Visualization.Services
         AnglePlayback,
         LEDPlayback,
         PlaybackPaused,
-        FollowLog,
+        FollowLog = Live,
     };
 }

@@ -752,7 +752,7 @@ namespace SelbeVio.Dashboard.Visualization.Services {
                             break;
                         }
 
-                    // All other targets, Live included, pause and empty the buffer.
+                    // All other targets (None) pause and empty the buffer.
                     default: {
                             this.Paused = true;
                             ClearData();
