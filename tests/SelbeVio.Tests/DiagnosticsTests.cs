@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reactive;
+using System.Reactive.Concurrency;
 using System.Reactive.Linq;
 using System.Reactive.Subjects;
 using System.Reactive.Threading.Tasks;
@@ -30,8 +31,9 @@ namespace SelbeVio.Tests
     {
         private static readonly TimeSpan Wait = TimeSpan.FromSeconds(5);
 
-        // Stands in for the Home tab (002's HomeViewModel): it publishes the info, then the device,
-        // whenever the stand-in HID device given to it is plugged in or pulled out.
+        // Stands in for the Home tab (002's HomeViewModel): it publishes the info, then the device
+        // the service hands out, whenever the stand-in HID device given to it is plugged in or
+        // pulled out.
         private sealed class StandInSelection : ReactiveObject, ISelbeVioSelection, IDisposable
         {
             private readonly StandInHidDevice hid;
@@ -40,6 +42,9 @@ namespace SelbeVio.Tests
             private bool lockSelection;
             private SelbeVioDeviceInfo currentInfo;
             private ISelbeVioDevice currentDevice;
+
+            // Where the device writes its logs.
+            public string ApplicationPath = Path.GetTempPath();
 
             public StandInSelection(StandInHidDevice hid)
             {
@@ -82,8 +87,7 @@ namespace SelbeVio.Tests
             private void OnAdded(StandInHidDevice added)
             {
                 if (added != hid) return;
-                var device = new SelbeVioDevice(added, Path.GetTempPath());
-                Assert.True(device.OpenDevice());
+                var device = TestDevice.FromService(added, ApplicationPath);
                 Publish(new SelbeVioDeviceInfo(added.DevicePath, "Touch24", DeviceMode.Normal, new SelbeVioVersion(1, 0), "SN-0042", "SelbeVio"), device);
             }
 
@@ -108,9 +112,37 @@ namespace SelbeVio.Tests
             return new ReactiveDeviceMonitor(selection, new DeviceDataService(), new ScreenUnitConverter(), false);
         }
 
+        private static byte[] Report(params byte[] bytes)
+        {
+            var report = new byte[64];
+            Array.Copy(bytes, report, bytes.Length);
+            return report;
+        }
+
+        // A touch report, first packet of its frame: slot 0 holds x, y and size (big-endian),
+        // slots 1 to 9 are empty (0x0FFF each).
+        private static byte[] TouchReport(int x, int y, int size)
+        {
+            var report = Report((byte)InputReport.TouchData);
+            for (int i = 1; i < 61; i += 2)
+            {
+                report[i] = 0x0F;
+                report[i + 1] = 0xFF;
+            }
+            var values = new[] { x, y, size };
+            for (int i = 0; i < 3; i++)
+            {
+                report[1 + 2 * i] = (byte)(values[i] >> 8);
+                report[2 + 2 * i] = (byte)values[i];
+            }
+            return report;
+        }
+
         private static Task<T> WhenValue<T>(IObservable<T> values, Func<T, bool> until)
         {
-            return values.Where(until).FirstAsync().Timeout(Wait).ToTask();
+            // The test goes on off the thread that sent the value: the device's reader, which
+            // disposing the device waits for.
+            return values.Where(until).FirstAsync().Timeout(Wait).ToTask(TaskPoolScheduler.Default);
         }
 
         [Fact]
@@ -121,7 +153,12 @@ namespace SelbeVio.Tests
             using (var monitor = NewMonitor(selection))
             {
                 var published = monitor.DeviceObservable.Replay();
+                // The configurations the selected device hands to the monitor, listened to before
+                // the monitor listens: the model it builds from them holds WPF brushes, which do
+                // not load here, and that failure keeps the report from any later listener.
+                var configurations = selection.WhenAnyValue(s => s.CurrentDevice).Where(d => d != null).Select(d => d.DeviceConfigurationObservable).Switch().Replay();
                 using (published.Connect())
+                using (configurations.Connect())
                 {
                     Assert.Null(monitor.Device);
                     Assert.Equal(LogDataState.Off, monitor.LogState);
@@ -136,8 +173,20 @@ namespace SelbeVio.Tests
                     Assert.Equal(DeviceType.Hid, monitor.DeviceType);
                     Assert.Equal(ConnectionType.HID, monitor.DeviceConnectionType);
                     Assert.NotNull(monitor.DeviceSettings);
-                    // The setup request goes out once the report handlers are subscribed.
+                    // The setup request goes out once the report handlers are subscribed; the
+                    // first configuration the monitor gets is the one the device's answer fills:
+                    // 4 bars of 3 cameras, 11 of them active.
                     await WhenValue(Observable.Interval(TimeSpan.FromMilliseconds(20)).Select(_ => hid.FeatureReportsWritten.Count), c => c > 0);
+                    Assert.Equal((byte)OutFeatureReport.Setup, hid.FeatureReportsWritten[0][0]);
+                    hid.EnqueueInputReport(Report((byte)InputReport.SetupData, 0x02, 2, 4, 3, 20, 10, 3, 1, 1, 1, 1, 0, 1, 1, 1, 1, 1, 1, 1));
+                    var configuration = await WhenValue(configurations, c => true);
+                    Assert.Equal(11, configuration.ActiveCameras);
+                    Assert.Equal(4, configuration.SensorBars.Count);
+
+                    // Touches reach the monitor.
+                    var frame = WhenValue(monitor.TouchFrameReportObservable, f => true);
+                    hid.EnqueueInputReport(TouchReport(0x0800, 0x0400, 0x8123));
+                    Assert.Equal(2048 / 4095.0, (await frame)[0].X, 6);
 
                     StandInHidDevices.Remove(hid);
                     await WhenValue(published.Skip(1), d => d == null);
@@ -193,7 +242,8 @@ namespace SelbeVio.Tests
         public async Task Monitor_GatesDeviceCommandsAndSwitchesDeviceLogging()
         {
             var hid = new StandInHidDevice();
-            using (var selection = new StandInSelection(hid))
+            var folder = Path.Combine(Path.GetTempPath(), "selbevio-diag-" + Guid.NewGuid().ToString("N"));
+            using (var selection = new StandInSelection(hid) { ApplicationPath = folder })
             using (var monitor = NewMonitor(selection))
             {
                 var ready = false;
@@ -215,10 +265,20 @@ namespace SelbeVio.Tests
                     monitor.LogOn = true;
                     Assert.True(device.LogOn);
                     Assert.Equal(LogDataState.On, monitor.LogState);
+                    // A touch down and up while logging; the down's row is whole once the up
+                    // has reached the monitor.
+                    var frames = WhenValue(monitor.TouchFrameReportObservable.Skip(1), f => true);
+                    hid.EnqueueInputReport(TouchReport(0x0800, 0x0400, 0x8123));
+                    hid.EnqueueInputReport(TouchReport(0x0FFF, 0x0FFF, 0x0FFF));
+                    await frames;
                     monitor.LogPostInProcess = true;
                     monitor.LogOn = false;
                     Assert.False(device.LogOn);
                     Assert.Equal(LogDataState.Processing, monitor.LogState);
+                    // Logging off leaves the touches in the closed log file.
+                    var log = File.ReadAllLines(Path.Combine(folder, "Logs", "log_position.csv"));
+                    Assert.Contains("Touch 1 X, Touch 1 Y", log[0]);
+                    Assert.Contains(",2048,1024,33059,4095,4095,4095,", log[1]);
                     monitor.LogPostInProcess = false;
                     Assert.Equal(LogDataState.Off, monitor.LogState);
 
@@ -232,6 +292,7 @@ namespace SelbeVio.Tests
                     Assert.False(ready);
                 }
             }
+            Directory.Delete(folder, true);
         }
 
         [Fact]

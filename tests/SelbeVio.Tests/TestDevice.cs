@@ -2,8 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using HidLibrary;
 using SelbeVio.Events;
+using SelbeVio.Services;
 using Xunit;
 
 namespace SelbeVio.Tests
@@ -34,8 +36,19 @@ namespace SelbeVio.Tests
       Hid = new StandInHidDevice("hid#vid_2453&pid_0100#test" + Guid.NewGuid().ToString("N"), version);
       Hid.FeatureReportWritten += Answer;
       StandInHidDevices.Add(Hid);
-      Device = new SelbeVioDevice(Hid, Path.GetTempPath());
-      Assert.True(Device.OpenDevice());
+      Device = FromService(Hid);
+    }
+
+    /// <summary>
+    /// The device SelbeVioService hands out for a plugged-in HID path (GetDevice(path, true, ...)):
+    /// its device cache finds the stand-in and opens it. The service itself starts with SetupAPI
+    /// detection, which needs Windows.
+    /// </summary>
+    public static SelbeVioDevice FromService(StandInHidDevice hid, string applicationPath = null)
+    {
+      var cacheType = typeof(SelbeVioService).GetNestedType("DeviceCache", BindingFlags.NonPublic);
+      var cache = Activator.CreateInstance(cacheType, applicationPath ?? Path.GetTempPath());
+      return (SelbeVioDevice)cacheType.GetMethod("GetOrAdd").Invoke(cache, new object[] { hid.DevicePath, true });
     }
 
     private void Answer(byte[] report)

@@ -43,15 +43,14 @@ namespace SelbeVio.Tests
     }
 
     /// <summary>
-    /// Plugs in a Touch24 stand-in and opens it.
+    /// Plugs in a Touch24 stand-in and takes the device the service hands out for it.
     /// </summary>
     private (StandInHidDevice Hid, SelbeVioDeviceInfo Info, ISelbeVioDevice Device) PlugIn()
     {
       var hid = new StandInHidDevice() { ProductName = "Touch24" };
       StandInHidDevices.Add(hid);
       plugged.Add(hid);
-      var device = new SelbeVioDevice(hid, Path.GetTempPath());
-      Assert.True(device.OpenDevice());
+      var device = TestDevice.FromService(hid);
       var info = new SelbeVioDeviceInfo(hid.DevicePath, device.Name, DeviceMode.Normal, device.Version, device.Serial, string.Empty);
       return (hid, info, device);
     }

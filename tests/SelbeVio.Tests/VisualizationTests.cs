@@ -279,7 +279,7 @@ namespace SelbeVio.Tests
     private readonly VisualizationBufferService buffer;
 
     /// <summary>
-    /// Stands in for the Home tab: it publishes the device the test opened.
+    /// Stands in for the Home tab: it publishes the device the service handed out.
     /// </summary>
     private sealed class Selection : ReactiveObject, ISelbeVioSelection
     {
@@ -305,9 +305,7 @@ namespace SelbeVio.Tests
     public VisualizationDeviceTests()
     {
       StandInHidDevices.Add(hid);
-      device = new SelbeVioDevice(hid, Path.GetTempPath());
-      Assert.True(device.OpenDevice());
-      device.EnableAngleData = true;
+      device = TestDevice.FromService(hid);
       // The stand-in sends no setup report, so the monitor's setup request times out.
       device.DefaultTimeout = 300;
       monitor = new ReactiveDeviceMonitor(selection, new DeviceDataService(), new ScreenUnitConverter(), false);

@@ -38,7 +38,11 @@ namespace SelbeVio
             this.Serial = ReadString(device.ReadSerialNumber, s => s);
         }
 
-        public override bool IsOpen => device.IsOpen;
+        /// <summary>
+        /// Open once the reader runs: the service's cache opens the HID handle before it wraps it
+        /// and calls OpenDevice only while this is false, and OpenDevice starts the reader.
+        /// </summary>
+        public override bool IsOpen => device.IsOpen && reader != null;
 
         public override bool IsConnected => device.IsConnected;
 

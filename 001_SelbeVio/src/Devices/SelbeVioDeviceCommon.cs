@@ -20,12 +20,16 @@ namespace SelbeVio
         private readonly List<InputReportWaiter> waiters = new List<InputReportWaiter>();
         protected readonly SelbeVioApiRequestQueue queue;
         private bool disposed;
+        private bool logOn;
 
         protected SelbeVioDeviceCommon(string applicationPath)
         {
             this.applicationPath = applicationPath;
             this.deviceConfiguration = new DeviceConfiguration();
             this.EnableTouchData = true;
+            this.EnableShapeData = true;
+            this.EnableAngleData = true;
+            this.EnableLedData = true;
 
             queue = new SelbeVioApiRequestQueue(this);
             new ReadAuxiliaryPortDataRequestHandler(queue);
@@ -88,13 +92,33 @@ namespace SelbeVio
         public override bool EnableAngleData { get; set; }
         public override bool EnableLedData { get; set; }
         public override bool EnableCommunicationData { get; set; }
-        public override bool LogOn { get; set; }
+
+        /// <summary>
+        /// Turning logging off closes (and so flushes) every log; turning it on again starts new ones.
+        /// </summary>
+        public override bool LogOn
+        {
+            get { return logOn; }
+            set
+            {
+                logOn = value;
+                if (!value)
+                {
+                    CloseLogs();
+                }
+            }
+        }
+
         public override bool DataInjectionLogOn { get; set; }
         public override bool ResetLedDataFlag { get; set; }
 
         public override IObservable<CalibrationStatus> CalibrationStatusObservable => calibrationStatusObservable.AsObservable();
         public override IObservable<Camera> CameraSetupObservable => cameraSetupObservable.AsObservable();
-        public override IObservable<DeviceConfiguration> DeviceConfigurationObservable => deviceConfigurationObservable.AsObservable();
+        /// <summary>
+        /// Only the device's own configuration, as its setup reports fill it; the subject's seed is
+        /// an empty one that no report filled.
+        /// </summary>
+        public override IObservable<DeviceConfiguration> DeviceConfigurationObservable => deviceConfigurationObservable.Where(c => c == deviceConfiguration);
         public override IObservable<PhysicalSize> PhysicalSizeObservable => physicalSizeObservable.AsObservable();
         public override IObservable<DeviceConfiguration> RevisionNumberObservable => revisionNumberObservable.AsObservable();
         public override IObservable<DeviceConfiguration> SensorStatusObservable => sensorStatusObservable.AsObservable();
