@@ -544,11 +544,7 @@ namespace SelbeVio.Dashboard.ViewModels
             {
                 if (config.Supports.ScreenMaskData && settings.ScreenMask != null && !ReferenceEquals(currentSettings.ScreenMask, settings.ScreenMask.ConvertToReactiveScreenMask()))
                 {
-                    var mask = settings.ScreenMask.ConvertToReactiveScreenMask();
-                    currentSettings.ScreenMask.Left = mask.Left;
-                    currentSettings.ScreenMask.Top = mask.Top;
-                    currentSettings.ScreenMask.Right = mask.Right;
-                    currentSettings.ScreenMask.Bottom = mask.Bottom;
+                    currentSettings.ScreenMask = settings.ScreenMask.ConvertToReactiveScreenMask();
                 } 
             }
 

@@ -285,9 +285,20 @@ namespace SelbeVio.Dashboard.Core.Models
         }
 
         private readonly ReactiveScreenMask screenMask = new ReactiveScreenMask();
+        /// <summary>
+        /// One object for the whole run, which the Charms page keeps; setting a mask copies its
+        /// values into it.
+        /// </summary>
         public ReactiveScreenMask ScreenMask
         {
             get => screenMask;
+            set
+            {
+                screenMask.Left = value.Left;
+                screenMask.Top = value.Top;
+                screenMask.Right = value.Right;
+                screenMask.Bottom = value.Bottom;
+            }
         }
 
         #endregion

@@ -228,11 +228,7 @@ namespace SelbeVio.Dashboard.Core.Settings
         public static void ScreenMaskDataToSettings(ScreenMaskData d, SelbeVioSettings s)
         {
             s.ScreenMaskEnable = d.Enable;
-            var mask = d.Mask.ConvertToReactiveScreenMask();
-            s.ScreenMask.Left = mask.Left;
-            s.ScreenMask.Top = mask.Top;
-            s.ScreenMask.Right = mask.Right;
-            s.ScreenMask.Bottom = mask.Bottom;
+            s.ScreenMask = d.Mask.ConvertToReactiveScreenMask();
         }
 
         public static ScreenMaskData SettingsToScreenMaskData(SelbeVioSettings s)
