@@ -20,6 +20,7 @@ using SelbeVio.Models;
 using SelbeVio.Services;
 using Splat;
 using Xunit;
+using static SelbeVio.Tests.TestDevice;
 
 namespace SelbeVio.Tests
 {
@@ -110,32 +111,6 @@ namespace SelbeVio.Tests
         private static ReactiveDeviceMonitor NewMonitor(ISelbeVioSelection selection)
         {
             return new ReactiveDeviceMonitor(selection, new DeviceDataService(), new ScreenUnitConverter(), false);
-        }
-
-        private static byte[] Report(params byte[] bytes)
-        {
-            var report = new byte[64];
-            Array.Copy(bytes, report, bytes.Length);
-            return report;
-        }
-
-        // A touch report, first packet of its frame: slot 0 holds x, y and size (big-endian),
-        // slots 1 to 9 are empty (0x0FFF each).
-        private static byte[] TouchReport(int x, int y, int size)
-        {
-            var report = Report((byte)InputReport.TouchData);
-            for (int i = 1; i < 61; i += 2)
-            {
-                report[i] = 0x0F;
-                report[i + 1] = 0xFF;
-            }
-            var values = new[] { x, y, size };
-            for (int i = 0; i < 3; i++)
-            {
-                report[1 + 2 * i] = (byte)(values[i] >> 8);
-                report[2 + 2 * i] = (byte)values[i];
-            }
-            return report;
         }
 
         private static Task<T> WhenValue<T>(IObservable<T> values, Func<T, bool> until)

@@ -31,6 +31,35 @@ namespace SelbeVio.Tests
     public readonly Dictionary<byte, AcknowledgeState> Refuse = new Dictionary<byte, AcknowledgeState>();
     private readonly Dictionary<byte, byte[]> stored = new Dictionary<byte, byte[]>();
 
+    /// <summary>A 64-byte report that starts with the given bytes.</summary>
+    public static byte[] Report(params byte[] bytes)
+    {
+      var report = new byte[64];
+      Array.Copy(bytes, report, bytes.Length);
+      return report;
+    }
+
+    /// <summary>
+    /// A touch report, first packet of its frame: slot 0 holds x, y and size (big-endian), slots
+    /// 1 to 9 are empty (0x0FFF each).
+    /// </summary>
+    public static byte[] TouchReport(int x, int y, int size)
+    {
+      var report = Report((byte)InputReport.TouchData);
+      for (int i = 1; i < 61; i += 2)
+      {
+        report[i] = 0x0F;
+        report[i + 1] = 0xFF;
+      }
+      var values = new[] { x, y, size };
+      for (int i = 0; i < 3; i++)
+      {
+        report[1 + 2 * i] = (byte)(values[i] >> 8);
+        report[2 + 2 * i] = (byte)values[i];
+      }
+      return report;
+    }
+
     public TestDevice(int version = 0x0100)
     {
       Hid = new StandInHidDevice("hid#vid_2453&pid_0100#test" + Guid.NewGuid().ToString("N"), version);

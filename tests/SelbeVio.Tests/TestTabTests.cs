@@ -13,6 +13,7 @@ using SelbeVio.Dashboard.Diagnostics.ViewModels;
 using SelbeVio.Dashboard.Test.ViewModels;
 using SelbeVio.Services;
 using Xunit;
+using static SelbeVio.Tests.TestDevice;
 
 namespace SelbeVio.Tests
 {
@@ -24,8 +25,6 @@ namespace SelbeVio.Tests
   /// </summary>
   public class TestTabTests : IDisposable
   {
-    private const int ReportLength = 64;
-
     private readonly List<StandInHidDevice> plugged = new List<StandInHidDevice>();
     private readonly Selection selection = new Selection();
 
@@ -33,13 +32,6 @@ namespace SelbeVio.Tests
     {
       foreach (var hid in plugged)
         StandInHidDevices.Remove(hid);
-    }
-
-    private static byte[] Report(params byte[] bytes)
-    {
-      var report = new byte[ReportLength];
-      Array.Copy(bytes, report, bytes.Length);
-      return report;
     }
 
     /// <summary>
