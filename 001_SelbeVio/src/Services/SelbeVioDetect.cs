@@ -953,10 +953,10 @@ namespace SelbeVio.Services
 							{
 								char[] chars = Encoding.Unicode.GetChars(buffer);
 								StringBuilder sb = new StringBuilder();
-								// Only the first 16 characters are inspected, and control
-								// characters including NUL are dropped. The serial is therefore at
-								// most 16 characters long.
-								for (int i = 0; i < 16; i++)
+								// Only the first 16 characters are inspected, reading stops at the
+								// first NUL, and other control characters are dropped. The serial
+								// is therefore at most 16 characters long.
+								for (int i = 0; i < 16 && chars[i] != '\0'; i++)
 								{
 									if (!Char.IsControl(chars[i]))
 									{
