@@ -132,7 +132,7 @@ namespace SelbeVio.Services
         public bool Equals(SelbeVioDeviceInfo other)
         {
             if (other == null)
-                throw new ArgumentNullException(nameof(other));
+                return false;
 
             return string.Equals(this.DevicePath, other.DevicePath, StringComparison.InvariantCultureIgnoreCase);
         }
@@ -143,7 +143,7 @@ namespace SelbeVio.Services
         public override bool Equals(object obj)
         {
             if (obj == null)
-                throw new ArgumentNullException(nameof(obj));
+                return false;
 
             return (obj is SelbeVioDeviceInfo x) && Equals(x);
         }
@@ -160,7 +160,7 @@ namespace SelbeVio.Services
         /// </summary>
         public override int GetHashCode()
         {
-            return DevicePath.ToLower().GetHashCode();
+            return DevicePath?.ToLower().GetHashCode() ?? 0;
         }
         #endregion
 
