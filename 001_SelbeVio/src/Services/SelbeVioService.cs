@@ -242,9 +242,11 @@ namespace SelbeVio.Services
             infoCache.AddRange(SelbeVioDetect.EnumerateHidDeviceInfo());
             infoCache.AddRange(SelbeVioDetect.EnumerateDfuDeviceInfo());
 
+            serialPortCache.AddRange(System.IO.Ports.SerialPort.GetPortNames());
+
             Running = true;
 
-            // Serial ports are not re-enumerated here.
+            // Serial ports are re-enumerated here as well.
             deviceRefreshObservable.OnNext(SelbeVioRefreshType.StopAndStart);
         }
 
@@ -358,7 +360,7 @@ namespace SelbeVio.Services
                     }
 
                     //Get device
-                    device = deviceCache.GetOrAddSerialDevice(serialPortConfig, devicePath, ref ensureDevice);
+                    device = deviceCache.GetOrAddSerialDevice(serialPortConfig, applicationPath, ref ensureDevice);
 
                     break;
             }
@@ -406,12 +408,17 @@ namespace SelbeVio.Services
                             ConnectionType = ConnectionType.UART
                         };
 
-                        // configuration.Name must already be a known serial port or First throws,
-                        // after the device has already been cached and opened.
+                        // configuration.Name must already be a known serial port; otherwise the
+                        // cached and opened device is removed again and the call returns false.
                         // SerialPortConfiguration is a reference type, so this updates the cached
                         // entry itself, which then appears in ConfiguredSerialPorts and becomes
                         // reachable through GetDevice.
-                        var oTempSerialPort = AllSerialPorts.First(x => x.Name == configuration.Name);
+                        var oTempSerialPort = AllSerialPorts.FirstOrDefault(x => x.Name == configuration.Name);
+                        if (oTempSerialPort == null)
+                        {
+                            deviceCache.Remove(configuration.Name);
+                            return false;
+                        }
                         oTempSerialPort.PortConfiguration = configuration.PortConfiguration;
 
                         infoCache.Add(info);
