@@ -43,8 +43,7 @@ namespace SelbeVio
                         }
                         else
                         {
-                            // If a list item doesn't contain 4 bytes, write zeros and reduce size
-                            request.Data.MemoryByteListSize--;
+                            // If a list item doesn't contain 4 bytes, its slot is written as zeros
                             buffer.WriteByte(0);
                             buffer.WriteByte(0);
                             buffer.WriteByte(0);
