@@ -46,9 +46,11 @@ namespace SelbeVio.Dashboard
 	/// Composition root. It registers every service, view and view model with Splat's Locator and
 	/// hooks the global error handlers. IEnableLogger lets LogHost.Log(this) name this class.
 	/// </summary>
-	public class Bootstrapper : IEnableLogger
+	public class Bootstrapper : IEnableLogger, IScreen
 	{
 		private DashboardSettings dashboardSettings;
+
+		public RoutingState Router { get; } = new RoutingState();
 
 		public Bootstrapper( IList<string> commandLineArgs )
 		{
