@@ -772,8 +772,8 @@ namespace SelbeVio.Dashboard.ViewModels
                 // same index.
                 for (int j = 0; j < currentSettings.VirtualButtonList.Buttons.Count; j++)
                 {
-                    // No file button data at all leaves every dashboard button untouched.
-                    if (settings.VirtualButtonDataList == null || settings.VirtualButtonDataList.Count == 0)
+                    // Buttons past the end of the file's list (all of them when it has none) are left untouched.
+                    if (settings.VirtualButtonDataList == null || j >= settings.VirtualButtonDataList.Count)
                         break;
 
                     if (!ReferenceEquals(currentSettings.VirtualButtonList.Buttons[j], settings.VirtualButtonDataList[j].ConvertToReactiveVirtualButton()))
