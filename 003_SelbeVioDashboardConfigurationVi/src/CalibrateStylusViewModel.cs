@@ -118,10 +118,9 @@ namespace SelbeVio.Dashboard.Configuration.ViewModels
             // pool thread.
             disposables.Add(monitor.TouchFrameReportObservable
                 .ObserveOn(RxApp.MainThreadScheduler)
-                .Subscribe(async (frame) =>
-                {
-                    await ProcessTouchFrame(frame);
-                }));
+                .Select(frame => Observable.FromAsync(() => ProcessTouchFrame(frame)))
+                .Concat()
+                .Subscribe());
 
             // Start is enabled only while a device is connected and no calibration is running, so
             // a second start cannot overlap the first.
@@ -378,6 +377,7 @@ namespace SelbeVio.Dashboard.Configuration.ViewModels
                                     if (TouchCount > 200)
                                     {
                                         Processing = false;
+                                        Running = false;
                                         CountDownTimerStop();
                                         RaiseCloseRequest(true);
                                         // Leaves the frame at once, so later touches in it are not
