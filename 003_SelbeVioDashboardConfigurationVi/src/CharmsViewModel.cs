@@ -50,8 +50,9 @@ namespace SelbeVio.Dashboard.Configuration.ViewModels
             #region Scale both rectangular
 
             // SkipWhile drops values only until Locked first reads false, which happens once the
-            // constructor finishes; after that every change reaches the handler whatever Locked
-            // holds.
+            // constructor finishes; after that every change reaches the Input handlers whatever
+            // Locked holds. The Screen handlers use Where instead, so they take only outside moves
+            // and not the Screen writes the handlers make while Locked.
             this.WhenAnyValue(vm => vm.Input.Left)
                 .SkipWhile(_ => Locked)
                 .Subscribe(
@@ -161,7 +162,7 @@ namespace SelbeVio.Dashboard.Configuration.ViewModels
                 .DisposeWith(disposables);
 
             this.WhenAnyValue(vm => vm.Screen.Left)
-                .SkipWhile(_ => Locked)
+                .Where(_ => !Locked)
                 .Subscribe(
                     newScreenLeft =>
                     {
@@ -179,13 +180,14 @@ namespace SelbeVio.Dashboard.Configuration.ViewModels
                             newScreenLeft = RoundScreenWidth(Border.Left + Border.Width - Screen.Width);
                         }
 
-                        ScaleToInputHeight(newScreenLeft);
+                        Screen.Left = newScreenLeft;
+                        Input.Left = ScaleToInputWidth(newScreenLeft - Border.Left);
                         Locked = false;
                     })
                 .DisposeWith(disposables);
 
             this.WhenAnyValue(vm => vm.Screen.Top)
-                .SkipWhile(_ => Locked)
+                .Where(_ => !Locked)
                 .Subscribe(
                     newScreenTop =>
                     {
@@ -201,12 +203,15 @@ namespace SelbeVio.Dashboard.Configuration.ViewModels
                             newScreenTop = RoundScreenHeight(Border.Top + Border.Height - Screen.Height);
                         }
 
+                        Screen.Top = newScreenTop;
+                        Input.Top = ScaleToInputHeight(newScreenTop - Border.Top);
+
                         Locked = false;
                     })
                 .DisposeWith(disposables);
 
             this.WhenAnyValue(vm => vm.Screen.Width)
-                .SkipWhile(_ => Locked)
+                .Where(_ => !Locked)
                 .Subscribe(
                     newScreenWidth =>
                     {
@@ -222,12 +227,15 @@ namespace SelbeVio.Dashboard.Configuration.ViewModels
                             newScreenWidth = RoundScreenWidth(Border.Left + Border.Width - Screen.Left);
                         }
 
+                        Screen.Width = newScreenWidth;
+                        Input.Right = ScaleToInputWidth(Border.Left + Border.Width - Screen.Left - newScreenWidth);
+
                         Locked = false;
                     })
                 .DisposeWith(disposables);
 
             this.WhenAnyValue(vm => vm.Screen.Height)
-                .SkipWhile(_ => Locked)
+                .Where(_ => !Locked)
                 .Subscribe(
                     newScreenHeight =>
                     {
@@ -249,6 +257,9 @@ namespace SelbeVio.Dashboard.Configuration.ViewModels
                         {
                             newScreenHeight = RoundScreenHeight(Border.Bottom - Screen.Top);
                         }
+
+                        Screen.Height = newScreenHeight;
+                        Input.Bottom = ScaleToInputHeight(Border.Top + Border.Height - Screen.Top - newScreenHeight);
 
                         Locked = false;
                     })
