@@ -63,7 +63,10 @@ namespace SelbeVio.Dashboard.Configuration.ViewModels
                 cm.CombineLatest(ds.WhenAnyValue(x => x.WindowsTouchPipeEnable),
                     (m, s) => (m == ConfigurationViewMode.DisplayAll || m == ConfigurationViewMode.DisplayWantOnly) && s);
 
-            var wtdEnable = ds.WhenAnyValue(x => x.WindowsTouchDataEnable);
+            var wtdEnable =
+                cm.CombineLatest(ds.WhenAnyValue(x => x.WindowsTouchDataEnable),
+                    (m, s) => (m == ConfigurationViewMode.DisplayAll || m == ConfigurationViewMode.DisplayWantOnly) && s);
+
             var mpEnable =
                 cm.CombineLatest(ds.WhenAnyValue(x => x.MousePipeEnable),
                     (m, s) => (m == ConfigurationViewMode.DisplayAll || m == ConfigurationViewMode.DisplayWantOnly) && s);
