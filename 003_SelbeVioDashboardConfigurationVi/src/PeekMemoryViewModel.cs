@@ -49,9 +49,9 @@ namespace SelbeVio.Dashboard.Configuration.ViewModels
             SendRequest = ReactiveCommand
                 .CreateFromTask<Unit, Unit>(async _ =>
                 {
-                    // With no device connected the command does nothing, and the previous Response
-                    // and SuccessIndicator stay as they were.
-                    if (monitor.Device != null)
+                    // With no device connected or no valid address the command does nothing, and the
+                    // previous Response and SuccessIndicator stay as they were.
+                    if (monitor.Device != null && ValidAddress)
                     {
                         // These are cleared before the await so the old output is not shown while
                         // the request is in flight.
@@ -141,6 +141,10 @@ namespace SelbeVio.Dashboard.Configuration.ViewModels
 
                             NumWords = SupportedNumWords[0];
                             ValidAddress = true;
+                        }
+                        else
+                        {
+                            ValidAddress = false;
                         }
                     }
                     else
