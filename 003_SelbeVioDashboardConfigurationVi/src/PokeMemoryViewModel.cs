@@ -46,8 +46,9 @@ namespace SelbeVio.Dashboard.Configuration.ViewModels
             SendRequest = ReactiveCommand
                 .CreateFromTask<Unit, Unit>(async _ =>
                 {
+                    NumWords = Math.Min(NumWords, MaxNumWords);
                     // With no device connected the command does nothing.
-                    if (monitor.Device != null)
+                    if (monitor.Device != null && NumWords > 0)
                     {
                         SuccessIndicator = String.Empty;
                         // As in the peek request, MemoryByteListSize holds the word count minus
@@ -101,6 +102,7 @@ namespace SelbeVio.Dashboard.Configuration.ViewModels
                         var tmp = SelbeVio.Dashboard.Configuration.Helpers.HexStringHelper.GetHex(x);
 
                         PokeAddressDecimal = (uint)tmp[0] << 24 | (uint)tmp[1] << 16 | (uint)tmp[2] << 8 | tmp[3];
+                        ValidAddress = false;
 
                         // Only this range is writable from this page. For 0x2001FFF0, 16 / 4 = 4
                         // words, and the length is 4*4*3-1 = 47.
