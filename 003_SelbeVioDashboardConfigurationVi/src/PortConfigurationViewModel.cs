@@ -131,8 +131,7 @@ namespace SelbeVio.Dashboard.Configuration.ViewModels {
 								// Mirror mode takes out rates above the limit; any rate missing
 								// from the list is appended at the end, so re-added rates can
 								// follow a different order than the enum.
-								if(observer.Item1 == AuxPortFunction.MirrorMode && b > this.MirrorBaudRateLimit &&
-									this.RS232SupportedBaudRates.Contains( b )) {
+								if(observer.Item1 == AuxPortFunction.MirrorMode && b > this.MirrorBaudRateLimit) {
 									this.RS232SupportedBaudRates.Remove( b );
 								} else if(!this.RS232SupportedBaudRates.Contains( b )) {
 									this.RS232SupportedBaudRates.Add( b );
@@ -170,8 +169,7 @@ namespace SelbeVio.Dashboard.Configuration.ViewModels {
 
 							// In case the button has been pressed during deniedt o use the port.
 							foreach(UInt32 b in Enum.GetValues( typeof( BaudRates ) )) {
-								if(observer.Item1 == AuxPortFunction.MirrorMode && b > this.MirrorBaudRateLimit &&
-									this.TTLSupportedBaudRates.Contains( b )) {
+								if(observer.Item1 == AuxPortFunction.MirrorMode && b > this.MirrorBaudRateLimit) {
 									this.TTLSupportedBaudRates.Remove( b );
 								} else if(!this.TTLSupportedBaudRates.Contains( b )) {
 									this.TTLSupportedBaudRates.Add( b );
