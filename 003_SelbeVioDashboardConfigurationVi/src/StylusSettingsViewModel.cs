@@ -328,11 +328,8 @@ namespace SelbeVio.Dashboard.Configuration.ViewModels
         .ToProperty(this, x => x.ShowStylusEnable, out showStylusEnable)
         .DisposeWith(disposables);
 
-      stylusMinimumDiameterSupport.ObserveOn(RxApp.MainThreadScheduler)
-        .ToProperty(this, x => x.ShowStylusMinMaxDiameter, out showStylusMinMaxDiameter)
-        .DisposeWith(disposables);
-
-      stylusMaximumDiameterSupport.ObserveOn(RxApp.MainThreadScheduler)
+      stylusMinimumDiameterSupport.CombineLatest(stylusMaximumDiameterSupport, (min, max) => min || max)
+        .ObserveOn(RxApp.MainThreadScheduler)
         .ToProperty(this, x => x.ShowStylusMinMaxDiameter, out showStylusMinMaxDiameter)
         .DisposeWith(disposables);
 
@@ -342,11 +339,8 @@ namespace SelbeVio.Dashboard.Configuration.ViewModels
         .ToProperty(this, x => x.ShowEraserEnable, out showEraserEnable)
         .DisposeWith(disposables);
 
-      eraserMinimumDiameterSupport.ObserveOn(RxApp.MainThreadScheduler)
-        .ToProperty(this, x => x.ShowEraserMinMaxDiameter, out showEraserMinMaxDiameter)
-        .DisposeWith(disposables);
-
-      eraserMaximumDiameterSupport.ObserveOn(RxApp.MainThreadScheduler)
+      eraserMinimumDiameterSupport.CombineLatest(eraserMaximumDiameterSupport, (min, max) => min || max)
+        .ObserveOn(RxApp.MainThreadScheduler)
         .ToProperty(this, x => x.ShowEraserMinMaxDiameter, out showEraserMinMaxDiameter)
         .DisposeWith(disposables);
 
