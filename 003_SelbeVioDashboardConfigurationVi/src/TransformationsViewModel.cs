@@ -1026,7 +1026,8 @@ namespace SelbeVio.Dashboard.Configuration.ViewModels
             // Commands are enabled only with a selected device and while nothing is loading,
             // applying, resetting, upgrading or calibrating. The result is observed on the UI
             // thread because it drives CanExecute.
-            var commandInitObs = selection.CurrentDeviceObservable.CombineLatest(loadingObs, applyingObs, resettingObs, upgradingObs, calibratingObs, (device, loading, applying, resetting, upgrading, calibrating) => (device != null) && !(loading || applying || resetting || upgrading || calibrating)).ObserveOn(RxApp.MainThreadScheduler);
+            var deviceObs = selection != null ? selection.CurrentDeviceObservable.Select(device => device != null) : Observable.Return(false);
+            var commandInitObs = deviceObs.CombineLatest(loadingObs, applyingObs, resettingObs, upgradingObs, calibratingObs, (hasDevice, loading, applying, resetting, upgrading, calibrating) => hasDevice && !(loading || applying || resetting || upgrading || calibrating)).ObserveOn(RxApp.MainThreadScheduler);
 
             GeometryCommand = ReactiveCommand.CreateFromTask<Unit, Unit>(async _ => await ProcessGeometry(settings, selection, commonDlg), commandInitObs).DisposeWith(disposables);
             CalibrateCommand = ReactiveCommand.CreateFromTask<Unit, Unit>(async _ => await ProcessCalibrate(settings, selection, commonDlg), commandInitObs).DisposeWith(disposables);
