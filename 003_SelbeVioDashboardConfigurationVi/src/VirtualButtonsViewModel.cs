@@ -209,14 +209,14 @@ namespace SelbeVio.Dashboard.Configuration.ViewModels
                         {
                             if (!item.ButtonEnabled)
                             {
-                                if (SelbeVioSettings.PortRS232.Function == AuxPortFunction.Trigger)
+                                if (SelbeVioSettings.PortRS232.Enable && SelbeVioSettings.PortRS232.Function == AuxPortFunction.Trigger)
                                 {
                                     if (item.Type == VirtualButtonType.RS232)
                                     {
                                         item.Type = VirtualButtonType.Split;
                                     }
                                 }
-                                if (SelbeVioSettings.PortTTL.Function == AuxPortFunction.Trigger)
+                                if (SelbeVioSettings.PortTTL.Enable && SelbeVioSettings.PortTTL.Function == AuxPortFunction.Trigger)
                                 {
                                     if (item.Type == VirtualButtonType.TTL)
                                     {
