@@ -220,14 +220,13 @@ namespace SelbeVio.Dashboard.Core.Models
         /// true if <paramref name="obj"/> is an <see cref="ReactiveVersion"/> and has the same value as
         /// this instance; otherwise, false.
         /// </returns>
-        /// <exception cref="InvalidCastException"><paramref name="obj"/> is not <see cref="ReactiveVersion"/>.</exception>
         public override bool Equals(object obj)
         {
             if (obj == null) return false;
             if (obj is ReactiveVersion)
                 return Equals((ReactiveVersion)obj);
             else
-                throw new InvalidCastException("obj");
+                return false;
         }
 
         /// <summary>
@@ -471,7 +470,7 @@ namespace SelbeVio.Dashboard.Core.Models
         /// <returns>An integer representing the version number.</returns>
         private static int BuildNumber(double version)
         {
-            return BuildNumber(version.ToString(CultureInfo.InvariantCulture));
+            return (int)Math.Round(version * 100);
         }
 
         /// <summary>
