@@ -5,6 +5,7 @@ using System.Reactive;
 using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using System.Reactive.Subjects;
+using System.Threading;
 using System.Threading.Tasks;
 using ReactiveUI;
 using Splat;
@@ -31,6 +32,7 @@ namespace SelbeVio.Dashboard.Diagnostics.Models
 
 		private Subject<Unit> updateObservable;
 		private Dictionary<int, LedViewModel> ledLookup = new Dictionary<int, Diagnostics.ViewModels.LedViewModel>();
+		private readonly SemaphoreSlim cameraSelectedGate = new SemaphoreSlim(1, 1);
 
 		public IObservable<Unit> UpdateObservable => updateObservable;
 
@@ -662,6 +664,10 @@ namespace SelbeVio.Dashboard.Diagnostics.Models
 				.Where(c => c.InstanceId == InstanceId)
 				.ObserveOn(RxApp.MainThreadScheduler).Subscribe(async e =>
 				{
+					// Camera events are handled one at a time, so a run never overlaps the previous one.
+					await cameraSelectedGate.WaitAsync();
+					try
+					{
 					// The first time a camera is selected, we need to populate all LEDs and provide the list with all
 					// Led definitions; subsequent camera selects only need to re-populate the available LEDs
 					var LedStatesList = new List<LedState>();
@@ -863,6 +869,11 @@ namespace SelbeVio.Dashboard.Diagnostics.Models
 
 					// Sent on deselection too, after the summary has been updated for a selection.
 					updateObservable.OnNext(Unit.Default);
+					}
+					finally
+					{
+						cameraSelectedGate.Release();
+					}
 
 				}).DisposeWith(disposables);
 
