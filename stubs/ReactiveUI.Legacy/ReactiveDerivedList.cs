@@ -40,6 +40,22 @@ namespace ReactiveUI
         {
             return new ReactiveDerivedList<T, TNew>(source, selector, filter, orderer, scheduler);
         }
+
+        /// <summary>
+        /// As above, and each value of signalReset also re-runs filter and orderer.
+        /// </summary>
+        public static IReactiveDerivedList<TNew> CreateDerivedCollection<T, TNew, TDontCare>(
+            this IEnumerable<T> source,
+            Func<T, TNew> selector,
+            Func<T, bool> filter,
+            Func<TNew, TNew, int> orderer,
+            IObservable<TDontCare> signalReset,
+            IScheduler scheduler = null)
+        {
+            var list = new ReactiveDerivedList<T, TNew>(source, selector, filter, orderer, scheduler);
+            list.FollowReset(signalReset);
+            return list;
+        }
     }
 
     internal sealed class ReactiveDerivedList<T, TNew> : IReactiveDerivedList<TNew>, IList
@@ -89,6 +105,11 @@ namespace ReactiveUI
             }
 
             Refresh();
+        }
+
+        public void FollowReset<TDontCare>(IObservable<TDontCare> signalReset)
+        {
+            subscriptions.Add(signalReset.Subscribe(_ => OnSourceChanged(this, EventArgs.Empty)));
         }
 
         public event NotifyCollectionChangedEventHandler CollectionChanged;

@@ -52,6 +52,7 @@ namespace SelbeVio.Dashboard.Diagnostics.ViewModels
 
                         return r.Id.CompareTo(l.Id);  
                     }
+                    ,this.WhenAnyValue(x => x.Orientation)
                     ,RxApp.MainThreadScheduler)
                 .DisposeWith(disposables);
         }
