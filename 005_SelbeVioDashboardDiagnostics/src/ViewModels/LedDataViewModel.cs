@@ -146,7 +146,7 @@ namespace SelbeVio.Dashboard.Diagnostics.ViewModels
             {
                 this.MaxValueX = this.MinValueX = double.NaN;
                 return Unit.Default;
-            }, this.WhenAnyValue(vm => vm.MinValueX, vm => vm.MaxValueX, (min, max) => double.IsNaN(min) || double.IsNaN(max)).ObserveOn(RxApp.MainThreadScheduler)).DisposeWith(this.disposables);
+            }, this.WhenAnyValue(vm => vm.MinValueX, vm => vm.MaxValueX, (min, max) => !double.IsNaN(min) || !double.IsNaN(max)).ObserveOn(RxApp.MainThreadScheduler)).DisposeWith(this.disposables);
 
             this.ResetZoom = ReactiveCommand.Create((Unit _) =>
                 {
@@ -315,12 +315,12 @@ namespace SelbeVio.Dashboard.Diagnostics.ViewModels
 
                             if (result.Success)
                             {
-                                XmlHelper.WriteToFileAsync(result.FilePath, exportData).Forget();
+                                var write = await XmlHelper.WriteToFileAsync(result.FilePath, exportData);
                                 commonDialog
                                     .ShowMessageBoxAsync(
-                                        ExportLedSuccess,
+                                        write.Successful ? ExportLedSuccess : write.ErrorMsg,
                                         WpfMessageBoxButton.OK,
-                                        WpfMessageBoxImage.Success)
+                                        write.Successful ? WpfMessageBoxImage.Success : WpfMessageBoxImage.Error)
                                     .DisposeWith(this.disposables)
                                     .Forget();
                             }
