@@ -537,10 +537,16 @@ namespace SelbeVio.Dashboard.Diagnostics.ViewModels
             // The LED data flag is raised before the reset request is sent.
             device.ResetLedDataFlag = true;
 
-            var result = await device.ResetCalibrationAsync();
-
-            OptimizationInProgress = false;
-            manualOptimizationDetected = false;
+            AcknowledgeEvent result;
+            try
+            {
+                result = await device.ResetCalibrationAsync();
+            }
+            finally
+            {
+                OptimizationInProgress = false;
+                manualOptimizationDetected = false;
+            }
 
             return result;
         }
@@ -605,6 +611,7 @@ namespace SelbeVio.Dashboard.Diagnostics.ViewModels
         /// </summary>
         private async Task ProcessCurrentDeviceChanged(IDeviceDataService dds, ISelbeVioDevice device, ISelbeVioSelection selection)
         {
+            var deviceChange = ++deviceChangeCount;
             Device = device;
 
             // dispose of device-specific subs
@@ -626,6 +633,8 @@ namespace SelbeVio.Dashboard.Diagnostics.ViewModels
                 DeviceSettings = new DeviceSettings();
 
                 var mediaConfigResult = await dds.GetDeviceConfigurationAsync(device.Name, device.Version);
+                // A newer device change has taken over while the load was awaited.
+                if (deviceChange != deviceChangeCount) return;
                 if (mediaConfigResult.Successful)
                 {
                     MediaConfiguration = mediaConfigResult.Data;
@@ -916,7 +925,6 @@ namespace SelbeVio.Dashboard.Diagnostics.ViewModels
                 // The setup request is sent only after every report handler is subscribed, so the
                 // replies reach them. The call is not awaited.
                 device.RequestSetupDataAsync().Forget();
-                LogState = LogDataState.Off;
             }
             else
             {
@@ -955,6 +963,8 @@ namespace SelbeVio.Dashboard.Diagnostics.ViewModels
         /// True only while ProcessResetCalibration owns OptimizationInProgress.
         /// </summary>
         private bool manualOptimizationDetected;
+
+        private int deviceChangeCount;
 
         private Subject<BITOpticalRangeData> bitOpticalRangeDataMonitorSubject;
         private Subject<BITLEDScoreData> bitLEDScoreDataMonitorSubject;
