@@ -12,9 +12,13 @@ using SelbeVio.Models;
 
 namespace SelbeVio.Dashboard.Diagnostics.Views {
     public partial class LedBarView : UserControl {
+        private IDisposable _ledSelectedSubscription;
+        private IDisposable _mouseOverSubscription;
+
         public LedBarView() {
             InitializeComponent();
             Loaded += LedBarView_Loaded;
+            Unloaded += LedBarView_Unloaded;
         }
 
         private void LedBarView_Loaded(object sender, RoutedEventArgs e) {
@@ -24,7 +28,9 @@ namespace SelbeVio.Dashboard.Diagnostics.Views {
 
             // The tooltip opens only while the mouse is over this bar. Otherwise the reference is
             // cleared, so the IsMouseOver handler below has nothing to close.
-            MessageBus.Current.Listen<LedSelectedEvent>().Subscribe(x => {
+            _ledSelectedSubscription?.Dispose();
+            _mouseOverSubscription?.Dispose();
+            _ledSelectedSubscription = MessageBus.Current.Listen<LedSelectedEvent>().Subscribe(x => {
                 if (!IsMouseOver) {
                     LedToolTip = null;
                     return;
@@ -74,11 +80,18 @@ namespace SelbeVio.Dashboard.Diagnostics.Views {
             });
 
             // ensures that the tooltip does not "stick" to the ledbuttons after moving to a child view that dynamically loads it
-            this.WhenAnyValue(x => x.IsMouseOver).Subscribe(x => {
+            _mouseOverSubscription = this.WhenAnyValue(x => x.IsMouseOver).Subscribe(x => {
                 if (!IsMouseOver && LedToolTip != null) {
                     LedToolTip.IsOpen = false;
                 }
             });
+        }
+
+        private void LedBarView_Unloaded(object sender, RoutedEventArgs e) {
+            _ledSelectedSubscription?.Dispose();
+            _ledSelectedSubscription = null;
+            _mouseOverSubscription?.Dispose();
+            _mouseOverSubscription = null;
         }
     }
 }
