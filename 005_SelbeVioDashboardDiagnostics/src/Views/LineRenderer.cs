@@ -24,7 +24,9 @@ namespace SelbeVio.Dashboard.Diagnostics.Views {
         }
 
         public override void Clear() {
+            visuals.Remove(visual);
             visual = new DrawingVisual();
+            visuals.Add(visual);
         }
 
         /// <summary>
