@@ -153,9 +153,11 @@ namespace SelbeVio.Dashboard.Diagnostics.Views {
                 var strtPt = this.PointToScreen(new Point(0, 0));
 
                 // get the current dpi scale
-                var g = Graphics.FromHwnd(IntPtr.Zero);
-                var dpiX = g.DpiX;
-                var dpiY = g.DpiY;
+                float dpiX, dpiY;
+                using (var g = Graphics.FromHwnd(IntPtr.Zero)) {
+                    dpiX = g.DpiX;
+                    dpiY = g.DpiY;
+                }
 
                 // calculates the width and height of visualizer window according to the current dpi setting
                 var calcWidth = (this.ActualWidth * dpiX) / 96.0;
