@@ -53,7 +53,7 @@ namespace SelbeVio.Dashboard.Diagnostics.Views
 
         public override void Clear()
         {
-            gg = new GeometryGroup();
+            gg = new GeometryGroup { FillRule = gg.FillRule };
         }
 
         public override void Update(PointEx pt)
