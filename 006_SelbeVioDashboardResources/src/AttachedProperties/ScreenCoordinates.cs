@@ -91,13 +91,20 @@ namespace SelbeVio.Dashboard.Resources.AttachedProperties
                 // Determine absolute screen coordinates.
 
                 var relativePoint = TransformToScreen(new Point(0, 0), this.Element);
+                var deviceSize = new Vector(this.Element.ActualWidth, this.Element.ActualHeight);
+                var presentationSource = PresentationSource.FromVisual(this.Element);
+                if (presentationSource != null && presentationSource.CompositionTarget != null)
+                {
+                    deviceSize = presentationSource.CompositionTarget.TransformToDevice.Transform(deviceSize);
+                }
+
                 // Left and Top come from ClientToScreen in device pixels. Right and Bottom add
-                // ActualWidth and ActualHeight as they are. Example: Left 300 and ActualWidth 200
-                // give Right 500.
+                // ActualWidth and ActualHeight converted to device pixels. Example at a 1.5 scale
+                // factor: Left 300 and ActualWidth 200 give Right 600.
                 SetLeft(this.Element, relativePoint.X);
                 SetTop(this.Element, relativePoint.Y);
-                SetRight(this.Element, relativePoint.X + this.Element.ActualWidth);
-                SetBottom(this.Element, relativePoint.Y + this.Element.ActualHeight);
+                SetRight(this.Element, relativePoint.X + deviceSize.X);
+                SetBottom(this.Element, relativePoint.Y + deviceSize.Y);
                 SetWidth(this.Element, this.Element.ActualWidth);
                 SetHeight(this.Element, this.Element.ActualHeight);
             }
