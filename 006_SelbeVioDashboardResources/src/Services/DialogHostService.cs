@@ -164,12 +164,22 @@ namespace SelbeVio.Dashboard.Resources.Services
         }
 
         /// <summary>
-        /// This uses the same Task.Run-then-block pattern as the message box service, so blocking
-        /// from the UI thread does not deadlock while that thread keeps pumping messages.
+        /// This uses the same Task.Run-then-block pattern as the message box service. On a thread
+        /// with a dispatcher, a nested dispatcher frame keeps messages pumping while it waits, so
+        /// blocking from the UI thread does not deadlock.
         /// </summary>
         protected static TData CallSynchronous<TData>(Func<Task<TData>> action)
         {
-            return Task.Run(action).GetAwaiter().GetResult();
+            var task = Task.Run(action);
+            var dispatcher = System.Windows.Threading.Dispatcher.FromThread(System.Threading.Thread.CurrentThread);
+            if (dispatcher != null && !task.IsCompleted)
+            {
+                var frame = new System.Windows.Threading.DispatcherFrame();
+                task.ContinueWith(t => frame.Continue = false, TaskScheduler.Default);
+                System.Windows.Threading.Dispatcher.PushFrame(frame);
+            }
+
+            return task.GetAwaiter().GetResult();
         }
     }
 }
