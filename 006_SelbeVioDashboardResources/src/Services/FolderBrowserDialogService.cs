@@ -5,6 +5,7 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Forms;
 using System.Windows.Interop;
+using System.Windows.Threading;
 using WindowsFormsApp8;
 using Application = System.Windows.Application;
 using FolderBrowserDialog = WindowsFormsApp8.FolderBrowserDialog;
@@ -38,12 +39,21 @@ namespace SelbeVio.Dashboard.Resources.Services
         }
 
         /// <summary>
-        /// This blocks on the task without Task.Run. If it is called on the UI thread, the
-        /// BeginInvoke that ShowAsync queues cannot run while that thread waits.
+        /// This blocks on the task. If it is called on the UI thread, a nested dispatcher frame
+        /// is pushed so the BeginInvoke that ShowAsync queues can run while that thread waits.
         /// </summary>
         public bool Show(string caption, string initialPath, out string directoryPath)
         {
-            var fbdResult = ShowAsync(caption, initialPath)
+            var task = ShowAsync(caption, initialPath);
+
+            if (Application.Current.Dispatcher.CheckAccess())
+            {
+                var frame = new DispatcherFrame();
+                task.ContinueWith(_ => frame.Continue = false, TaskScheduler.Default);
+                Dispatcher.PushFrame(frame);
+            }
+
+            var fbdResult = task
                 .GetAwaiter()
                 .GetResult();
 
