@@ -27,8 +27,7 @@ public class OpenFileDialogService : IOpenFileDialogService
     }
 
     /// <summary>
-    /// Blocks the caller until the dialog closes; if this runs on the UI thread the dispatched work
-    /// cannot start, so the wait never ends.
+    /// Blocks the caller until the dialog closes; on the UI thread the dialog is shown directly.
     /// </summary>
     public bool Show(string caption, string filter, string initialPath, out string filePath)
     {
@@ -87,7 +86,7 @@ public class OpenFileDialogService : IOpenFileDialogService
     {
         var completion = new TaskCompletionSource<OpenFileDialogResult>();
 
-        Application.Current.Dispatcher.BeginInvoke(new Action(() =>
+        var showDialog = new Action(() =>
         {
             var dialog = new OpenFileDialog()
             {
@@ -150,7 +149,16 @@ public class OpenFileDialogService : IOpenFileDialogService
                 openFileDialogResult = new OpenFileDialogResult(result != null && (bool)result, result != null && (bool)result ? new[] { dialog.FileName } : Array.Empty<string>());
             }
             completion.SetResult(openFileDialogResult);
-        }));
+        });
+
+        if (Application.Current.Dispatcher.CheckAccess())
+        {
+            showDialog();
+        }
+        else
+        {
+            Application.Current.Dispatcher.BeginInvoke(showDialog);
+        }
 
         return completion.Task;
     }
