@@ -52,10 +52,10 @@ public class SaveFileDialogService : ISaveFileDialogService
 
         Application.Current.Dispatcher.BeginInvoke(new Action(() =>
         {
-            // With CheckFileExists set, the dialog asks for a file that already exists.
+            // With CheckFileExists off, the dialog accepts a name for a file that does not exist yet.
             var dialog = new SaveFileDialog()
             {
-                CheckFileExists = true,
+                CheckFileExists = false,
                 CheckPathExists = true,
                 Filter = filter,
                 Title = caption,
