@@ -96,6 +96,11 @@ namespace SelbeVio.Dashboard.Test.ViewModels
                 }
 
                 var result = await test.Run(selection.CurrentDevice, settings, deviceSettings, mediaSettings);
+                // An abort during the await has already set the outcome for this run.
+                if (Status != TestStatus.Running)
+                {
+                    return Unit.Default;
+                }
                 if (result.Successful)
                 {
                     Status = TestStatus.Passed;
