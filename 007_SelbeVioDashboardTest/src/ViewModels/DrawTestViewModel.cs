@@ -210,9 +210,13 @@ namespace SelbeVio.Dashboard.Test.ViewModels
                         return Unit.Default;
                     });
                 }).DisposeWith(disposables);
-            // Start shares resetObs, so it can run only while Status is Running, Passed or Failed.
+            // Start can run while Status is Idle, Passed or Failed.
+            var canStartObs =
+                this.WhenAnyValue(vm => vm.Status, s => s == TestStatus.Idle || s == TestStatus.Passed ||
+                                                        s == TestStatus.Failed)
+                    .ObserveOn(RxApp.MainThreadScheduler);
             StartCommand =
-                ReactiveCommand.CreateFromTask<bool, Unit>(canExecute: resetObs, execute: async args =>
+                ReactiveCommand.CreateFromTask<bool, Unit>(canExecute: canStartObs, execute: async args =>
                 {
                     if (ParseMedia(monitor))
                     {
