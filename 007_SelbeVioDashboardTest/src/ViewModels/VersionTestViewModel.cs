@@ -47,8 +47,8 @@ namespace SelbeVio.Dashboard.Test.ViewModels
             // The subject is disposed with the view model, and emitting on it after Dispose throws
             // ObjectDisposedException.
             completeObs = new Subject<bool>().DisposeWith(disposables);
-            // Start and Reset can execute only while the status is Running, Passed or Failed.
-            var commandCanExecute = this.WhenAnyValue(vm => vm.Status, s => s == TestStatus.Running || s == TestStatus.Passed || s == TestStatus.Failed).ObserveOn(RxApp.MainThreadScheduler);
+            // Start and Reset can execute only while the status is Idle, Passed or Failed.
+            var commandCanExecute = this.WhenAnyValue(vm => vm.Status, s => s == TestStatus.Idle || s == TestStatus.Passed || s == TestStatus.Failed).ObserveOn(RxApp.MainThreadScheduler);
             var pauseResumeCanExecute = this.WhenAnyValue(vm => vm.Status, s => s == TestStatus.Running || s == TestStatus.Paused).ObserveOn(RxApp.MainThreadScheduler);
 
             // Reset returns to the waiting state without emitting on Complete.
