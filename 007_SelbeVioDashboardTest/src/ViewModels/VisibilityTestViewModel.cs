@@ -6,6 +6,7 @@ using System.Reactive.Concurrency;
 using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using System.Reactive.Subjects;
+using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Media;
 using ReactiveUI;
@@ -61,6 +62,8 @@ namespace SelbeVio.Dashboard.Test.ViewModels
 		}
 
 		private Subject<bool> completeObs;
+
+		private CancellationTokenSource processCancellation;
 
 		private VisibilityInfoViewModel visiblityInfo = null;
 
@@ -125,7 +128,7 @@ namespace SelbeVio.Dashboard.Test.ViewModels
 			completeObs = new Subject<bool>().DisposeWith(disposables);
 
             var readyObs = this
-				.WhenAnyValue(vm => vm.Status, s => s == TestStatus.Running || s == TestStatus.Passed || s == TestStatus.Failed)
+				.WhenAnyValue(vm => vm.Status, s => s == TestStatus.Idle || s == TestStatus.Passed || s == TestStatus.Failed)
 				.ObserveOn(RxApp.MainThreadScheduler);
 
 			var isPauseResumeAvailableObs = this
@@ -157,7 +160,21 @@ namespace SelbeVio.Dashboard.Test.ViewModels
 			{
 				Status = TestStatus.Running;
 
-				var success = await Process(monitor);
+				var cancellation = new CancellationTokenSource();
+				processCancellation = cancellation;
+
+				bool success;
+				try
+				{
+					success = await Process(monitor);
+				}
+				catch (OperationCanceledException)
+				{
+					return Unit.Default;
+				}
+
+				if (cancellation.IsCancellationRequested)
+					return Unit.Default;
 
 				if(success)
 				{
@@ -208,6 +225,8 @@ namespace SelbeVio.Dashboard.Test.ViewModels
 			{
 				Status = TestStatus.Failed;
 
+				processCancellation?.Cancel();
+
 				Message = LocalizationProviderHelper.GetText(nameof(Strings.TestCancelled));
 
 				completeObs.OnNext(false);
@@ -222,20 +241,22 @@ namespace SelbeVio.Dashboard.Test.ViewModels
 		/// </summary>
 		private Task<bool> Process(IReactiveDeviceMonitor monitor)
 		{
+			var token = processCancellation?.Token ?? CancellationToken.None;
+
             return Task.Run(async () =>
 			{
 				// Check test conditions
 				{
-					// The media configuration is read once, before the wait. If it is still null
-					// here, this run has no limits and no visibility mode.
-					var mediaConfig = monitor?.MediaConfiguration;
-
 					// Polls every 100 ms with no timeout, so the task stays pending until a device
-					// configuration appears.
+					// configuration appears or the test is aborted.
 					while (monitor?.DeviceConfiguration == null)
-						await Task.Delay(100);
+						await Task.Delay(100, token);
 
 					var devConfig = monitor?.DeviceConfiguration;
+
+					// The media configuration is read once, after the wait. If it is still null
+					// here, this run has no limits and no visibility mode.
+					var mediaConfig = monitor?.MediaConfiguration;
 
 					var visibilityInfo = new VisibilityInfoViewModel();
 
@@ -465,6 +486,8 @@ namespace SelbeVio.Dashboard.Test.ViewModels
 
 					// Set from the thread-pool thread, so the change notification is raised off
 					// the UI thread.
+					token.ThrowIfCancellationRequested();
+
 					VisiblityInfo = visibilityInfo;
 
 					return VisiblityInfo.FailedLeds.Count == 0;
