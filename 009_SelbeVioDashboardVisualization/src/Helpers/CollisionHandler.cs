@@ -43,7 +43,17 @@ namespace SelbeVio.Dashboard.Visualization.Helpers
                 // Unused slots from the static constructor equal Rectangle.Empty, so they never
                 // block a candidate.
                 if (intersectsWithWall(candidateBoundingRect, width, height) || (rectangle.Value != Rectangle.Empty && (candidateBoundingRect.IntersectsWith(rectangle.Value))))
+                {
+                    if (radius <= 0 || radius > VisualizationViewModel.ScreenWidth + VisualizationViewModel.ScreenHeight)
+                    {
+                        // No free ring left on screen: place the block beside origin, flipped inward at the walls.
+                        BindablePoint fallback = new BindablePoint(origin.X, origin.Y);
+                        HandleWallOnly(origin, fallback, 0, width, height);
+                        BoundingRectangleDictionary[id] = new Rectangle((int)fallback.X, (int)fallback.Y, width, height);
+                        return fallback;
+                    }
                     return FindAvailablePosition(origin, radius, angleIndex, width, height, id);
+                }
             }
             // The stored rectangle is centred on the candidate, but the caller gets its top-left
             // corner. With integer division, a width of 25 shifts X by 12.
