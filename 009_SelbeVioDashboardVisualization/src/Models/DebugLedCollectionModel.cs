@@ -32,16 +32,16 @@ namespace SelbeVio.Dashboard.Visualization.Models
             // covers 20-79, Zone3 covers 80-99.
             int start = 0;
 
-            // Zone1: (0, deviceModel.TotalVertLeds * deviceModel.Rows)
-            LedBarList.Add(new DebugLedBarModel(LedBarZone.Zone1, start, deviceModel.TotalVertLeds * deviceModel.Rows).DisposeWith(disposables));
+            // Zone1: (0, deviceModel.TotalVertLeds)
+            LedBarList.Add(new DebugLedBarModel(LedBarZone.Zone1, start, deviceModel.TotalVertLeds).DisposeWith(disposables));
             start += deviceModel.TotalVertLeds;
 
-            // Zone2: (deviceModel.TotalVertLeds, deviceModel.TotalNumLeds - (deviceModel.TotalVertLeds * deviceModel.Rows * 2))
-            LedBarList.Add(new DebugLedBarModel(LedBarZone.Zone2, start, deviceModel.TotalNumLeds - (deviceModel.TotalVertLeds * deviceModel.Rows * 2)).DisposeWith(disposables));
+            // Zone2: (deviceModel.TotalVertLeds, deviceModel.TotalNumLeds - (deviceModel.TotalVertLeds * 2))
+            LedBarList.Add(new DebugLedBarModel(LedBarZone.Zone2, start, deviceModel.TotalNumLeds - (deviceModel.TotalVertLeds * 2)).DisposeWith(disposables));
             start += deviceModel.TotalNumLeds - (deviceModel.TotalVertLeds * 2);
 
-            // Zone3: (deviceModel.TotalNumLeds - deviceModel.TotalVertLeds, deviceModel.TotalVertLeds * deviceModel.Rows)
-            LedBarList.Add(new DebugLedBarModel(LedBarZone.Zone3, start, deviceModel.TotalVertLeds * deviceModel.Rows).DisposeWith(disposables));
+            // Zone3: (deviceModel.TotalNumLeds - deviceModel.TotalVertLeds, deviceModel.TotalVertLeds)
+            LedBarList.Add(new DebugLedBarModel(LedBarZone.Zone3, start, deviceModel.TotalVertLeds).DisposeWith(disposables));
         }
 
         /// <summary>
