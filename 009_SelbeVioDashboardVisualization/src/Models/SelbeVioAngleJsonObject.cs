@@ -65,6 +65,11 @@ namespace SelbeVio.Dashboard.Visualization.Models
         public static SelbeVioAngle ConvertAngleJsonObjectToSelbeVioAngle (SelbeVioAngleJsonObject angleData)
         {
             SelbeVioAngle returnObject = new SelbeVioAngle(48);
+            returnObject.SyncId = angleData.SyncId;
+            returnObject.Tick = angleData.Tick;
+            returnObject.ScreenWidth = angleData.ScreenWidth;
+            returnObject.ScreenHeight = angleData.ScreenHeight;
+            returnObject.PacketsLeft = angleData.PacketsLeft;
             for (int sensorIndex = 0; sensorIndex < angleData.Sensors.Count; sensorIndex++){
                 // Adds a sensor only when the list is too short. This works whether the
                 // SelbeVioAngle constructor pre-fills Sensors or only reserves room. Any
