@@ -228,12 +228,12 @@ namespace SelbeVio.Dashboard.Visualization.Models
 					.Reverse()
 					.ToArray();
 
-				// Only as many flags as the value has digits are written, and higher flags keep
-				// their old values. A negative value gives 64 digits, cut to 60.
+				// Flags beyond the value's digits are cleared. A negative value gives 64 digits,
+				// cut to 60.
 				var numFlags = Math.Min(flags.Length, SensorsLedDebugFlags.Length);
 
-				for (int i = 0; i < numFlags; i++)
-					SensorsLedDebugFlags[i] = flags[i].Equals('0') ? (byte)0 : (byte)1;
+				for (int i = 0; i < SensorsLedDebugFlags.Length; i++)
+					SensorsLedDebugFlags[i] = i >= numFlags || flags[i].Equals('0') ? (byte)0 : (byte)1;
 
 				// Notifies only when the value differs from the last one set here, not from the
 				// current array.
