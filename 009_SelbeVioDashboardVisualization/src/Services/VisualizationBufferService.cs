@@ -1243,6 +1243,8 @@ namespace SelbeVio.Dashboard.Visualization.Services {
             bool isConverted = false;
 
             for(int j = 0; j < tempData.Count; j++) {
+                isBitData = false;
+                isConverted = false;
                 // The key source is picked in priority order: angles, then the first touch, then
                 // the first LED delta, then each BIT type. The first non-empty source decides the
                 // key.
@@ -1938,7 +1940,7 @@ namespace SelbeVio.Dashboard.Visualization.Services {
                 BITCRCData bitCRC = null;
 
                 // only data available is angles, used for double hand gloves and otherwise no other data types, meaning no conversion of data needed
-                bool onlyAnglesDataInLog = angleParser.LogReader == null & touchParser.LogReader != null & ledParser.LogReader == null;
+                bool onlyAnglesDataInLog = angleParser.LogReader != null & touchParser.LogReader == null & ledParser.LogReader == null;
 
                 if(monitor.Device.Supports.BITData) {
                     onlyAnglesDataInLog = onlyAnglesDataInLog & bitOpticalRangeParser.LogReader == null & bitLEDScoreParser.LogReader == null &
@@ -2269,9 +2271,11 @@ namespace SelbeVio.Dashboard.Visualization.Services {
                     if(dataConvert || logData.Count > smallFileSize) {
                         var tempValues = getDataChunk(ref logData, smallFileSize);
 
-                        // In angle-only mode the chunk replaces tempData as is, without re-keying.
+                        // In angle-only mode the chunk is added to tempData as is, without re-keying.
                         if(onlyAnglesDataInLog) {
-                            tempData = tempValues;
+                            foreach(var keyVal in tempValues) {
+                                tempData[keyVal.Key] = keyVal.Value;
+                            }
                         }
                         else {
                             // The same previousSyncId and rollOverOffset carry across every chunk,
