@@ -523,7 +523,7 @@ namespace SelbeVio.Dashboard.Visualization.ViewModels
                 if (this.PlaybackModeEnabled)
                 {
                     // Send the Playback Index
-                    this.SendPlayback.Execute();
+                    this.SendPlayback.Execute().Subscribe();
                 }
             }).DisposeWith(this.disposables);
 
@@ -542,7 +542,7 @@ namespace SelbeVio.Dashboard.Visualization.ViewModels
 
                 if (this.PlaybackModeEnabled)
                 {
-                    this.SendPlayback.Execute();
+                    this.SendPlayback.Execute().Subscribe();
                 }
             }).DisposeWith(this.disposables);
 
