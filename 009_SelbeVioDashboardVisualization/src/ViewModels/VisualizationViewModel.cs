@@ -336,16 +336,19 @@ namespace SelbeVio.Dashboard.Visualization.ViewModels
                             LoadLogFileEnable = true;
                             break;
                         case PlayMode.AnglePlayback:
-                            // The current mode is saved in PreviousDebugLedMode before it is
-                            // overridden, so the File case can restore it. AnglePlayback forces
+                            // The current mode is saved in PreviousDebugLedMode when playback is
+                            // entered (not on resume from PlaybackPaused) before it is overridden,
+                            // so the File case can restore it. AnglePlayback forces
                             // the mode to Disabled and LEDPlayback forces it to Enabled.
-                            this.BufferService.PreviousDebugLedMode = this.BufferService.DeviceModel.DebugLedMode;
+                            if (BufferService.PreviousMode != PlayMode.PlaybackPaused)
+                                this.BufferService.PreviousDebugLedMode = this.BufferService.DeviceModel.DebugLedMode;
                             this.BufferService.DeviceModel.DebugLedMode = DebugLedMode.Disabled;
                             await this.ChangeDebugLedMode(this.BufferService.DeviceModel.DebugLedMode);
                             LoadLogFileEnable = false;
                             break;
                         case PlayMode.LEDPlayback:
-                            this.BufferService.PreviousDebugLedMode = this.BufferService.DeviceModel.DebugLedMode;
+                            if (BufferService.PreviousMode != PlayMode.PlaybackPaused)
+                                this.BufferService.PreviousDebugLedMode = this.BufferService.DeviceModel.DebugLedMode;
                             this.BufferService.DeviceModel.DebugLedMode = DebugLedMode.Enabled;
                             await this.ChangeDebugLedMode(this.BufferService.DeviceModel.DebugLedMode);
                             LoadLogFileEnable = false;
