@@ -32,11 +32,11 @@ namespace SelbeVio.Dashboard.Visualization.Views
                 }).DisposeWith(d);
 
                 this.WhenAnyValue(x => x.ViewModel.VisualInfoVisible, x => x.ViewModel.VisualMaxVisible,
-                    (info, max) => info && !max).Subscribe(x =>
+                    (info, max) => info && !max).Where(x => x).Subscribe(x =>
                     LedVisual.Opacity = 1).DisposeWith(d);
 
                 this.WhenAnyValue(x => x.ViewModel.VisualInfoVisible, x => x.ViewModel.VisualMaxVisible,
-                    (info, max) => info || !max).Subscribe(x =>
+                    (info, max) => !info || max).Where(x => x).Subscribe(x =>
                     LedVisual.Opacity = 0.5).DisposeWith(d);
             });
         }
