@@ -47,12 +47,12 @@ namespace SelbeVio.Dashboard.Visualization.Views
 
         private void LedVisual_MouseEnter(object sender, MouseEventArgs e)
         {
-            this.ViewModel?.MouseOnCommand.Execute();
+            this.ViewModel?.MouseOnCommand.Execute().Subscribe();
         }
 
         private void LedVisual_MouseLeave(object sender, MouseEventArgs e)
         {
-            this.ViewModel?.MouseOffCommand.Execute();
+            this.ViewModel?.MouseOffCommand.Execute().Subscribe();
         }
 
         object IViewFor.ViewModel
