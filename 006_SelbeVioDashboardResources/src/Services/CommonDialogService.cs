@@ -341,11 +341,20 @@ namespace SelbeVio.Dashboard.Resources.Services
 
         /// <summary>
         /// Runs the dialog from a pool thread and blocks until it is answered, as the other dialog
-        /// services do; the UI thread must keep pumping messages meanwhile.
+        /// services do; on a thread with a dispatcher a nested dispatcher frame keeps messages
+        /// pumping while it waits.
         /// </summary>
         private static TData CallSynchronous<TData>(Func<Task<TData>> action)
         {
-            return Task.Run(action).GetAwaiter().GetResult();
+            var task = Task.Run(action);
+            if (!task.IsCompleted &&
+                System.Windows.Threading.Dispatcher.FromThread(System.Threading.Thread.CurrentThread) != null)
+            {
+                var frame = new System.Windows.Threading.DispatcherFrame();
+                task.ContinueWith(_ => frame.Continue = false, TaskScheduler.Default);
+                System.Windows.Threading.Dispatcher.PushFrame(frame);
+            }
+            return task.GetAwaiter().GetResult();
         }
     }
 }

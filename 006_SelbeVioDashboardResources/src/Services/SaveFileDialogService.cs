@@ -26,8 +26,7 @@ public class SaveFileDialogService : ISaveFileDialogService
     }
 
     /// <summary>
-    /// Blocks until the dialog closes; calling it on the UI thread would wait forever on the
-    /// dispatched work.
+    /// Blocks until the dialog closes; on the UI thread the dialog is shown directly.
     /// </summary>
     public bool Show(string caption, string filter, string initialPath, out string filePath)
     {
@@ -50,7 +49,7 @@ public class SaveFileDialogService : ISaveFileDialogService
     {
         var completion = new TaskCompletionSource<SaveFileDialogResult>();
 
-        Application.Current.Dispatcher.BeginInvoke(new Action(() =>
+        var showDialog = new Action(() =>
         {
             // With CheckFileExists off, the dialog accepts a name for a file that does not exist yet.
             var dialog = new SaveFileDialog()
@@ -99,7 +98,16 @@ public class SaveFileDialogService : ISaveFileDialogService
 
             // Only a true result returns the chosen name; null or false give an empty path.
             completion.SetResult(new SaveFileDialogResult(result != null && (bool)result, result != null && (bool)result ? dialog.FileName : string.Empty));
-        }));
+        });
+
+        if (Application.Current.Dispatcher.CheckAccess())
+        {
+            showDialog();
+        }
+        else
+        {
+            Application.Current.Dispatcher.BeginInvoke(showDialog);
+        }
 
         return completion.Task;
     }

@@ -138,12 +138,21 @@ namespace SelbeVio.Dashboard.Resources.Services
         #region Aid methods
 
         /// <summary>
-        /// Task.Run keeps the awaited work off the calling thread's context, so the blocking wait
-        /// does not hold up the continuation it needs.
+        /// Task.Run moves the work off the calling thread. When the caller owns a dispatcher (such
+        /// as the UI thread), a nested dispatcher frame keeps pumping messages while waiting, so the
+        /// dialog's work queued to that thread can still run.
         /// </summary>
         protected static TData CallSynchronous<TData>(Func<Task<TData>> action)
         {
-            return Task.Run(action).GetAwaiter().GetResult();
+            var task = Task.Run(action);
+            if (!task.IsCompleted &&
+                System.Windows.Threading.Dispatcher.FromThread(System.Threading.Thread.CurrentThread) != null)
+            {
+                var frame = new System.Windows.Threading.DispatcherFrame();
+                task.ContinueWith(_ => frame.Continue = false, TaskScheduler.Default);
+                System.Windows.Threading.Dispatcher.PushFrame(frame);
+            }
+            return task.GetAwaiter().GetResult();
         }
 
         #endregion Aid methods
