@@ -28,7 +28,7 @@ namespace SelbeVio
     }
 
     /// <summary>
-    /// Equals compares all seven fields, timeouts included, and other must not be null.
+    /// Equals compares all seven fields, timeouts included; null is unequal.
     /// </summary>
     public class PortConfiguration : IEquatable<PortConfiguration>
     {
@@ -51,7 +51,8 @@ namespace SelbeVio
 
         public bool Equals(PortConfiguration other)
         {
-            return this.BaudRate == other.BaudRate &&
+            return other != null &&
+                this.BaudRate == other.BaudRate &&
                 this.Parity == other.Parity &&
                 this.DataBits == other.DataBits &&
                 this.StopBits == other.StopBits &&
