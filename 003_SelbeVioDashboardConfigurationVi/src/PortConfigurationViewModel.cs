@@ -68,7 +68,7 @@ namespace SelbeVio.Dashboard.Configuration.ViewModels {
 
 			// Only update info if device is valid.
 			monitor
-				.WhenAnyValue( d => d.Device )
+				?.WhenAnyValue( d => d.Device )
 				.Subscribe( d => {
 
 					// Dropping the previous device's subscriptions first keeps a device change

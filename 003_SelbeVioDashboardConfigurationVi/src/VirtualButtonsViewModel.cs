@@ -155,7 +155,7 @@ namespace SelbeVio.Dashboard.Configuration.ViewModels
 
             }
 
-            Splat.Locator.Current.GetService<IReactiveDeviceMonitor>().WhenAnyValue(v => v.Device)
+            Splat.Locator.Current.GetService<IReactiveDeviceMonitor>()?.WhenAnyValue(v => v.Device)
             .Subscribe(d =>
             {
                 // Drops the previous device's subscriptions before subscribing again, so only one
