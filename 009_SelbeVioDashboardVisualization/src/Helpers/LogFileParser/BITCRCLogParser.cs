@@ -28,7 +28,7 @@ namespace SelbeVio.Dashboard.Visualization.Helpers.LogFileParser
                 LogReader = new StreamReader(FilePath);
                 // The header line is consumed here. Its column count becomes ExpectedLineLength,
                 // so data reading starts at the second line.
-                ExpectedLineLength = LogReader.ReadLine().Split(',').Count();
+                ExpectedLineLength = LogReader.ReadLine()?.Split(',').Count() ?? 0;
             }
         }
 

@@ -27,7 +27,7 @@ namespace SelbeVio.Dashboard.Visualization.Helpers.LogFileParser
             {
                 LogReader = new StreamReader(FilePath);
                 // The first line is consumed only to set ExpectedLineLength.
-                ExpectedLineLength = LogReader.ReadLine().Split(',').Count();
+                ExpectedLineLength = LogReader.ReadLine()?.Split(',').Count() ?? 0;
             }
         }
 

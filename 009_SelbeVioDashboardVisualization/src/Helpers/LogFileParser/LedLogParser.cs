@@ -38,7 +38,7 @@ namespace SelbeVio.Dashboard.Visualization.Helpers.LogFileParser
                 ExpectedLineLength =
                     Math.Min(deviceModel
                     .TotalNumLeds + 5,
-                    LogReader.ReadLine().Split(',').Count()); // Total Num Leds + 5 for timestamp and configs
+                    LogReader.ReadLine()?.Split(',').Count() ?? 0); // Total Num Leds + 5 for timestamp and configs
                 CurrentTick = 0;
                 // -1 marks that no frame has started yet, so the first line does not store an
                 // empty frame.

@@ -34,11 +34,11 @@ namespace SelbeVio.Dashboard.Visualization.Helpers.LogFileParser
             {
                 LogReader = new StreamReader(FilePath);
                 // The Touch Log File should contain a header, check the number of columns
-                ExpectedLineLength = LogReader.ReadLine().Split(',').Count();
+                ExpectedLineLength = LogReader.ReadLine()?.Split(',').Count() ?? 0;
                 TouchTick = 0;
                 PreviousTouchFrame = new Dictionary<int, SelbeVioTouch>();
                 // Timestamp and three debug / sync columns, three columns per touch
-                numberOfTouch = (ExpectedLineLength - 4) / 3;
+                numberOfTouch = Math.Max(0, (ExpectedLineLength - 4) / 3);
                 // One removal flag per touch slot, all false at the start. A 34-column header
                 // gives (34 - 4) / 3 = 10 slots, and leftover columns are dropped by integer
                 // division.

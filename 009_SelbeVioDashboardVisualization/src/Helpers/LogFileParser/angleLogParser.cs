@@ -29,7 +29,7 @@ namespace SelbeVio.Dashboard.Visualization.Helpers.LogFileParser
                 LogReader = new StreamReader(FilePath);
                 // The first line is consumed here and is never parsed as data. Its column count
                 // fixes ExpectedLineLength and the sensor count.
-                ExpectedLineLength = LogReader.ReadLine().Split(',').Count();
+                ExpectedLineLength = LogReader.ReadLine()?.Split(',').Count() ?? 0;
                 // Each sensor takes 31 columns after the leading tick column. For example, 63
                 // columns give (63 - 1) / 31 = 2 sensors, and integer division drops any leftover
                 // columns.
