@@ -47,7 +47,7 @@ namespace SelbeVio.Dashboard.Visualization.Views
             // null.
             if (ViewModel != null)
             {
-                ViewModel.MouseOnCommand.Execute();
+                ViewModel.MouseOnCommand.Execute().Subscribe();
             }
         }
 
@@ -58,7 +58,7 @@ namespace SelbeVio.Dashboard.Visualization.Views
         {
             if (ViewModel != null)
             {
-                ViewModel.MouseOffCommand.Execute();
+                ViewModel.MouseOffCommand.Execute().Subscribe();
             }
         }
 
