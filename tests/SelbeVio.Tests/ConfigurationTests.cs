@@ -151,5 +151,32 @@ namespace SelbeVio.Tests
         Assert.Equal(0, page.NumWords);
       }
     }
+
+    [Fact]
+    public void CharmsPage_MovingThePreviewMovesTheMaskAndLaterLoadsKeepTheirValues()
+    {
+      var settings = new SelbeVioSettings();
+      using (var charms = new CharmsViewModel(new DeviceSupports(), Observable.Return(ConfigurationViewMode.Advanced), settings))
+      {
+        settings.ScreenMask = new ReactiveScreenMask(10, 20, 30, 40);
+
+        // On the 200 x 200 border a pixel is half a percent.
+        charms.Screen.Left = 30;
+        Assert.Equal(15, charms.Input.Left);
+        charms.Screen.Top = 50;
+        Assert.Equal(25, charms.Input.Top);
+        // A width past the border is cut at it, and the right inset follows.
+        charms.Screen.Width = 500;
+        Assert.Equal(170, charms.Screen.Width);
+        Assert.Equal(0, charms.Input.Right);
+
+        // A mask loaded later is shown as loaded, and a typed inset changes only that inset.
+        settings.ScreenMask = new ReactiveScreenMask(0, 0, 0, 0);
+        settings.ScreenMask = new ReactiveScreenMask(40, 45, 1, 2);
+        Assert.Equal((40, 45, 1, 2), (charms.Input.Left, charms.Input.Top, charms.Input.Right, charms.Input.Bottom));
+        charms.Input.Left = 10;
+        Assert.Equal((10, 45, 1, 2), (charms.Input.Left, charms.Input.Top, charms.Input.Right, charms.Input.Bottom));
+      }
+    }
   }
 }

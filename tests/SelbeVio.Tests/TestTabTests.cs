@@ -55,6 +55,7 @@ namespace SelbeVio.Tests
       using var monitor = new ReactiveDeviceMonitor(selection, new DeviceDataService(), new ScreenUnitConverter(), false);
       var test = new VersionTestViewModel(monitor, null);
       var complete = test.Complete.FirstAsync().ToTask();
+      Assert.True(await test.StartCommand.CanExecute.FirstAsync());
 
       await test.StartCommand.Execute(true);
 
@@ -110,6 +111,29 @@ namespace SelbeVio.Tests
       Assert.Equal(TestStatus.Failed, test.Status);
       Assert.Equal((5, 1, 2), (reboots, test.PassedCycles, test.FailedCycles));
       Assert.Equal(LocalizationProviderHelper.GetFormattedText("BurnInCyclesFailed", 2, 3), test.Message);
+    }
+
+    [Fact]
+    public async Task ConfigurationTest_AbortDuringTheRunIsItsOnlyOutcome()
+    {
+      // A frame that does not answer: the first settings read waits its full request timeout,
+      // and the user aborts meanwhile.
+      var frame = PlugIn();
+      selection.Select(frame.Info, frame.Device);
+      var monitor = DispatchProxy.Create<IReactiveDeviceMonitor, Holder>();
+      ((Holder)(object)monitor).Answers["get_DeviceSettings"] = new SelbeVio.Models.DeviceSettings();
+      ((Holder)(object)monitor).Answers["get_MediaSettings"] = new SelbeVio.Models.DeviceSettings { CompilerOptionsInteger = 1 };
+      var test = new ConfigurationTestViewModel(null, selection, monitor, new SelbeVio.Dashboard.Core.Models.SelbeVioSettings(), null);
+      var outcomes = new List<bool>();
+      using var outcome = test.Complete.Subscribe(outcomes.Add);
+
+      var run = test.StartCommand.Execute(true).ToTask();
+      Assert.Equal(TestStatus.Running, test.Status);
+      await test.AbortCommand.Execute(true);
+      await run;
+
+      Assert.Equal(new[] { false }, outcomes);
+      Assert.Equal((TestStatus.Failed, LocalizationProviderHelper.GetText("TestCancelled")), (test.Status, test.Message));
     }
 
     /// <summary>

@@ -12,6 +12,7 @@ using SelbeVio.Dashboard.Core.Helpers;
 using SelbeVio.Dashboard.Core.Models;
 using SelbeVio.Dashboard.Diagnostics.ViewModels;
 using SelbeVio.Dashboard.Resources;
+using SelbeVio.Dashboard.Visualization.Helpers;
 using SelbeVio.Dashboard.Visualization.Helpers.LogFileParser;
 using SelbeVio.Dashboard.Visualization.Models;
 using SelbeVio.Dashboard.Visualization.Services;
@@ -81,6 +82,19 @@ namespace SelbeVio.Tests
       Assert.Equal(TouchState.Move, logData[200].Touches[0].State);
       Assert.Equal(TouchState.Up, logData[300].Touches[0].State);
       Assert.Equal(0, logData[300].Touches[0].RawX);
+    }
+
+    [Fact]
+    public void EmptyLogs_OpenAndReportTheEndOfTheLog()
+    {
+      var logData = new SortedList<ulong, VisualizationData>();
+      using (var range = new BITOpticalRangeLogParser(WriteLog("BITOpticalRange.csv"), ref logData))
+      using (var touches = new touchLogParser(WriteLog("log_position.csv"), ref logData))
+      {
+        Assert.True(range.LogReader.EndOfStream);
+        Assert.False(range.GetNextLogLine(out _));
+        Assert.True(touches.LogReader.EndOfStream);
+      }
     }
 
     [Fact]
@@ -268,6 +282,52 @@ namespace SelbeVio.Tests
   /// visualization view model, its graphics and the LED and sensor visuals use WPF types, and so
   /// do the device model's sensor positions, so those paths are followed through the code.
   /// </summary>
+  public class VisualizationModelTests
+  {
+    [Fact]
+    public void CollisionHandler_LabelWiderThanScreen_IsPlacedBesideOrigin()
+    {
+      var (width, height) = (VisualizationViewModel.ScreenWidth, VisualizationViewModel.ScreenHeight);
+      VisualizationViewModel.ScreenWidth = 800;
+      VisualizationViewModel.ScreenHeight = 600;
+      try
+      {
+        // No ring around (400, 300) can hold a 1000-wide label on an 800-wide screen.
+        var place = CollisionHandler.FindAvailablePosition(new BindablePoint(400, 300), 10, CollisionHandler.InitialAngleIndex, 1000, 20, 0);
+        Assert.InRange(place.X, -1000, 800);
+        Assert.InRange(place.Y, 0, 600);
+        Assert.Equal(new System.Drawing.Rectangle((int)place.X, (int)place.Y, 1000, 20), CollisionHandler.BoundingRectangleDictionary[0]);
+      }
+      finally
+      {
+        CollisionHandler.BoundingRectangleDictionary[0] = System.Drawing.Rectangle.Empty;
+        (VisualizationViewModel.ScreenWidth, VisualizationViewModel.ScreenHeight) = (width, height);
+      }
+    }
+
+    [Fact]
+    public void DebugLedCollection_TwoRows_ZonesFollowTheSides()
+    {
+      // 2 rows of 10 vertical LEDs a side: TotalVertLeds is rows x vertical LEDs, as the buffer
+      // service copies it from DeviceConfiguration.TotalLedsVertical; 126 LEDs in all.
+      var deviceModel = new VisualizationDeviceModel { TotalNumLeds = 126, TotalVertLeds = 20, Rows = 2 };
+      using (var collection = new DebugLedCollectionModel(0, deviceModel))
+      {
+        Assert.Equal(new[] { (0, 20), (20, 86), (106, 20) }, collection.LedBarList.Select(b => (b.Start, b.Count)));
+      }
+    }
+
+    [Fact]
+    public void DeviceModel_SensorsLedDebugFlagsInt_SmallerValueClearsHigherFlags()
+    {
+      var model = new VisualizationDeviceModel();
+      model.SensorsLedDebugFlagsInt = 5;
+      model.SensorsLedDebugFlagsInt = 1;
+      Assert.Equal(1, model.SensorsLedDebugFlagsInt);
+      Assert.Equal(0, model.SensorsLedDebugFlags[2]);
+    }
+  }
+
   public class VisualizationDeviceTests : IDisposable
   {
     private static readonly TimeSpan Wait = TimeSpan.FromSeconds(5);
@@ -381,6 +441,7 @@ namespace SelbeVio.Tests
         }
         var first = shown.Last();
         Assert.Equal((ulong)published[0].SyncId, buffer.CurrentKey);
+        Assert.Equal((published[0].SyncId, published[0].Tick), (first.SyncId, first.Tick));
         Assert.Equal(published[0].Sensors[0].Blobs[0].EntryAngle, first.Sensors[0].Blobs[0].EntryAngle);
         Assert.Equal(published[0].Sensors[0].Blobs[0].BlobWidth, first.Sensors[0].Blobs[0].BlobWidth);
         Assert.False(first.Sensors[0].Blobs[0].ExitValid);
@@ -479,6 +540,18 @@ namespace SelbeVio.Tests
         Assert.Equal(1 << 5 | 2, BitConverter.ToInt16(packets[0], 61));
         Assert.Equal(2 << 5 | 2, BitConverter.ToInt16(packets[1], 61));
         Assert.Equal(0, frame.PlaybackIndex);
+      }
+    }
+
+    [Fact]
+    public async Task DataInjection_StepWhilePlaying_SendsNewIndex()
+    {
+      hid.SetFeatureReport(new byte[] { (byte)InFeatureReport.DataInjectionSetup, 2, 3, 0, 1, 0, 0 });
+      using (var injection = new DataInjectionTestViewModel(monitor, null))
+      {
+        injection.PlaybackModeEnabled = true;
+        await injection.SendIncrement.Execute().Timeout(Wait);
+        await Until(() => hid.OutputReportsWritten.Any(r => r[0] == (byte)OutputReport.DebugPlayBackData));
       }
     }
 
