@@ -613,7 +613,7 @@ namespace SelbeVio.Dashboard.Diagnostics.Models
 				orderer: (l, r) =>
 				{
 					return LedBarOrientation == LedBarOrientation.Clockwise ? r.Id.CompareTo(l.Id) : l.Id.CompareTo(r.Id);
-				}, scheduler: RxApp.MainThreadScheduler
+				}, signalReset: orientationObservable, scheduler: RxApp.MainThreadScheduler
 			).DisposeWith(disposables);
 
 			// In clockwise orientation the left column shows Zone5 bars and the right column
