@@ -341,10 +341,10 @@ namespace SelbeVio.Dashboard.ViewModels
                     {
                         // Write the device media configuration from the monitor in XML format to the file that the user chose
                         var config = monitor.ExportDeviceMediaConfiguration(false);
-                        XmlHelper.WriteToFileAsync(result.FilePath, config).Forget();
+                        var write = await XmlHelper.WriteToFileAsync(result.FilePath, config);
 
-                        commonDialog.ShowMessageBoxAsync(Translations.ExportLedSuccess, WpfMessageBoxButton.OK,
-                            WpfMessageBoxImage.Information).DisposeWith(disposables).Forget();
+                        commonDialog.ShowMessageBoxAsync(write.Successful ? Translations.ExportLedSuccess : write.ErrorMsg, WpfMessageBoxButton.OK,
+                            write.Successful ? WpfMessageBoxImage.Information : WpfMessageBoxImage.Error).DisposeWith(disposables).Forget();
                     }
 
                 }).DisposeWith(disposables);
@@ -816,9 +816,9 @@ namespace SelbeVio.Dashboard.ViewModels
                     {
                         // Saves the settings the monitor currently holds, not the dashboard's
                         // edited copy.
-                        await XmlHelper.WriteToFileAsync(result.FilePath, monitor.DeviceSettings);
+                        var write = await XmlHelper.WriteToFileAsync(result.FilePath, monitor.DeviceSettings);
 
-                        commonDialog.ShowMessageBoxAsync(Translations.SaveConfigurationFileSuccess, WpfMessageBoxButton.OK, WpfMessageBoxImage.Information).Forget();
+                        commonDialog.ShowMessageBoxAsync(write.Successful ? Translations.SaveConfigurationFileSuccess : write.ErrorMsg, WpfMessageBoxButton.OK, write.Successful ? WpfMessageBoxImage.Information : WpfMessageBoxImage.Error).Forget();
                     }                        
 
                 }).DisposeWith(disposables);

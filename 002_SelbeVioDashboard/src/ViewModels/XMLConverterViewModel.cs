@@ -146,9 +146,9 @@ namespace SelbeVio.Dashboard.ViewModels
                 {
                     // The conversion runs before the write. If it throws, the exception leaves the
                     // command and CSVConvertSuccess keeps its old value.
-                    await XmlHelper.WriteToFileAsync(result.FilePath, ConvertCSVtoMediaConfiguration());
+                    var write = await XmlHelper.WriteToFileAsync(result.FilePath, ConvertCSVtoMediaConfiguration());
 
-                    CSVConvertSuccess = Translations.CSVConvertSuccess;
+                    CSVConvertSuccess = write.Successful ? Translations.CSVConvertSuccess : Translations.CSVConvertFailed;
                 }
                 else
                 {
