@@ -21,7 +21,7 @@ namespace SelbeVio.Dashboard.Diagnostics.Views {
         }
 
         public override void Clear() {
-            visuals = new VisualCollection(this);
+            visuals.Clear();
         }
 
         public override void Update(PointEx pt) {

@@ -58,7 +58,7 @@ namespace SelbeVio.Dashboard.Diagnostics.Views
         {
             // Assigns a new group because the old one may be frozen. The stroke state in line is
             // kept, so the next Update continues from the last point.
-            gg = new GeometryGroup();
+            gg = new GeometryGroup { FillRule = gg.FillRule };
         }
 
         /// <summary>
