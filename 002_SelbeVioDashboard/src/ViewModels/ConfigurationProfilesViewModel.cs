@@ -63,6 +63,8 @@ namespace SelbeVio.Dashboard.ViewModels
                     if (monitor.Device != null && monitor.DefaultMediaFolderSuccessfullyLoaded)
                     {
                         var result = await deviceDataService.GetDeviceSettingsAsync(monitor.Device.Name, monitor.Device.Version);
+                        // A newer device change has taken over while the load was awaited.
+                        if (x != monitor.Device) return;
 
                         // When the result is not successful, the previous DeviceSettings and
                         // ProfilesExist stay unchanged.
