@@ -228,5 +228,21 @@ namespace SelbeVio.Tests
         Directory.Delete(Path.GetDirectoryName(path), true);
       }
     }
+
+    [Fact]
+    public void ReactiveVersion_FromDoubleKeepsItsValueAndIsUnequalToAnotherType()
+    {
+      // 3.5 is version 3.50 and 3.1 is 3.10, as the device library's SelbeVioVersion(double) reads them.
+      using (var v = new ReactiveVersion(3.5))
+      using (var other = new ReactiveVersion(3.1))
+      using (var same = new ReactiveVersion(350))
+      {
+        Assert.Equal(350, v.Number);
+        Assert.Equal(3.5, v.AsDouble());
+        Assert.Equal(310, other.Number);
+        Assert.False(v.Equals((object)"3.50"));
+        Assert.True(v.Equals((object)same));
+      }
+    }
   }
 }

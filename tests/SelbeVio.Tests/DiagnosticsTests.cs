@@ -271,6 +271,127 @@ namespace SelbeVio.Tests
         }
 
         [Fact]
+        public async Task Monitor_ShowsLoggingOnForADeviceSelectedWhileLoggingIsOn()
+        {
+            var hid = new StandInHidDevice();
+            var folder = Path.Combine(Path.GetTempPath(), "selbevio-diag-" + Guid.NewGuid().ToString("N"));
+            using (var selection = new StandInSelection(hid) { ApplicationPath = folder })
+            using (var monitor = NewMonitor(selection))
+            {
+                // Logging is switched on before the device is there.
+                monitor.LogOn = true;
+                var published = WhenValue(monitor.DeviceObservable, d => d != null);
+                StandInHidDevices.Add(hid);
+                var device = await published;
+
+                Assert.True(device.LogOn);
+                Assert.Equal(LogDataState.On, monitor.LogState);
+
+                monitor.LogOn = false;
+                var dropped = WhenValue(monitor.DeviceObservable, d => d == null);
+                StandInHidDevices.Remove(hid);
+                await dropped;
+            }
+            if (Directory.Exists(folder)) Directory.Delete(folder, true);
+        }
+
+        /// <summary>
+        /// The media folder service, except that each media configuration load waits until the
+        /// test ends it; Loads holds them in call order.
+        /// </summary>
+        private sealed class HeldDeviceDataService : IDeviceDataService
+        {
+            private readonly DeviceDataService files = new DeviceDataService();
+            public readonly List<TaskCompletionSource<DataServiceResult<DeviceMediaConfiguration>>> Loads = new List<TaskCompletionSource<DataServiceResult<DeviceMediaConfiguration>>>();
+
+            public void End(int load) => Loads[load].SetResult(files.GetDeviceConfiguration("Touch24", new SelbeVioVersion(1, 0)));
+
+            public Task<DataServiceResult<DeviceMediaConfiguration>> GetDeviceConfigurationAsync(string device, SelbeVioVersion version)
+            {
+                var load = new TaskCompletionSource<DataServiceResult<DeviceMediaConfiguration>>();
+                Loads.Add(load);
+                return load.Task;
+            }
+
+            public DataServiceResult Open(string defaultMediaPath) => files.Open(defaultMediaPath);
+            public DataServiceResult Open(string baseMediaPath, string defaultMediaPath) => files.Open(baseMediaPath, defaultMediaPath);
+            public DataServiceResult Close() => files.Close();
+            public DataServiceResult<DeviceMediaConfiguration> GetDeviceConfiguration(string device, SelbeVioVersion version) => files.GetDeviceConfiguration(device, version);
+            public DataServiceResult<DeviceSettings> GetDeviceSettings(string device, SelbeVioVersion version) => files.GetDeviceSettings(device, version);
+            public DataServiceResult<DrawTestSettings> GetDrawTestSettings(string device, SelbeVioVersion version) => files.GetDrawTestSettings(device, version);
+            public DataServiceResult<TapTestSettings> GetTapTestSettings(string device, SelbeVioVersion version) => files.GetTapTestSettings(device, version);
+            public Task<DataServiceResult> OpenAsync(string defaultMediaPath) => files.OpenAsync(defaultMediaPath);
+            public Task<DataServiceResult> OpenAsync(string baseMediaPath, string defaultMediaPath) => files.OpenAsync(baseMediaPath, defaultMediaPath);
+            public Task<DataServiceResult> CloseAsync() => files.CloseAsync();
+            public Task<DataServiceResult<DeviceSettings>> GetDeviceSettingsAsync(string device, SelbeVioVersion version) => files.GetDeviceSettingsAsync(device, version);
+            public Task<DataServiceResult<DrawTestSettings>> GetDrawTestSettingsAsync(string device, SelbeVioVersion version) => files.GetDrawTestSettingsAsync(device, version);
+            public Task<DataServiceResult<TapTestSettings>> GetTapTestSettingsAsync(string device, SelbeVioVersion version) => files.GetTapTestSettingsAsync(device, version);
+        }
+
+        /// <summary>
+        /// Publishes the devices one after another (each media load still held), then ends the
+        /// loads in order, and returns what the monitor published.
+        /// </summary>
+        private static List<ISelbeVioDevice> SwitchWhileLoading(params ISelbeVioDevice[] devices)
+        {
+            // With no synchronization context the monitor's awaits resume as the test ends the
+            // loads, so the order below is the order they run in.
+            var context = System.Threading.SynchronizationContext.Current;
+            System.Threading.SynchronizationContext.SetSynchronizationContext(null);
+            try
+            {
+                var dds = new HeldDeviceDataService();
+                using (var selection = new StandInSelection(new StandInHidDevice()))
+                using (var monitor = new ReactiveDeviceMonitor(selection, dds, new ScreenUnitConverter(), false))
+                {
+                    var published = new List<ISelbeVioDevice>();
+                    using (monitor.DeviceObservable.Subscribe(published.Add))
+                    {
+                        foreach (var device in devices)
+                        {
+                            selection.Publish(null, device);
+                        }
+                        for (int i = 0; i < dds.Loads.Count; i++)
+                        {
+                            dds.End(i);
+                        }
+                        Assert.Same(devices[devices.Length - 1], monitor.Device);
+                    }
+                    return published;
+                }
+            }
+            finally
+            {
+                System.Threading.SynchronizationContext.SetSynchronizationContext(context);
+            }
+        }
+
+        [Fact]
+        public void Monitor_TakesUpOnlyTheLastDeviceWhenTheUserSwitchesWhileItsMediaLoads()
+        {
+            var hidA = new StandInHidDevice();
+            var hidB = new StandInHidDevice();
+            StandInHidDevices.Add(hidA);
+            StandInHidDevices.Add(hidB);
+            var a = FromService(hidA);
+            var b = FromService(hidB);
+            try
+            {
+                // A, then B: A's load ends after B was chosen, and only B is taken up.
+                Assert.Equal(new ISelbeVioDevice[] { b }, SwitchWhileLoading(a, b));
+                // A, B and back to A (the service hands out one device per path): A once.
+                Assert.Equal(new ISelbeVioDevice[] { a }, SwitchWhileLoading(a, b, a));
+            }
+            finally
+            {
+                a.Dispose();
+                b.Dispose();
+                StandInHidDevices.Remove(hidA);
+                StandInHidDevices.Remove(hidB);
+            }
+        }
+
+        [Fact]
         public async Task Camera_IsReadyOnceItsLedsArriveAndSelectingItSendsThem()
         {
             var instance = Guid.NewGuid();
