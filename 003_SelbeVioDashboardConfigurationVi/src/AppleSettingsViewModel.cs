@@ -29,8 +29,8 @@ namespace SelbeVio.Dashboard.Configuration.ViewModels
 
         private ObservableAsPropertyHelper<bool> _showItem;
 
-        public AppleSettingsViewModel(DeviceSupports ds, IObservable<ConfigurationViewMode> cm, SelbeVioSettings sss) :
-            base(sss)
+        public AppleSettingsViewModel(DeviceSupports ds, IObservable<ConfigurationViewMode> cm, SelbeVioSettings settings) :
+            base(settings)
         {
             Group = SettingsGroup.Settings;
             Name = "AppleSettings".GetLocalizedValue<string>();

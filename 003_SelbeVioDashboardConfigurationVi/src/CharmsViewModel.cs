@@ -37,8 +37,8 @@ namespace SelbeVio.Dashboard.Configuration.ViewModels
 
         private readonly CompositeDisposable disposables = new CompositeDisposable();
 
-        public CharmsViewModel(DeviceSupports ds, IObservable<ConfigurationViewMode> cm, SelbeVioSettings sss)
-            : base(sss)
+        public CharmsViewModel(DeviceSupports ds, IObservable<ConfigurationViewMode> cm, SelbeVioSettings settings)
+            : base(settings)
         {
             Group = SettingsGroup.Configuration;
             Name = LocalizationProviderHelper.GetLocalizedValue<string>("Charms");

@@ -28,8 +28,8 @@ namespace SelbeVio.Dashboard.Configuration.ViewModels
 
         private ObservableAsPropertyHelper<bool> _showItem;
 
-        public ConfidenceViewModel(DeviceSupports ds, IObservable<ConfigurationViewMode> cm, SelbeVioSettings sss) :
-            base(sss)
+        public ConfidenceViewModel(DeviceSupports ds, IObservable<ConfigurationViewMode> cm, SelbeVioSettings settings) :
+            base(settings)
         {
             Group = SettingsGroup.Prediction;
             Name = "Confidence".GetLocalizedValue<string>();

@@ -68,8 +68,8 @@ namespace SelbeVio.Dashboard.Configuration.ViewModels
         /// </summary>
         /// <param name="ds">Device supports</param>
         /// <param name="cm">Configuration Mode</param>
-        /// <param name="sss">SelbeVioSettings</param>
-        public ContaminantsViewModel(DeviceSupports ds, IObservable<ConfigurationViewMode> cm, SelbeVioSettings sss) : base(sss)
+        /// <param name="settings">SelbeVioSettings</param>
+        public ContaminantsViewModel(DeviceSupports ds, IObservable<ConfigurationViewMode> cm, SelbeVioSettings settings) : base(settings)
         {
             Group = SettingsGroup.SelbeVio;
             // The title is looked up by resource key, so the page name follows the current UI

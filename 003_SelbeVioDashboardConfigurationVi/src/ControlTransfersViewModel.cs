@@ -64,8 +64,8 @@ namespace SelbeVio.Dashboard.Configuration.ViewModels
         {
         }
 
-        public ControlTransfersViewModel(DeviceSupports ds, IObservable<ConfigurationViewMode> cm, SelbeVioSettings sss)
-            : base(sss)
+        public ControlTransfersViewModel(DeviceSupports ds, IObservable<ConfigurationViewMode> cm, SelbeVioSettings settings)
+            : base(settings)
         {
             Group = SettingsGroup.Technical;
             Name = LocalizationProviderHelper.GetLocalizedValue<string>("ControlTransfers");

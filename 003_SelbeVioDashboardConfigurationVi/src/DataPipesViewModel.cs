@@ -49,8 +49,8 @@ namespace SelbeVio.Dashboard.Configuration.ViewModels
         {
         }
 
-        public DataPipesViewModel(DeviceSupports ds, IObservable<ConfigurationViewMode> cm, SelbeVioSettings sss)
-            :base(sss)
+        public DataPipesViewModel(DeviceSupports ds, IObservable<ConfigurationViewMode> cm, SelbeVioSettings settings)
+            :base(settings)
         {
             Group = SettingsGroup.Pen;
             Name = DC.GetLocalizedValue<string>("DataPipes");

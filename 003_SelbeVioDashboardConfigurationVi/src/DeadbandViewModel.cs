@@ -29,7 +29,7 @@ namespace SelbeVio.Dashboard.Configuration.ViewModels
         public DeadbandViewModel()
             : this(new DeviceSupports(true), Observable.Return(ConfigurationViewMode.Developer), new Core.Models.SelbeVioSettings()) { }
 
-        public DeadbandViewModel(DeviceSupports ds, IObservable<ConfigurationViewMode> cm, Core.Models.SelbeVioSettings sss) : base(sss)
+        public DeadbandViewModel(DeviceSupports ds, IObservable<ConfigurationViewMode> cm, Core.Models.SelbeVioSettings settings) : base(settings)
         {
             Group = Core.Models.SettingsGroup.Mouse;
             Name = LocalizationProviderHelper.GetLocalizedValue<string>("Deadband");

@@ -82,8 +82,8 @@ namespace SelbeVio.Dashboard.Configuration.ViewModels
         /// </summary>
         /// <param name="ds">Device supports</param>
         /// <param name="cm">Configuration Mode</param>
-        /// <param name="sss">SelbeVioSettings</param>
-        public FilterShadowViewModel(DeviceSupports ds, IObservable<ConfigurationViewMode> cm, SelbeVioSettings sss) : base(sss)
+        /// <param name="settings">SelbeVioSettings</param>
+        public FilterShadowViewModel(DeviceSupports ds, IObservable<ConfigurationViewMode> cm, SelbeVioSettings settings) : base(settings)
         {
             Group = SettingsGroup.SelbeVio;
             Name = LocalizationProviderHelper.GetLocalizedValue<string>("Shadow");

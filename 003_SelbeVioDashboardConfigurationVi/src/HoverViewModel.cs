@@ -29,8 +29,8 @@ namespace SelbeVio.Dashboard.Configuration.ViewModels
 
         private ObservableAsPropertyHelper<bool> _showItem;
 
-        public HoverViewModel(DeviceSupports ds, IObservable<ConfigurationViewMode> cm, SelbeVioSettings sss) :
-            base(sss)
+        public HoverViewModel(DeviceSupports ds, IObservable<ConfigurationViewMode> cm, SelbeVioSettings settings) :
+            base(settings)
         {
             Group = SettingsGroup.Advanced;
             Name = "Hover".GetLocalizedValue<string>();

@@ -23,8 +23,8 @@ namespace SelbeVio.Dashboard.Configuration.ViewModels
         {
         }
 
-        public IRFrequencyViewModel(DeviceSupports ds, IObservable<ConfigurationViewMode> cm, SelbeVioSettings sss)
-            :base(sss)
+        public IRFrequencyViewModel(DeviceSupports ds, IObservable<ConfigurationViewMode> cm, SelbeVioSettings settings)
+            :base(settings)
         {
             Group = SettingsGroup.Pen;
             Name = DC.GetLocalizedValue<string>("IrOptions");

@@ -92,8 +92,8 @@ namespace SelbeVio.Dashboard.Configuration.ViewModels
         /// </summary>
         /// <param name="ds">Device supports</param>
         /// <param name="cm">Configuration Mode</param>
-        /// <param name="sss">SelbeVioSettings</param>
-        public LiquidViewModel(DeviceSupports ds, IObservable<ConfigurationViewMode> cm, SelbeVioSettings sss) : base(sss)
+        /// <param name="settings">SelbeVioSettings</param>
+        public LiquidViewModel(DeviceSupports ds, IObservable<ConfigurationViewMode> cm, SelbeVioSettings settings) : base(settings)
         {
             Group = SettingsGroup.SelbeVio;
             Name = LocalizationProviderHelper.GetLocalizedValue<string>("Liquid");

@@ -23,8 +23,8 @@ namespace SelbeVio.Dashboard.Configuration.ViewModels
 
         private ObservableAsPropertyHelper<bool> showItem = null!;
 
-        public MotionViewModel(DeviceSupports ds, IObservable<ConfigurationViewMode> cm, SelbeVioSettings sss)
-            : base(sss)
+        public MotionViewModel(DeviceSupports ds, IObservable<ConfigurationViewMode> cm, SelbeVioSettings settings)
+            : base(settings)
         {
             Group = SettingsGroup.Sensor;
             Name = LocalizationProviderHelper.GetLocalizedValue<string>("Motion");

@@ -34,8 +34,8 @@ namespace SelbeVio.Dashboard.Configuration.ViewModels
         public MouseOptionsViewModel(
             DeviceSupports ds,
             IObservable<ConfigurationViewMode> cm,
-            SelbeVioSettings sss
-            ) : base(sss)
+            SelbeVioSettings settings
+            ) : base(settings)
         {
             Group = SettingsGroup.MouseSettingsGroup;
             Name = LocalizationProviderHelper.GetLocalizedValue<string>("MouseOptions");
@@ -116,8 +116,8 @@ namespace SelbeVio.Dashboard.Configuration.ViewModels
         public NewTouchDelayViewModel(
             DeviceSupports ds,
             IObservable<ConfigurationViewMode> cm,
-            SelbeVioSettings sss
-            ) : base(sss)
+            SelbeVioSettings settings
+            ) : base(settings)
         {
             Group = SettingsGroup.TouchSettingsGroup;
             Name = LocalizationProviderHelper.GetLocalizedValue<string>("NewTouchDelay");
@@ -166,8 +166,8 @@ namespace SelbeVio.Dashboard.Configuration.ViewModels
         public PalmRejectionViewModel(
             DeviceSupports ds,
             IObservable<ConfigurationViewMode> cm,
-            SelbeVioSettings sss
-            ) : base(sss)
+            SelbeVioSettings settings
+            ) : base(settings)
         {
             Group = SettingsGroup.AdvancedTouchSettingsGroup;
             Name = LocalizationProviderHelper.GetLocalizedValue<string>("PalmRejection");

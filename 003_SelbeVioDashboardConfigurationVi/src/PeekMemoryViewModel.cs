@@ -27,8 +27,8 @@ namespace SelbeVio.Dashboard.Configuration.ViewModels
 
         private ObservableAsPropertyHelper<bool> _showItem;
 
-        public PeekMemoryViewModel(DeviceSupports ds, IObservable<ConfigurationViewMode> cm, SelbeVioSettings sss) :
-            base(sss)
+        public PeekMemoryViewModel(DeviceSupports ds, IObservable<ConfigurationViewMode> cm, SelbeVioSettings settings) :
+            base(settings)
         {
             Group = SettingsGroup.Debug;
             Name = "PeekMemory".GetLocalizedValue<string>();

@@ -26,8 +26,8 @@ namespace SelbeVio.Dashboard.Configuration.ViewModels
 
         private ObservableAsPropertyHelper<bool> _showItem;
 
-        public PokeMemoryViewModel(DeviceSupports ds, IObservable<ConfigurationViewMode> cm, SelbeVioSettings sss) :
-            base(sss)
+        public PokeMemoryViewModel(DeviceSupports ds, IObservable<ConfigurationViewMode> cm, SelbeVioSettings settings) :
+            base(settings)
         {
             Group = SettingsGroup.Debug;
             Name = "PokeMemory".GetLocalizedValue<string>();

@@ -38,8 +38,8 @@ namespace SelbeVio.Dashboard.Configuration.ViewModels {
 			: this( new DeviceSupports( true ), Observable.Return(ConfigurationViewMode.All), SelbeVioSettings.CreateDesignerSettings( true ) ) {
 		}
 
-		public PortConfigurationViewModel(DeviceSupports ds, IObservable<ConfigurationViewMode> cm, SelbeVioSettings sss)
-			: base( sss ) {
+		public PortConfigurationViewModel(DeviceSupports ds, IObservable<ConfigurationViewMode> cm, SelbeVioSettings settings)
+			: base( settings ) {
 
 			this.Group = SettingsGroup.Port;
 			this.Name = LocalizationProviderHelper.GetLocalizedValue<String>( "Port1" );

@@ -50,8 +50,8 @@ namespace SelbeVio.Dashboard.Configuration.ViewModels
 
         private ObservableAsPropertyHelper<bool> showItem = null!;
 
-        public PowerOptionsViewModel(DeviceSupports ds, IObservable<ConfigurationViewMode> cm, SelbeVioSettings sss)
-            : base(sss)
+        public PowerOptionsViewModel(DeviceSupports ds, IObservable<ConfigurationViewMode> cm, SelbeVioSettings settings)
+            : base(settings)
         {
             Group = SettingsGroup.Device;
             Name = LocalizationProviderHelper.GetLocalizedValue<string>("PowerOptions");

@@ -31,7 +31,7 @@ namespace SelbeVio.Dashboard.Configuration.ViewModels
         public RegionMaskViewModel()
             : this(new DeviceSupports(true), Observable.Return(ConfigurationViewMode.Developer), new Core.Models.SelbeVioSettings { Region1Enable = true, Region2Enable = true, Region3Enable = true, Region4Enable = true }) { }
 
-        public RegionMaskViewModel(DeviceSupports ds, IObservable<ConfigurationViewMode> cm, Core.Models.SelbeVioSettings sss) : base(sss)
+        public RegionMaskViewModel(DeviceSupports ds, IObservable<ConfigurationViewMode> cm, Core.Models.SelbeVioSettings settings) : base(settings)
         {
             Group = Core.Models.SettingsGroup.Touch;
             Name = LocalizationProviderHelper.GetLocalizedValue<string>("TouchRegionsMask");

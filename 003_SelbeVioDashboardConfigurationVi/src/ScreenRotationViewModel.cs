@@ -26,7 +26,7 @@ namespace SelbeVio.Dashboard.Configuration.ViewModels
         public ScreenRotationViewModel()
             : this(new DeviceSupports(true), Observable.Return(ConfigurationViewMode.Developer), new Core.Models.SelbeVioSettings()) { }
 
-        public ScreenRotationViewModel(DeviceSupports ds, IObservable<ConfigurationViewMode> cm, Core.Models.SelbeVioSettings sss) : base(sss)
+        public ScreenRotationViewModel(DeviceSupports ds, IObservable<ConfigurationViewMode> cm, Core.Models.SelbeVioSettings settings) : base(settings)
         {
             Group = Core.Models.SettingsGroup.Touch;
             Name = LocalizationProviderHelper.GetLocalizedValue<string>("ScreenRotation");

@@ -143,14 +143,14 @@ namespace SelbeVio.Dashboard.Configuration.ViewModels
     /// </summary>
     /// <param name="ds">The device support.</param>
     /// <param name="cm">The configuration view mode.</param>
-    /// <param name="sss">The SelbeVio settings.</param>
+    /// <param name="settings">The SelbeVio settings.</param>
     /// <param name="monitor">The reactive device monitor.</param>
     /// <param name="screenUnit">The screen unit converter.</param>
     /// <param name="hostWnd">The host window.</param>
     /// <param name="commonDlg">The common dialog.</param>
-    public StylusSettingsViewModel(DeviceSupports ds, IObservable<ConfigurationViewMode> cm, SelbeVioSettings sss,
+    public StylusSettingsViewModel(DeviceSupports ds, IObservable<ConfigurationViewMode> cm, SelbeVioSettings settings,
       IReactiveDeviceMonitor monitor, IScreenUnitConverter screenUnit, IHostWindowService hostWnd,
-      ICommonDialogService commonDlg) : base(sss)
+      ICommonDialogService commonDlg) : base(settings)
     {
       // Places this page in the MouseFocus settings group with a localized name and a stylus icon.
       Group = SettingsGroup.MouseFocus;
@@ -169,8 +169,8 @@ namespace SelbeVio.Dashboard.Configuration.ViewModels
           {
             // These writes go through the same separation and clamping subscriptions as manual
             // edits. Stored values can therefore be adjusted to stay apart and within range.
-            sss.StylusMinimumDiameter = calibrateStylusVm.SizeMinimum;
-            sss.StylusMaximumDiameter = calibrateStylusVm.SizeMaximum;
+            settings.StylusMinimumDiameter = calibrateStylusVm.SizeMinimum;
+            settings.StylusMaximumDiameter = calibrateStylusVm.SizeMaximum;
           }
         }
 
@@ -187,8 +187,8 @@ namespace SelbeVio.Dashboard.Configuration.ViewModels
           if (await calibrateEraserVm.StartCommand.Execute(StylusMode.Eraser))
           {
             // These writes go through the eraser separation and clamping subscriptions below.
-            sss.EraserMinimumDiameter = calibrateEraserVm.SizeMinimum;
-            sss.EraserMaximumDiameter = calibrateEraserVm.SizeMaximum;
+            settings.EraserMinimumDiameter = calibrateEraserVm.SizeMinimum;
+            settings.EraserMaximumDiameter = calibrateEraserVm.SizeMaximum;
           }
         }
 

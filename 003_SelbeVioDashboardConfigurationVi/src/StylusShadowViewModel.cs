@@ -36,7 +36,7 @@ namespace SelbeVio.Dashboard.Configuration.ViewModels
         {
         }
         readonly CompositeDisposable disposables = new CompositeDisposable();
-        public StylusShadowViewModel(DeviceSupports ds, IObservable<ConfigurationViewMode> cm, SelbeVioSettings sss) : base(sss)
+        public StylusShadowViewModel(DeviceSupports ds, IObservable<ConfigurationViewMode> cm, SelbeVioSettings settings) : base(settings)
         {
             Group = SettingsGroup.DrawingProperties;
             Name = LocalizationProviderHelper.GetLocalizedValue<string>("Shadow");

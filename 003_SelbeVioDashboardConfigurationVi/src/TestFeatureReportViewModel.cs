@@ -34,8 +34,8 @@ namespace SelbeVio.Dashboard.Configuration.ViewModels
 
         readonly CompositeDisposable disposables = new CompositeDisposable();
 
-        public TestFeatureReportViewModel(DeviceSupports ds, IObservable<ConfigurationViewMode> cm, SelbeVioSettings sss)
-            : base(sss)
+        public TestFeatureReportViewModel(DeviceSupports ds, IObservable<ConfigurationViewMode> cm, SelbeVioSettings settings)
+            : base(settings)
         {
             // Kept in the hidden group, so it is listed only when ShowItem is true.
             Group = SettingsGroup.Hidden;

@@ -40,8 +40,8 @@ namespace SelbeVio.Dashboard.Configuration.ViewModels
 
         public double TouchRejectMinimumDiameterRangeMax => TOUCH_REJECT_MINIMUM_DIAMETER_RANGE_MAX;
 
-        public TouchRejectionViewModel(DeviceSupports ds, IObservable<ConfigurationViewMode> cm, SelbeVioSettings sss)
-            : base(sss)
+        public TouchRejectionViewModel(DeviceSupports ds, IObservable<ConfigurationViewMode> cm, SelbeVioSettings settings)
+            : base(settings)
         {
             Group = SettingsGroup.Utility;
 

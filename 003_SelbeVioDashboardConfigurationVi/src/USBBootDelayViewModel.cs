@@ -21,8 +21,8 @@ namespace SelbeVio.Dashboard.Configuration.ViewModels
     /// </summary>
     public class USBBootDelayViewModel : SettingsViewModelBase
     {
-        public USBBootDelayViewModel(DeviceSupports ds, IObservable<ConfigurationViewMode> cm, SelbeVioSettings sss) :
-            base(sss)
+        public USBBootDelayViewModel(DeviceSupports ds, IObservable<ConfigurationViewMode> cm, SelbeVioSettings settings) :
+            base(settings)
         {
             Group = SettingsGroup.General;
 

@@ -97,8 +97,8 @@ namespace SelbeVio.Dashboard.Configuration.ViewModels
         readonly CompositeDisposable deviceDisposables = new CompositeDisposable();
         #endregion
 
-        public VirtualButtonsViewModel(DeviceSupports ds, IObservable<ConfigurationViewMode> cm, SelbeVioSettings sss)
-                : base(sss)
+        public VirtualButtonsViewModel(DeviceSupports ds, IObservable<ConfigurationViewMode> cm, SelbeVioSettings settings)
+                : base(settings)
         {
             Group = SettingsGroup.Rule;
             Name = LocalizationProviderHelper.GetLocalizedValue<string>("Port2");

@@ -616,12 +616,12 @@ namespace SelbeVio.Dashboard.Upgrade.ViewModels
     public UpgradeViewModel(
       ISelbeVioService ss,
       ISelbeVioDeviceDFU dfu,
-      ISelbeVioSelection sss,
+      ISelbeVioSelection selection,
       ICommonDialogService cd,
       IUpgradeSelectDevicesService uds)
     {
       selbeVioService = ss;
-      selbeVioSelection = sss;
+      selbeVioSelection = selection;
       commonDialog = cd;
       upgradeSelectDevicesService = uds;
 

@@ -39,7 +39,7 @@ namespace SelbeVio.Dashboard.ViewModels
         private bool profilesExist;
         private DeviceSettings deviceSettings;
 
-        public ConfigurationProfilesViewModel(SelbeVioSettings sss) : base(sss)
+        public ConfigurationProfilesViewModel(SelbeVioSettings settings) : base(settings)
         {
             this.Name = LocalizationProviderHelper.GetLocalizedValue<string>("ConfigurationProfile");
             Icon = PackIconKind.MonitorMultiple;
@@ -116,7 +116,7 @@ namespace SelbeVio.Dashboard.ViewModels
                 {
                     // The monitor is flagged busy for the whole reset run.
                     monitor.ConfigurationInProgress = true;
-                    await resetToProfile.Run(monitor.Device, sss, monitor?.DeviceSettings,
+                    await resetToProfile.Run(monitor.Device, settings, monitor?.DeviceSettings,
                         DeviceSettings.GetProfileSettings(s),
                         SelbeVioSettingsProgressType.AutoClose);
                 }

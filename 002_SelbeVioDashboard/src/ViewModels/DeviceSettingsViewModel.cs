@@ -40,7 +40,7 @@ namespace SelbeVio.Dashboard.ViewModels
         private ICommonDialogService commonDialog;
         private readonly CompositeDisposable disposables;
 
-        public DeviceSettingsViewModel(SelbeVioSettings sss) : base(sss)
+        public DeviceSettingsViewModel(SelbeVioSettings settings) : base(settings)
         {
             Activator = new ViewModelActivator();
             disposables = new CompositeDisposable();

@@ -38,13 +38,13 @@ namespace SelbeVio.Dashboard.ViewModels
         {
         }
 
-        public FileSettingsViewModel(SelbeVioSettings sss) : base(sss)
+        public FileSettingsViewModel(SelbeVioSettings selbeVioSettings) : base(selbeVioSettings)
         {
             // Name of the settings view model that will appear in the tree view/on screen
             Name = LocalizationProviderHelper.GetLocalizedValue<string>("File");
             Icon = PackIconKind.File;
 
-            settings = sss;
+            settings = selbeVioSettings;
 
             // The field is always null at this point, so the locator's dialog service is always
             // used.

@@ -24,7 +24,7 @@ namespace SelbeVio.Dashboard.ViewModels
         {
         }
 
-        public UISettingsViewModel(SelbeVioSettings sss, DashboardSettings ds) : base(sss)
+        public UISettingsViewModel(SelbeVioSettings selbeVioSettings, DashboardSettings ds) : base(selbeVioSettings)
         {
             this.Activator = new ViewModelActivator();
             this.disposables = new CompositeDisposable();

@@ -124,9 +124,9 @@ namespace SelbeVio.Dashboard.Core.Settings
         private int takenCount;
         private bool disposed;
 
-        protected SelbeVioSettingsAction(ISelbeVioService sss, ISelbeVioSelection sel, ICommonDialogService cd, TState start, TState complete)
+        protected SelbeVioSettingsAction(ISelbeVioService service, ISelbeVioSelection sel, ICommonDialogService cd, TState start, TState complete)
         {
-            selbeVioService = sss;
+            selbeVioService = service;
             selection = sel;
             commonDialog = cd;
             startState = start;

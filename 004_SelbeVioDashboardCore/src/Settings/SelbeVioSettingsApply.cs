@@ -59,7 +59,7 @@ namespace SelbeVio.Dashboard.Core.Settings
         /// All save states share the same pattern: Error and Cancel leave the chain, and Success
         /// takes the next queued state.
         /// </summary>
-        public SelbeVioSettingsApply(ISelbeVioService sss, ISelbeVioSelection sel, ICommonDialogService cd) : base(sss, sel, cd, State.Start, State.Complete)
+        public SelbeVioSettingsApply(ISelbeVioService service, ISelbeVioSelection sel, ICommonDialogService cd) : base(service, sel, cd, State.Start, State.Complete)
         {
             // Configure the state machine metadata etc
             stateMachine.Configure(State.Start)
@@ -215,7 +215,7 @@ namespace SelbeVio.Dashboard.Core.Settings
         /// </summary>
         protected async Task OnEnterInitializeAsync()
         {
-            // Build the 'nextState' list correctly based on the sss compatibilities
+            // Build the 'nextState' list correctly based on the device's compatibilities
 
             if (device.Supports.AuxiliaryPortData)
             {

@@ -36,8 +36,8 @@ namespace SelbeVio.Dashboard.Core.Settings
         {
         }
 
-        public SelbeVioSettingsLoad(SelbeVio.Services.ISelbeVioService sss, ISelbeVioSelection sel, ICommonDialogService cd) :
-            base(sss, sel, cd, State.Start, State.Complete)
+        public SelbeVioSettingsLoad(SelbeVio.Services.ISelbeVioService service, ISelbeVioSelection sel, ICommonDialogService cd) :
+            base(service, sel, cd, State.Start, State.Complete)
         {
             // Start ignores stray Success, Error and Cancel so late signals from a finished run
             // are dropped instead of raising Stateless's unhandled-trigger error. Only Run begins

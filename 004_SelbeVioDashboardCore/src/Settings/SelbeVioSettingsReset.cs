@@ -49,10 +49,10 @@ namespace SelbeVio.Dashboard.Core.Settings
         /// The base class receives Start as the initial state and Complete as the final state.
         /// </summary>
         public SelbeVioSettingsReset(
-            ISelbeVioService sss,
+            ISelbeVioService service,
             ISelbeVioSelection sel,
             ICommonDialogService cd)
-            : base(sss, sel, cd, State.Start, State.Complete)
+            : base(service, sel, cd, State.Start, State.Complete)
         {
             // Success, Error and Cancel are ignored here so that late triggers after a run has
             // finished do not throw in Stateless.

@@ -34,8 +34,8 @@ namespace SelbeVio.Dashboard.Core.Settings
             CompareTouchModesData
         }
 
-        public SelbeVioSettingsTest(ISelbeVioService sss, ISelbeVioSelection sel, ICommonDialogService cd) :
-            base(sss, sel, cd, State.Start, State.Complete)
+        public SelbeVioSettingsTest(ISelbeVioService service, ISelbeVioSelection sel, ICommonDialogService cd) :
+            base(service, sel, cd, State.Start, State.Complete)
         {
             stateMachine.Configure(State.Start)
                 .Ignore(Trigger.Success)

@@ -35,9 +35,9 @@ namespace SelbeVio.Dashboard.Diagnostics.ViewModels
         /// A null service argument falls back to the Splat locator. defaultMediaLoaded is only
         /// recorded here and never re-evaluated.
         /// </summary>
-        public ReactiveDeviceMonitor(ISelbeVioSelection sss, IDeviceDataService dds, IScreenUnitConverter con, bool defaultMediaLoaded)
+        public ReactiveDeviceMonitor(ISelbeVioSelection selection, IDeviceDataService dds, IScreenUnitConverter con, bool defaultMediaLoaded)
         {
-            sss = sss ?? Locator.Current.GetService<ISelbeVioSelection>();
+            selection = selection ?? Locator.Current.GetService<ISelbeVioSelection>();
             dds = dds ?? Locator.Current.GetService<IDeviceDataService>();
             con = con ?? Locator.Current.GetService<IScreenUnitConverter>();
             Converter = con;
@@ -93,12 +93,12 @@ namespace SelbeVio.Dashboard.Diagnostics.ViewModels
             // CombineLatest emits nothing until every source has produced a value.
             // DeviceObservable is a plain subject, so RequestSetup and ResetCalibration stay
             // disabled until ProcessCurrentDeviceChanged has published a device at least once. The
-            // fifth value is sss.LockSelection, so a locked selection also disables both commands.
+            // fifth value is selection.LockSelection, so a locked selection also disables both commands.
             IsDeviceReadyObservable = DeviceObservable.CombineLatest(
                 this.WhenAnyValue(o => o.OptimizationInProgress),
                 this.WhenAnyValue(config => config.ConfigurationInProgress),
                 this.WhenAnyValue(power => power.CurrentPowerModeActiveOrIdle),
-                sss.WhenAnyValue(l => l.LockSelection),
+                selection.WhenAnyValue(l => l.LockSelection),
                 (device, optimizing, configuring, powerActive, upgrading) => device != null && !optimizing && !configuring && powerActive && !upgrading).ObserveOn(RxApp.MainThreadScheduler);
 
             RequestSetup = ReactiveCommand.CreateFromTask(async () => await ProcessRequestSetup(), IsDeviceReadyObservable, RxApp.MainThreadScheduler).DisposeWith(viewModelDisposables);
@@ -108,16 +108,16 @@ namespace SelbeVio.Dashboard.Diagnostics.ViewModels
 
             // Info updates are ignored while the selection is locked; see
             // ProcessCurrentInfoChanged.
-            sss.CurrentInfoObservable.ObserveOn(RxApp.MainThreadScheduler)
-                .Subscribe(info => ProcessCurrentInfoChanged(sss, info)).DisposeWith(viewModelDisposables);
+            selection.CurrentInfoObservable.ObserveOn(RxApp.MainThreadScheduler)
+                .Subscribe(info => ProcessCurrentInfoChanged(selection, info)).DisposeWith(viewModelDisposables);
             // Device changes are handled on the main thread. The handler awaits a media
             // configuration load before it subscribes to the new device.
-            sss.CurrentDeviceObservable.ObserveOn(RxApp.MainThreadScheduler)
-                .Subscribe(async device => await ProcessCurrentDeviceChanged(dds, device, sss)).DisposeWith(viewModelDisposables);
-            sss.WhenAnyValue(l => l.LockSelection).Subscribe(l => SelectionLocked = l).DisposeWith(viewModelDisposables);
+            selection.CurrentDeviceObservable.ObserveOn(RxApp.MainThreadScheduler)
+                .Subscribe(async device => await ProcessCurrentDeviceChanged(dds, device, selection)).DisposeWith(viewModelDisposables);
+            selection.WhenAnyValue(l => l.LockSelection).Subscribe(l => SelectionLocked = l).DisposeWith(viewModelDisposables);
 
             // DeviceConnectionType is null exactly when no device is selected.
-            sss.WhenAnyValue(c => c.CurrentDevice).Subscribe(c =>
+            selection.WhenAnyValue(c => c.CurrentDevice).Subscribe(c =>
             {
                 if (c != null)
                     DeviceConnectionType = c.ConnectionType;
