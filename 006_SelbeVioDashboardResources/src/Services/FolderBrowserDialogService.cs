@@ -6,9 +6,8 @@ using System.Windows;
 using System.Windows.Forms;
 using System.Windows.Interop;
 using System.Windows.Threading;
-using WindowsFormsApp8;
 using Application = System.Windows.Application;
-using FolderBrowserDialog = WindowsFormsApp8.FolderBrowserDialog;
+using FolderBrowserDialog = SelbeVio.Dashboard.Resources.Helpers.FolderBrowserDialog;
 
 namespace SelbeVio.Dashboard.Resources.Services
 {

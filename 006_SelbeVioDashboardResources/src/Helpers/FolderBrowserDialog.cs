@@ -1,6 +1,6 @@
 using System.Windows.Forms;
 
-namespace WindowsFormsApp8
+namespace SelbeVio.Dashboard.Resources.Helpers
 {
     /// <summary>
     /// Folder picker used by the folder browser service. It wraps the Windows Forms dialog, which
