@@ -2280,16 +2280,16 @@ namespace SelbeVio.Dashboard.Visualization.Services {
                         else {
                             // The same previousSyncId and rollOverOffset carry across every chunk,
                             // so a wrap that falls on a chunk boundary is still detected.
-                            var temp1 = RemakeLogDataWithSyncIdKeyReturnNewSortedList(tempValues, ref previousSyncId, ref rollOverOffset);
+                            var rekeyedChunk = RemakeLogDataWithSyncIdKeyReturnNewSortedList(tempValues, ref previousSyncId, ref rollOverOffset);
                             if(tempData.Count == 0) {
-                                tempData = temp1;
+                                tempData = rekeyedChunk;
                             }
                             else {
                                 // A re-keyed chunk can share sync ids with frames already in
                                 // tempData when one device frame spans two chunks. Angles and
                                 // touches replace the earlier values, and LED deltas merge per
                                 // sensor.
-                                foreach(var keyVal in temp1) {
+                                foreach(var keyVal in rekeyedChunk) {
                                     if(tempData.ContainsKey(keyVal.Key)) {
                                         if(keyVal.Value.Angles != null) {
                                             tempData[keyVal.Key].Angles = keyVal.Value.Angles;

@@ -319,7 +319,7 @@ namespace SelbeVio.Dashboard.Visualization.ViewModels
                 }
                 // Angle results from an earlier run are dropped before LED frames are sent.
                 this.AngleResponseData.Clear();
-                OutputLedData data3 = new OutputLedData();
+                OutputLedData outputLedData = new OutputLedData();
 
                 // Packet is the frame's slot in send order and becomes its PlaybackIndex. The
                 // selection was trimmed to the byte-sized frame limit, so it fits in a byte.
@@ -327,16 +327,16 @@ namespace SelbeVio.Dashboard.Visualization.ViewModels
                 {
                     for (int j = 0; j < LedDataSelected.ElementAt<LedData>(Packet).Sensors.Count<SensorLEDValues>(); j++)
                     {
-                        data3.SensorId = LedDataSelected.ElementAt<LedData>(Packet).Sensors[j].SensorId;
-                        data3.LedMode = DebugLedMode.Delta;
-                        data3.PacketIndex = Packet; //LED Packet Index, not sensor index
+                        outputLedData.SensorId = LedDataSelected.ElementAt<LedData>(Packet).Sensors[j].SensorId;
+                        outputLedData.LedMode = DebugLedMode.Delta;
+                        outputLedData.PacketIndex = Packet; //LED Packet Index, not sensor index
                         // Each packet carries 29 LED values. 64 LEDs give Ceiling(64 / 29) = 3
                         // packets, with the last holding 6 values padded with zeros.
-                        data3.TotalPacketNum = (byte)Math.Ceiling((double)LedDataSelected.ElementAt<LedData>(Packet).Sensors[j].LEDs.Count / (double)29);
+                        outputLedData.TotalPacketNum = (byte)Math.Ceiling((double)LedDataSelected.ElementAt<LedData>(Packet).Sensors[j].LEDs.Count / (double)29);
 
-                        for (byte numTotalPackets = 0; numTotalPackets < data3.TotalPacketNum; numTotalPackets++)
+                        for (byte numTotalPackets = 0; numTotalPackets < outputLedData.TotalPacketNum; numTotalPackets++)
                         {
-                            data3.PacketNum = numTotalPackets;
+                            outputLedData.PacketNum = numTotalPackets;
                             for (int k = 0; k < 29; k++)
                             {
                                 //This part of the code outputs data based on the LedMode, pactkint it in the order it should go to fit in a packet
@@ -344,18 +344,18 @@ namespace SelbeVio.Dashboard.Visualization.ViewModels
                                 {
                                     // An unselected sensor still sends its full packet count, but
                                     // every value is 0. Negative values are also sent as 0.
-                                    data3.LedData[k] = (LedDataSelected.ElementAt<LedData>(Packet).Sensors[j].LEDs[k + (29 * numTotalPackets)] > 0) ? (ushort)LedDataSelected.ElementAt<LedData>(Packet).Sensors[j].LEDs[k + (29 * numTotalPackets)] : (ushort)0;
+                                    outputLedData.LedData[k] = (LedDataSelected.ElementAt<LedData>(Packet).Sensors[j].LEDs[k + (29 * numTotalPackets)] > 0) ? (ushort)LedDataSelected.ElementAt<LedData>(Packet).Sensors[j].LEDs[k + (29 * numTotalPackets)] : (ushort)0;
                                     ledDeltaPacketsSent.Add((short)(byte)LedDataSelected.ElementAt<LedData>(Packet).Sensors[j].LEDs[k + (29 * numTotalPackets)]);
                                 }
                                 else
                                 {
-                                    data3.LedData[k] = 0;
+                                    outputLedData.LedData[k] = 0;
                                 }
                             }
 
                             try
                             {
-                                await this.monitor.Device.WriteOutputLedDataAsync(data3);
+                                await this.monitor.Device.WriteOutputLedDataAsync(outputLedData);
                             }
                             catch
                             {
