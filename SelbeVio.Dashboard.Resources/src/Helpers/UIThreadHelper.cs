@@ -35,6 +35,22 @@ namespace SelbeVio.Dashboard.Resources.Helpers
             return dispatcher.CheckAccess() ? func() : dispatcher.Invoke(func);
         }
 
+        /// <summary>
+        /// Waits for the task and returns its result. On a thread with a dispatcher (such as the UI
+        /// thread) a nested dispatcher frame keeps pumping messages meanwhile, so work that the
+        /// task queued to that thread can still run.
+        /// </summary>
+        public static TResult Wait<TResult>(Task<TResult> task)
+        {
+            if (!task.IsCompleted && Dispatcher.FromThread(System.Threading.Thread.CurrentThread) != null)
+            {
+                var frame = new DispatcherFrame();
+                task.ContinueWith(_ => frame.Continue = false, TaskScheduler.Default);
+                Dispatcher.PushFrame(frame);
+            }
+            return task.GetAwaiter().GetResult();
+        }
+
         public static Task RunAsync(Action action)
         {
             var dispatcher = Dispatcher;

@@ -550,15 +550,7 @@ namespace SelbeVio.Dashboard.Resources.Services
         /// </summary>
         protected static TData CallSynchronous<TData>(Func<Task<TData>> action)
         {
-            var task = Task.Run(action);
-            if (!task.IsCompleted &&
-                System.Windows.Threading.Dispatcher.FromThread(System.Threading.Thread.CurrentThread) != null)
-            {
-                var frame = new System.Windows.Threading.DispatcherFrame();
-                task.ContinueWith(_ => frame.Continue = false, TaskScheduler.Default);
-                System.Windows.Threading.Dispatcher.PushFrame(frame);
-            }
-            return task.GetAwaiter().GetResult();
+            return UIThreadHelper.Wait(Task.Run(action));
         }
     }
 }

@@ -170,16 +170,7 @@ namespace SelbeVio.Dashboard.Resources.Services
         /// </summary>
         protected static TData CallSynchronous<TData>(Func<Task<TData>> action)
         {
-            var task = Task.Run(action);
-            var dispatcher = System.Windows.Threading.Dispatcher.FromThread(System.Threading.Thread.CurrentThread);
-            if (dispatcher != null && !task.IsCompleted)
-            {
-                var frame = new System.Windows.Threading.DispatcherFrame();
-                task.ContinueWith(t => frame.Continue = false, TaskScheduler.Default);
-                System.Windows.Threading.Dispatcher.PushFrame(frame);
-            }
-
-            return task.GetAwaiter().GetResult();
+            return UIThreadHelper.Wait(Task.Run(action));
         }
     }
 }

@@ -5,7 +5,6 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Forms;
 using System.Windows.Interop;
-using System.Windows.Threading;
 using Application = System.Windows.Application;
 using FolderBrowserDialog = SelbeVio.Dashboard.Resources.Helpers.FolderBrowserDialog;
 
@@ -43,18 +42,7 @@ namespace SelbeVio.Dashboard.Resources.Services
         /// </summary>
         public bool Show(string caption, string initialPath, out string directoryPath)
         {
-            var task = ShowAsync(caption, initialPath);
-
-            if (Application.Current.Dispatcher.CheckAccess())
-            {
-                var frame = new DispatcherFrame();
-                task.ContinueWith(_ => frame.Continue = false, TaskScheduler.Default);
-                Dispatcher.PushFrame(frame);
-            }
-
-            var fbdResult = task
-                .GetAwaiter()
-                .GetResult();
+            var fbdResult = UIThreadHelper.Wait(ShowAsync(caption, initialPath));
 
             directoryPath = fbdResult.DirectoryPath;
 
