@@ -12,8 +12,8 @@ using SelbeVio.Models;
 
 namespace SelbeVio.Dashboard.Diagnostics.Views {
     public partial class LedBarView : UserControl {
-        private IDisposable _ledSelectedSubscription;
-        private IDisposable _mouseOverSubscription;
+        private IDisposable ledSelectedSubscription;
+        private IDisposable mouseOverSubscription;
 
         public LedBarView() {
             InitializeComponent();
@@ -26,11 +26,11 @@ namespace SelbeVio.Dashboard.Diagnostics.Views {
             LedBarViewModel ledBarViewModel = DataContext as LedBarViewModel;
             DependencyObject uniformGrid = VisualUtility.FindChild(this, "UniformGrid");
 
+            ledSelectedSubscription?.Dispose();
+            mouseOverSubscription?.Dispose();
             // The tooltip opens only while the mouse is over this bar. Otherwise the reference is
             // cleared, so the IsMouseOver handler below has nothing to close.
-            _ledSelectedSubscription?.Dispose();
-            _mouseOverSubscription?.Dispose();
-            _ledSelectedSubscription = MessageBus.Current.Listen<LedSelectedEvent>().Subscribe(x => {
+            ledSelectedSubscription = MessageBus.Current.Listen<LedSelectedEvent>().Subscribe(x => {
                 if (!IsMouseOver) {
                     LedToolTip = null;
                     return;
@@ -80,7 +80,7 @@ namespace SelbeVio.Dashboard.Diagnostics.Views {
             });
 
             // ensures that the tooltip does not "stick" to the ledbuttons after moving to a child view that dynamically loads it
-            _mouseOverSubscription = this.WhenAnyValue(x => x.IsMouseOver).Subscribe(x => {
+            mouseOverSubscription = this.WhenAnyValue(x => x.IsMouseOver).Subscribe(x => {
                 if (!IsMouseOver && LedToolTip != null) {
                     LedToolTip.IsOpen = false;
                 }
@@ -88,10 +88,10 @@ namespace SelbeVio.Dashboard.Diagnostics.Views {
         }
 
         private void LedBarView_Unloaded(object sender, RoutedEventArgs e) {
-            _ledSelectedSubscription?.Dispose();
-            _ledSelectedSubscription = null;
-            _mouseOverSubscription?.Dispose();
-            _mouseOverSubscription = null;
+            ledSelectedSubscription?.Dispose();
+            ledSelectedSubscription = null;
+            mouseOverSubscription?.Dispose();
+            mouseOverSubscription = null;
         }
     }
 }
