@@ -42,6 +42,17 @@ namespace SelbeVio.Tests
       Directory.Delete(folder, true);
     }
 
+    /// <summary>
+    /// The device model's finalizer compiles code that names a WPF type (its sensor dictionary of
+    /// points), which the Linux test host cannot load; the models the tests reach are therefore
+    /// never finalized.
+    /// </summary>
+    internal static VisualizationDeviceModel Unfinalized(VisualizationDeviceModel model)
+    {
+      GC.SuppressFinalize(model);
+      return model;
+    }
+
     private string WriteLog(string name, params string[] lines)
     {
       var path = Path.Combine(folder, name);
@@ -100,7 +111,7 @@ namespace SelbeVio.Tests
     [Fact]
     public void LedLog_GroupsSensorsOfOneTickIntoAFrame_AndSkipsShortLine()
     {
-      var deviceModel = new VisualizationDeviceModel { TotalNumLeds = 3, FullLEDData = true };
+      var deviceModel = Unfinalized(new VisualizationDeviceModel { TotalNumLeds = 3, FullLEDData = true });
       var path = WriteLog("log_LEDPercentDelta.csv",
         "tick,sync,sensor,leds,vert,l0,l1,l2,extra",
         "10,5,0,3,1,1,2,3",
@@ -310,7 +321,7 @@ namespace SelbeVio.Tests
     {
       // 2 rows of 10 vertical LEDs a side: TotalVertLeds is rows x vertical LEDs, as the buffer
       // service copies it from DeviceConfiguration.TotalLedsVertical; 126 LEDs in all.
-      var deviceModel = new VisualizationDeviceModel { TotalNumLeds = 126, TotalVertLeds = 20, Rows = 2 };
+      var deviceModel = VisualizationLogParserTests.Unfinalized(new VisualizationDeviceModel { TotalNumLeds = 126, TotalVertLeds = 20, Rows = 2 });
       using (var collection = new DebugLedCollectionModel(0, deviceModel))
       {
         Assert.Equal(new[] { (0, 20), (20, 86), (106, 20) }, collection.LedBarList.Select(b => (b.Start, b.Count)));
@@ -320,7 +331,7 @@ namespace SelbeVio.Tests
     [Fact]
     public void DeviceModel_SensorsLedDebugFlagsInt_SmallerValueClearsHigherFlags()
     {
-      var model = new VisualizationDeviceModel();
+      var model = VisualizationLogParserTests.Unfinalized(new VisualizationDeviceModel());
       model.SensorsLedDebugFlagsInt = 5;
       model.SensorsLedDebugFlagsInt = 1;
       Assert.Equal(1, model.SensorsLedDebugFlagsInt);
@@ -371,6 +382,7 @@ namespace SelbeVio.Tests
       monitor = new ReactiveDeviceMonitor(selection, new DeviceDataService(), new ScreenUnitConverter(), false);
       selection.Publish(new SelbeVioDeviceInfo(hid.DevicePath, "Touch24", DeviceMode.Normal, new SelbeVioVersion(1, 0), "SN-7", "SelbeVio"), device);
       buffer = new VisualizationBufferService(monitor);
+      buffer.WhenAnyValue(b => b.DeviceModel).WhereNotNull().Subscribe(m => VisualizationLogParserTests.Unfinalized(m));
       Locator.CurrentMutable.RegisterConstant(buffer, typeof(VisualizationBufferService));
       // The monitor sends its setup request once it listens to the device's reports. Its
       // timeout clears the request queue, so the test's own requests (with a longer timeout)
