@@ -360,12 +360,13 @@ namespace SelbeVio
                 {
                     // Only blobs already created earlier in this frame are updated, so the angle
                     // packet must come before its provisioning packet. A zero width or
-                    // transparency leaves the stored values as they are.
+                    // transparency leaves the stored values as they are. Every slot is read, so
+                    // each blob takes its own slot.
+                    var width = reader.ReadInt16();
+                    var transparency = reader.ReadInt16();
                     var blob = sensor.GetBlob(i);
                     if (blob != null)
                     {
-                        var width = reader.ReadInt16();
-                        var transparency = reader.ReadInt16();
                         if (width != 0 && transparency != 0)
                         {
                             blob.Transparency = transparency;
