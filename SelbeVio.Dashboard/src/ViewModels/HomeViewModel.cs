@@ -157,22 +157,22 @@ namespace SelbeVio.Dashboard.ViewModels
             var devicesObservable = selbeVioService.DeviceInsertedObservable
                 .ObserveOn(RxApp.MainThreadScheduler);
 
-            // Not moved to the main thread, so this runs on the thread that raises the event and
-            // can run before the queued insert below has updated Devices. Only Normal-mode infos
-            // can change the selection.
-            selbeVioService.DeviceInsertedObservable
-                .Where(e => e.DeviceMode == DeviceMode.Normal)
-                .Subscribe(args =>
-                {
-                    RemovedDeviceSelection(args);
-                }).DisposeWith(disposables);
-
             // Everything passes except firmware-mode devices that have requested the firmware
             // installer; those are never added to Devices here.
             devicesObservable.Where(e => e.DeviceMode != DeviceMode.Firmware || e.FirmwareInstallerRequest == false)
                              .WhereNotNull()
                              .Subscribe(e => OnDeviceInserted(e))
                                  .DisposeWith(disposables);
+
+            // Moved to the main thread and subscribed after the insert above, so it runs once
+            // the insert has updated Devices. Only Normal-mode infos can change the selection.
+            devicesObservable
+                .Where(e => e.DeviceMode == DeviceMode.Normal)
+                .Subscribe(args =>
+                {
+                    RemovedDeviceSelection(args);
+                }).DisposeWith(disposables);
+
             selbeVioService.DeviceRemovedObservable.ObserveOn(RxApp.MainThreadScheduler).Subscribe(OnDeviceRemoved).DisposeWith(disposables);
             selbeVioService.SerialPortInsertedObservable.ObserveOn(RxApp.MainThreadScheduler).Subscribe(OnSerialDeviceInserted).DisposeWith(disposables);
             selbeVioService.SerialPortRemovedObservable.ObserveOn(RxApp.MainThreadScheduler).Subscribe(OnSerialDeviceRemoved).DisposeWith(disposables);
