@@ -117,10 +117,9 @@ namespace SelbeVio.Dashboard.Test.ViewModels
 			cmnDlg = cmnDlg ?? Locator.Current.GetService<ICommonDialogService>();
 
 			// Initialization Code
-			var settings2 = Locator.Current.GetService<DashboardSettings>();
-			goodColorBrush = settings2.BadLEDColorBrush;
-			neutralColorBrush = settings2.BadLEDColorBrush;
-			badColorBrush = settings2.BadLEDColorBrush;
+			goodColorBrush = settings.GoodLEDColorBrush;
+			neutralColorBrush = settings.NeutralLEDColorBrush;
+			badColorBrush = settings.BadLEDColorBrush;
 			Id = 3;
 			Name = LocalizationProviderHelper.GetText(nameof(Strings.VisibilityTest));
 			// Emits true on pass and false on fail or abort. It is disposed together with this
