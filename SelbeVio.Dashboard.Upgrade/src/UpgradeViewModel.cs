@@ -663,11 +663,11 @@ namespace SelbeVio.Dashboard.Upgrade.ViewModels
           ClearProgress();
 
           var resOpenFile = await selbeVioDeviceDfu.OpenUpgradeFileAsync(resOpenFileDlg.FilePath);
+          ValidDFUFile = resOpenFile.Successful;
+          ErrorDFUFile = resOpenFile.ErrorString;
           // The target was cleared before the open, so a failed open leaves it empty.
           if (resOpenFile.Successful)
           {
-            ValidDFUFile = resOpenFile.Successful;
-            ErrorDFUFile = resOpenFile.ErrorString;
             TargetFilename = resOpenFileDlg.FilePath;
             TargetName = resOpenFile.TargetName;
             TargetVersion = resOpenFile.TargetVersion;
