@@ -610,7 +610,7 @@ namespace SelbeVio.Dashboard.Visualization.ViewModels
                         {
                             BITSummaryTable[(int)BITSummaryTableTypes.pbit].HardFaultException = false;
                             BITSummaryTable[(int)BITSummaryTableTypes.pbit].MemoryFaultException = false;
-                            BITSummaryTable[(int)BITSummaryTableTypes.pbit].MemoryFaultException = false;
+                            BITSummaryTable[(int)BITSummaryTableTypes.pbit].BusFaultException = false;
                             BITSummaryTable[(int)BITSummaryTableTypes.pbit].UsageFaultException = false;
                         }
                         
