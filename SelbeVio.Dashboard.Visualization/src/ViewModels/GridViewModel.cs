@@ -72,6 +72,10 @@ namespace SelbeVio.Dashboard.Visualization.ViewModels
             // NumRows is set before the subscription below. WhenAnyValue emits the current value
             // when subscribed, so the rows handler runs once right away with DEFAULT_ROWS.
             NumRows = DEFAULT_ROWS;
+            LeftPoints = new List<Point>();
+            TopPoints = new List<Point>();
+            BottomPoints = new List<Point>();
+            RightPoints = new List<Point>();
 
             this.WhenAnyValue(x => x.NumRows)
                 .Subscribe(x =>
@@ -88,11 +92,6 @@ namespace SelbeVio.Dashboard.Visualization.ViewModels
                 {
                     CreateColumns();
                 }).DisposeWith(disposables);
-
-            LeftPoints = new List<Point>();
-            TopPoints = new List<Point>();
-            BottomPoints = new List<Point>();
-            RightPoints = new List<Point>();
         }
 
         public void ColumnsFromRows()
