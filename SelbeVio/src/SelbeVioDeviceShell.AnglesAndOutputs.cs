@@ -888,10 +888,10 @@ namespace SelbeVio
             // id has run past the last LED of a known LED count.
             if (currentSensorId != previousSensorId || currentLedId > numLed - 1 && numLed > 0)
             {
-                // The closed delta is published only when the packet that closes it is not a start
-                // packet. With ResetLedDataFlag set, the delta is discarded and the flag is
-                // cleared instead.
-                if (ledPacketState != LedDataPacketState.Start || ResetLedDataFlag)
+                // The closed delta is published when one was in progress, that is when a previous
+                // sensor id is known. With ResetLedDataFlag set, the delta is discarded and the
+                // flag is cleared instead.
+                if (previousSensorId != -1 || ResetLedDataFlag)
                 {
                     if (!ResetLedDataFlag)
                     {
