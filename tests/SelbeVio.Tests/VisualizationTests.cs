@@ -518,6 +518,24 @@ namespace SelbeVio.Tests
     }
 
     [Fact]
+    public async Task BitPanel_MadeBeforeTheDevice_ShowsTheCommandsTheDeviceBrings()
+    {
+      selection.Publish(null, null);
+      await Until(() => monitor.Device == null);
+      using (var panel = new BITControlPanelViewModel(monitor, buffer, new SelbeVioSettings()))
+      {
+        // What a view bound to the panel before the device came sees of the IBIT button.
+        var requestIbit = new List<ReactiveCommand<System.Reactive.Unit, System.Reactive.Unit>>();
+        using (panel.WhenAnyValue(p => p.RequestIBIT).Subscribe(requestIbit.Add))
+        {
+          selection.Publish(new SelbeVioDeviceInfo(hid.DevicePath, "Touch24", DeviceMode.Normal, new SelbeVioVersion(1, 0), "SN-7", "SelbeVio"), device);
+          await Until(() => monitor.Device != null);
+          Assert.NotNull(requestIbit.Last());
+        }
+      }
+    }
+
+    [Fact]
     public async Task DataInjection_ReadsDeviceLimits_AndSendsSelectedLedFrameInPackets()
     {
       // The device holds room for 2 angle and 3 LED frames, and LED data ready to play.

@@ -254,10 +254,15 @@ namespace SelbeVio.Dashboard.Visualization.ViewModels
             });
         }
 
-        public ReactiveCommand<Unit, Unit> RequestIBIT { get; protected set; }
-        public ReactiveCommand<Unit, Unit> RequestPBIT { get; protected set; }
-        public ReactiveCommand<Unit, Unit> RefreshSummaryData { get; protected set; }
-        public ReactiveCommand<Unit, Unit> RefreshDebugData { get; protected set; }
+        // The commands are made anew for each device, so a view bound earlier is told of them.
+        private ReactiveCommand<Unit, Unit> requestIBIT;
+        private ReactiveCommand<Unit, Unit> requestPBIT;
+        private ReactiveCommand<Unit, Unit> refreshSummaryData;
+        private ReactiveCommand<Unit, Unit> refreshDebugData;
+        public ReactiveCommand<Unit, Unit> RequestIBIT { get => requestIBIT; protected set => this.RaiseAndSetIfChanged(ref requestIBIT, value); }
+        public ReactiveCommand<Unit, Unit> RequestPBIT { get => requestPBIT; protected set => this.RaiseAndSetIfChanged(ref requestPBIT, value); }
+        public ReactiveCommand<Unit, Unit> RefreshSummaryData { get => refreshSummaryData; protected set => this.RaiseAndSetIfChanged(ref refreshSummaryData, value); }
+        public ReactiveCommand<Unit, Unit> RefreshDebugData { get => refreshDebugData; protected set => this.RaiseAndSetIfChanged(ref refreshDebugData, value); }
 
         /// <summary>
         /// This copies the current model into the bound display strings. Missing values show as
