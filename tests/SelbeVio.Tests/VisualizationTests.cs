@@ -346,6 +346,7 @@ namespace SelbeVio.Tests
     private readonly StandInHidDevice hid = new StandInHidDevice();
     private readonly SelbeVioDevice device;
     private readonly Selection selection = new Selection();
+    private readonly SelbeVioDeviceInfo info;
     private readonly ReactiveDeviceMonitor monitor;
     private readonly VisualizationBufferService buffer;
 
@@ -380,7 +381,8 @@ namespace SelbeVio.Tests
       // The stand-in sends no setup report, so the monitor's setup request times out.
       device.DefaultTimeout = 300;
       monitor = new ReactiveDeviceMonitor(selection, new DeviceDataService(), new ScreenUnitConverter(), false);
-      selection.Publish(new SelbeVioDeviceInfo(hid.DevicePath, "Touch24", DeviceMode.Normal, new SelbeVioVersion(1, 0), "SN-7", "SelbeVio"), device);
+      info = new SelbeVioDeviceInfo(hid.DevicePath, "Touch24", DeviceMode.Normal, new SelbeVioVersion(1, 0), "SN-7", "SelbeVio");
+      selection.Publish(info, device);
       buffer = new VisualizationBufferService(monitor);
       buffer.WhenAnyValue(b => b.DeviceModel).WhereNotNull().Subscribe(m => VisualizationLogParserTests.Unfinalized(m));
       Locator.CurrentMutable.RegisterConstant(buffer, typeof(VisualizationBufferService));
@@ -528,7 +530,7 @@ namespace SelbeVio.Tests
         var requestIbit = new List<ReactiveCommand<System.Reactive.Unit, System.Reactive.Unit>>();
         using (panel.WhenAnyValue(p => p.RequestIBIT).Subscribe(requestIbit.Add))
         {
-          selection.Publish(new SelbeVioDeviceInfo(hid.DevicePath, "Touch24", DeviceMode.Normal, new SelbeVioVersion(1, 0), "SN-7", "SelbeVio"), device);
+          selection.Publish(info, device);
           await Until(() => monitor.Device != null);
           Assert.NotNull(requestIbit.Last());
         }
